@@ -1,0 +1,30 @@
+using MELMEVEX_Resources.Interfaces;
+using MELMEVEX_PipeNetworkResources.Interfaces;
+using Autodesk.AutoCAD.DatabaseServices;
+using PipeNetworkToolsCore.Interfaces;
+using Settings;
+using FlexLicense;
+using MELMEVEX_Logger;
+using System.Collections.Concurrent;
+using PipeNetworkTools;
+using static PipeNetworkToolsCore.Classes.Civil3D;
+using static PipeNetworkToolsCore.Classes.AutoCAD;
+using static PipeNetworkToolsCore.Classes.Colors;
+using static PipeNetworkToolsCore.Classes.Settings;
+using static PipeNetworkToolsCore.Classes.Text;
+using PipeNetworkToolsCore.UI;
+using PipeNetworkToolsCore.Managers;
+using Autodesk.AutoCAD.Runtime;
+
+namespace PipeNetworkToolsCore.Objects
+{
+    /// <summary>
+    /// Adds nothing to MelmevexCivilEntity; it only wraps a profile object id.
+    /// </summary>
+    public class Profile: MelmevexCivilEntity
+    {
+        public Profile(ObjectId id) : base(id)
+        {
+        }
+    }
+}
