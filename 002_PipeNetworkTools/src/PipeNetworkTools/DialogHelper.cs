@@ -1,5 +1,5 @@
 using MELMEVEX_AppCoreResources.UI;
-using PipeNetworkTools.Settings;
+using Settings;
 using MELMEVEX_PipeNetworkResources.Modules;
 using MELMEVEX_Resources.Interfaces;
 using Autodesk.AutoCAD.ApplicationServices.Core;

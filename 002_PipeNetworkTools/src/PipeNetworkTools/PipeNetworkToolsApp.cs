@@ -1,7 +1,7 @@
 using FlexLicense;
 using MELMEVEX_AppCoreResources.Logging;
 using MELMEVEX_PipeNetworkResources.Localization;
-using PipeNetworkTools.Settings;
+using Settings;
 using System;
 using System.Collections.Generic;
 using System.IO;

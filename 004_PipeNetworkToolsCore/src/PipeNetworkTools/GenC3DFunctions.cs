@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Windows.Resources;
 using MELMEVEX_Logger;
 using MELMEVEX_AppCoreResources;
-using MELMEVEX_PipeNetworkSettings;
 using MELMEVEX_PipeNetworkResources;
 using MELMEVEX_PipeNetworkResources.Localization;
 using PipeNetworkToolsCore.Classes;

@@ -7,7 +7,7 @@ using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 using Autodesk.Civil.Settings;
-using PipeNetworkTools.Settings;
+using Settings;
 using PipeNetworkToolsCore;
 using PipeNetworkToolsCore.Classes;
 using MELMEVEX_AppCoreResources.Core;

@@ -16,9 +16,8 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using static PipeNetworkTools.Settings;
+using Settings;
 using Exception = System.Exception;
-using Settings = PipeNetworkTools.Settings;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 
 namespace PipeNetworkTools

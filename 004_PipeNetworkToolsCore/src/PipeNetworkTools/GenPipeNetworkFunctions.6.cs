@@ -22,7 +22,6 @@ using System;
 using System.IO;
 using Autodesk.Civil.DatabaseServices;
 using Session = Autodesk.Civil.ApplicationServices.CivilApplication;
-using MELMEVEX_PipeNetworkSettings;
 
 namespace PipeNetworkTools
 {

@@ -13,12 +13,10 @@ using Autodesk.Civil.DatabaseServices.Styles;
 
 using MELMEVEX.Logger;
 using MELMEVEX.Resources;
-using MELMEVEX.GlobalSettings;
-using MELMEVEX.PipeNetwork.Settings;
 using GrapeCity.Documents.Excel.Drawing;
 using PipeNetworkTools.Properties;
-using static PipeNetworkTools.Settings.Enums;
-using PipeNetworkTools.Settings;
+using Settings.Enums;
+using Settings;
 using static PipeNetworkTools.GenACADFunctions;
 using static PipeNetworkTools.GenACADFunctionsCore;
 using FlexLicense;

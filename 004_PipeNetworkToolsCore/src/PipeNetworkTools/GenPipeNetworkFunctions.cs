@@ -5,7 +5,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
-using PipeNetworkTools.Settings;
+using Settings;
 using PipeNetworkToolsCore.Classes;
 using MELMEVEX_AppCoreResources;
 using System;

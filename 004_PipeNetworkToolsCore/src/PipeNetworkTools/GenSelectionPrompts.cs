@@ -13,7 +13,6 @@ using PipeNetworkTools.Graphics;
 using MELMEVEX_AppCoreResources.UI;
 using MELMEVEX_PipeNetworkResources.Localization;
 using MELMEVEX_PipeNetworkResources.Modules;
-using Settings = PipeNetworkTools.Settings;
 using PipeNetworkTools.UI.ViewModels;
 using PipeNetworkTools.UI.Views;
 using PipeNetworkToolsCore.Classes.AutoCAD;

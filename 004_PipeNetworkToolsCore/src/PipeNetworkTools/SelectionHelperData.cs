@@ -2,7 +2,7 @@ using System;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
-using PipeNetworkTools.Settings;
+using Settings;
 
 namespace PipeNetworkTools;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using FlexLicense;
-using PipeNetworkToolsCore.Settings;
+using Settings;
 using MELMEVEX_AppCoreResources.Core;
 using CysaVia;
 using TelleRex.Objects.Labels;

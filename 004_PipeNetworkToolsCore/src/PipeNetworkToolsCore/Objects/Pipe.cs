@@ -4,10 +4,10 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.Civil.DatabaseServices;
 using PipeNetworkToolsCore.Classes;
 using PipeNetworkToolsCore.PipeNetworkToolsUI.windows;
-using PipeNetworkToolsCore.Settings;
+using Settings;
 using MELMEVEX_Resources.Interfaces;
 using System;
-using static PipeNetworkToolsCore.Settings.Enums;
+using Settings.Enums;
 
 namespace PipeNetworkToolsCore.Objects
 {

@@ -10,7 +10,6 @@ using PipeNetworkTools;
 using static PipeNetworkToolsCore.Classes.Civil3D;
 using static PipeNetworkToolsCore.Classes.AutoCAD;
 using static PipeNetworkToolsCore.Classes.Colors;
-using static PipeNetworkToolsCore.Classes.Settings;
 using static PipeNetworkToolsCore.Classes.Text;
 using PipeNetworkToolsCore.UI;
 using PipeNetworkToolsCore.Managers;

@@ -12,15 +12,15 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Windows.Data;
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;
-using PipeNetworkToolsCore.Settings;
+using Settings;
 using MELMEVEX_PipeNetworkResources.Localization;
-using static PipeNetworkToolsCore.Settings.Enums;
-using static PipeNetworkToolsCore.Settings.SettingsServicesTable;
-using static PipeNetworkToolsCore.Settings.Constants;
+using Settings.Enums;
+using static Settings.SettingsServicesTable;
+using static Settings.Constants;
 using PipeNetworkToolsCore.UI;
 using Exception = System.Exception;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
-using PipeNetworkToolsCore.Settings.Interfaces;
+using Settings.Interfaces;
 using System.ComponentModel.Design;
 
 namespace PipeNetworkToolsCore.Objects

@@ -1,4 +1,4 @@
-using PipeNetworkToolsCore.Settings.Commands;
+using Settings.Commands;
 using PipeNetworkTools;
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;
 using PipeNetworkToolsCore.Objects.Utility;
-using static PipeNetworkToolsCore.Settings.Constants;
+using static Settings.Constants;
 using PipeNetworkToolsCore.Objects.Labels;
 using PipeNetworkToolsCore.Objects.LabelStyles;
 using PipeNetworkToolsCore.Objects.Events;

@@ -1,7 +1,7 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Civil.DatabaseServices;
-using PipeNetworkTools.Settings;
+using Settings;
 using PipeNetworkTools.UI;
 using PipeNetworkToolsCore.Classes;
 using PipeNetworkToolsCore.Objects;

@@ -1,0 +1,77 @@
+// Stand-in for the AutoCAD .NET API (the CAD host cannot run here): a 2D vector.
+using System;
+
+namespace Autodesk.AutoCAD.Geometry
+{
+    public struct Vector2d : IEquatable<Vector2d>
+    {
+        public Vector2d(double x, double y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double X { get; }
+        public double Y { get; }
+
+        public static Vector2d XAxis => new Vector2d(1, 0);
+        public static Vector2d YAxis => new Vector2d(0, 1);
+
+        public double Length => Math.Sqrt(X * X + Y * Y);
+
+        /// <summary>Angle from the X axis, counter-clockwise, in [0, 2π).</summary>
+        public double Angle
+        {
+            get
+            {
+                double a = Math.Atan2(Y, X);
+                return a < 0 ? a + 2 * Math.PI : a;
+            }
+        }
+
+        public Vector2d GetNormal()
+        {
+            double l = Length;
+            return l == 0 ? this : new Vector2d(X / l, Y / l);
+        }
+
+        public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
+
+        /// <summary>Unsigned angle to another vector, in [0, π].</summary>
+        public double GetAngleTo(Vector2d v)
+        {
+            double l = Length * v.Length;
+            return l == 0 ? 0 : Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / l)));
+        }
+
+        public Vector2d GetPerpendicularVector() => new Vector2d(-Y, X);
+
+        public Vector2d Negate() => new Vector2d(-X, -Y);
+
+        public Vector2d RotateBy(double angle)
+        {
+            double c = Math.Cos(angle), s = Math.Sin(angle);
+            return new Vector2d(X * c - Y * s, X * s + Y * c);
+        }
+
+        public Vector3d Convert3d(Plane plane) => plane.VectorOnPlane(this);
+
+        public bool IsEqualTo(Vector2d v) => IsEqualTo(v, Tolerance.Global);
+
+        public bool IsEqualTo(Vector2d v, Tolerance tol) => (this - v).Length <= tol.EqualVector;
+
+        public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
+        public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
+        public static Vector2d operator -(Vector2d a) => a.Negate();
+        public static Vector2d operator *(double s, Vector2d v) => new Vector2d(v.X * s, v.Y * s);
+        public static Vector2d operator *(Vector2d v, double s) => new Vector2d(v.X * s, v.Y * s);
+        public static Vector2d operator /(Vector2d v, double s) => new Vector2d(v.X / s, v.Y / s);
+        public static bool operator ==(Vector2d a, Vector2d b) => a.IsEqualTo(b);
+        public static bool operator !=(Vector2d a, Vector2d b) => !a.IsEqualTo(b);
+
+        public bool Equals(Vector2d other) => X == other.X && Y == other.Y;
+        public override bool Equals(object obj) => obj is Vector2d v && Equals(v);
+        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397);
+        public override string ToString() => "(" + X + "," + Y + ")";
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in for the AutoCAD .NET API (the CAD host cannot run here): drawables and transient graphics.
+// Nothing is drawn here; the manager keeps the set of transients that are on "screen".
+using System;
+using System.Collections.Generic;
+using Autodesk.AutoCAD.Geometry;
+
+namespace Autodesk.AutoCAD.GraphicsInterface
+{
+    /// <summary>Anything that can be drawn; database objects derive from it.</summary>
+    public abstract class Drawable : IDisposable
+    {
+        public bool IsDisposed { get; private set; }
+
+        public void Dispose()
+        {
+            if (!IsDisposed)
+            {
+                Dispose(true);
+                IsDisposed = true;
+            }
+        }
+
+        protected virtual void Dispose(bool disposing) { }
+    }
+
+    public enum TransientDrawingMode
+    {
+        Main = 0,
+        Highlight = 2,
+        DirectShortTerm = 3
+    }
+
+    public class TransientManager
+    {
+        private readonly List<Drawable> shown = new List<Drawable>();
+
+        public static TransientManager CurrentTransientManager { get; } = new TransientManager();
+
+        internal IReadOnlyList<Drawable> Transients => shown;
+
+        public bool AddTransient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
+        {
+            if (drawable == null || drawable.IsDisposed || shown.Contains(drawable))
+            {
+                return false;
+            }
+            shown.Add(drawable);
+            return true;
+        }
+
+        public bool EraseTransient(Drawable drawable, IntegerCollection viewportNumbers) => drawable != null && shown.Remove(drawable);
+    }
+}
