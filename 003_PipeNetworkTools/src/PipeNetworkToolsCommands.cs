@@ -1089,6 +1089,7 @@ namespace PipeNetworkTools
 
             /* Register a ribbon override for the tab and panels in this installation.*/
             Autodesk.AutoCAD.Ribbon.Extensions.RibbonEventManager.InitializeRibbon += new Autodesk.AutoCAD.Ribbon.Extensions.RibbonStateEventHandler(LoadMyRibbonContent);
+            AddDocumentEvents();
 
             /*Support methods to toggle updates individually.*/
             if (settingsRibbon != null) // The ribbon is not always initialized when LISP or VBA is used to load the application creating a runtime error

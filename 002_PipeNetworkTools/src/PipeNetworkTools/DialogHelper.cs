@@ -8,7 +8,7 @@ using PipeNetworkTools.Objects;
 using PipeNetworkTools.UI.ViewModels;
 using PipeNetworkTools.UI.Views;
 
-namespace PipeNetworkTools
+namespace PipeNetworkTools.Objects
 {
     public static class DialogHelper
     {

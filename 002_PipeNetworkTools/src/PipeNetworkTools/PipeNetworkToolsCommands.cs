@@ -641,7 +641,7 @@ public class PipeNetworkToolsCommands : IExtensionApplication
 
             // This command always works from a selected low point.
             const PipeNetworkToolsCore.Enums.LowPartSystemMode forceToOutlet =
-                PipeNetworkToolsCore.Enums.LowPartSystemMode.SelectedLowPoint;
+                PipeNetworkToolsCore.Enums.LowPartSystemMode.Normal;
 
             SlopeAcrossPipes.SelectApplyFromLowPoint(appDataObject.appData, settingsCollection, settingsGlobal,
                                                      settingsSlopeSingleMultiple, forceToOutlet);
@@ -679,7 +679,7 @@ public class PipeNetworkToolsCommands : IExtensionApplication
         {
             SettingsFileName = appDataObject.settingsFileName
         };
-        Globals.Logger = new Logger();
+        Globals.Logger = new MELMEVEX_Logger.Logger();
 
         //Detect if ribbon control for loading needs to use startup settings
         if (!File.Exists(Path.Combine(appDataObject.appData.AppPath, appDataObject.settingsFileName)))
@@ -752,6 +752,7 @@ public class PipeNetworkToolsCommands : IExtensionApplication
 
         //Load Ribbon
         RibbonEventManager.InitializeRibbon += LoadMyRibbonContent;
+        AddDocumentEvents();
 
         // When the startup settings could not be read, settingsRibbon stays null and neither the
         // update handler nor the log entry below is added.
@@ -1320,7 +1321,7 @@ public class PipeNetworkToolsCommands : IExtensionApplication
         if (e.Document == PipeNetworkToolsCore.Classes.AutoCAD.Active.Document)
         {
             StylesCollections.LoadCollections();
-            CysaVia.LoadCollections();
+            CysaVia.CysaVia.LoadCollections();
 
             Globals.Application.InvalidateSettingsCache();
         }
@@ -1345,7 +1346,7 @@ public class PipeNetworkToolsCommands : IExtensionApplication
                 if (e.Document == PipeNetworkToolsCore.Classes.AutoCAD.Active.Document)
                 {
                     StylesCollections.LoadCollections();
-                    CysaVia.LoadCollections();
+                    CysaVia.CysaVia.LoadCollections();
 
                     Globals.Application.InvalidateSettingsCache();
                 }

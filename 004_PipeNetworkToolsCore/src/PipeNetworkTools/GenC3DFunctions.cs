@@ -9,7 +9,6 @@ using Autodesk.Civil.DatabaseServices.Styles;
 using Autodesk.Civil.DatabaseServices.Styles.Label;
 using Autodesk.Civil;
 using Autodesk.Civil.Settings;
-using Autodesk.Civil.Runtime;
 using System;
 using System.Linq;
 using System.Collections.Generic;

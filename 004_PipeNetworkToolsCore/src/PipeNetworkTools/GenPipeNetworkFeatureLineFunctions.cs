@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.Runtime;
 
 using Autodesk.Civil.DatabaseServices;
 
-using utils;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 namespace PipeNetworkTools
 {

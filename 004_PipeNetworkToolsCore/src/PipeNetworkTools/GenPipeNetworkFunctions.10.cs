@@ -1,14 +1,9 @@
-using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.PropertyData.Filtering.Statistics;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
-using Autodesk.AutoCAD.BoundaryRepresentation;
 using PartList = Autodesk.Civil.DatabaseServices.PartList;
 using Autodesk.AutoCAD.ApplicationServices.Core;
-using Autodesk.Aec.PropertyData;
-using Autodesk.AutoCAD.PlottingServices;
 using MELMEVEX_Logger;
 using MELMEVEX_PipeNetworkResources;
 namespace PipeNetworkTools

@@ -8,7 +8,7 @@ using Autodesk.Civil.DatabaseServices.Styles;
 
 using PipeNetworkTools;
 using PipeNetworkTools.UI;
-using PipeNetworkToolsCore.Classes.AutoCAD;
+using static PipeNetworkToolsCore.Classes.AutoCAD;
 using TelleRex.ExtensionMethodse;
 using System;
 using System.Collections.Generic;
@@ -321,9 +321,9 @@ namespace PipeNetworkTools
 
                         // Each field is dereferenced below without a null check, so a pipe whose
                         // part data lacks one of these contexts throws.
-                        PartDataField manningsValue = p.PartData.GetDataFieldBy(PartContextType.PARTCONTEXT_PIPE_MANNINGS_N);
-                        PartDataField HazenWilliamsValue = p.PartData.GetDataFieldBy(PartContextType.PARTCONTEXT_PIPE_HAZEN_WILLIAMS_C);
-                        PartDataField DarcyWeisbachValue = p.PartData.GetDataFieldBy(PartContextType.PARTCONTEXT_PIPE_DARCY_WEISBACH_E);
+                        PartDataField manningsValue = p.PartData.GetDataFieldBy(PartContextType.FlowAnalysisManning);
+                        PartDataField HazenWilliamsValue = p.PartData.GetDataFieldBy(PartContextType.FlowAnalysisHW);
+                        PartDataField DarcyWeisbachValue = p.PartData.GetDataFieldBy(PartContextType.FlowAnalysisDW);
 
                         // Values are joined with bare commas and no quoting. A name, alignment
                         // name or description that contains a comma shifts every later column when
@@ -425,17 +425,17 @@ namespace PipeNetworkTools
 
                         if (row.ContainsKey("ManningValue") && double.TryParse(row["ManningValue"], out double manningValue))
                         {
-                            AttemptToSetPartDataFieldValue(pipe, PartContextType.PARTCONTEXT_PIPE_MANNINGS_N, manningValue);
+                            AttemptToSetPartDataFieldValue(pipe, PartContextType.FlowAnalysisManning, manningValue);
                         }
 
                         if (row.ContainsKey("HazenWilliamsValue") && double.TryParse(row["HazenWilliamsValue"], out double hazenValue))
                         {
-                            AttemptToSetPartDataFieldValue(pipe, PartContextType.PARTCONTEXT_PIPE_HAZEN_WILLIAMS_C, hazenValue);
+                            AttemptToSetPartDataFieldValue(pipe, PartContextType.FlowAnalysisHW, hazenValue);
                         }
 
                         if (row.ContainsKey("DarcyWeisbachValue") && double.TryParse(row["DarcyWeisbachValue"], out double darcyValue))
                         {
-                            AttemptToSetPartDataFieldValue(pipe, PartContextType.PARTCONTEXT_PIPE_DARCY_WEISBACH_E, darcyValue);
+                            AttemptToSetPartDataFieldValue(pipe, PartContextType.FlowAnalysisDW, darcyValue);
                         }
 
                         if (row.ContainsKey("HGL Up") && double.TryParse(row["HGL Up"], out double hglUp))

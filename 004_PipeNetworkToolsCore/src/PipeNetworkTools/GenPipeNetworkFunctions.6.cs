@@ -7,7 +7,6 @@ using G = Autodesk.AutoCAD.Geometry;
 using GE = Autodesk.AutoCAD.DatabaseServices;
 using PartType = Autodesk.Civil.DatabaseServices.PartType;
 using AlignMode = Settings.Enums.AlignMode;
-using PipeStandardData;
 using FlexLicense;
 using MELMEVEX_PipeNetworkResources.Localization;
 using UnitType = Settings.Enums.UnitType;

@@ -1,38 +1,18 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.DatabaseServices.Filters;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.Aec.Geometry;
-using Autodesk.Aec.PropertyData;
-using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.Styles;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 using Autodesk.Civil.Settings;
-using Autodesk.Civil.PathShapes;
-using Autodesk.Civil.PathShapes.GDE;
-using Autodesk.Civil.Runtime;
 using Autodesk.Civil;
-using Autodesk.Gis.Map.ObjectData;
-using Autodesk.Gis.Map.Project;
-using Autodesk.Gis.Map.Utilities;
 #if RELEASE2019 || RELEASE2020 || RELEASE2021 || RELEASE2022 || RELEASE2023
-using Autodesk.Gis.Map.Constants;
 #else
-using Autodesk.AutoCAD.Internal;
 #endif
-using Autodesk.Gis.Map.Database;
-using Autodesk.Gis.Map;
-using Autodesk.Gis.Map.UI;
-using Autodesk.Gis.Map.ImportExport;
-using Autodesk.Gis.Map.ObjectData;
-using Autodesk.Gis.Map.Tables;
 using Autodesk.AutoCAD.Colors;
-using Autodesk.AutoCAD.LayerManager;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 using Autodesk.Civil.Settings;
@@ -42,31 +22,20 @@ using PipeNetworkTools.UI;
 using System.Xml.Serialization;
 
 using Autodesk.AutoCAD.Colors;
-using Autodesk.AutoCAD.LayerManager;
 using Autodesk.Civil.DatabaseServices.Styles;
 using Autodesk.Civil.Settings;
 
-using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.Windows;
 #if RELEASE2019 || RELEASE2020 || RELEASE2021 || RELEASE2022 || RELEASE2023
-using Autodesk.Civil.Interop.SurveyBase;
-using Autodesk.Aec.PropertyData.Interop;
 #endif
 
 using Autodesk.AutoCAD.GraphicsInterface;
 #if RELEASE2018 || RELEASE2019 || RELEASE2020 || RELEASE2021 || RELEASE2022 || RELEASE2023
-using Autodesk.AutoCAD.LayerManager;
 #endif
 
-using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.Windows;
 
-using Autodesk.Aec.PropertyData;
-using Autodesk.Aec.PropertyData.DatabaseServices;
-using Autodesk.Aec.PropertyData.Interop;
-using Autodesk.Aec;
 #if RELEASE2019 || RELEASE2020 || RELEASE2021 || RELEASE2022 || RELEASE2023
-using Autodesk.Civil.Interop.SurveyBase;
 #endif
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using NetLib;
 
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -23,7 +22,7 @@ using FlexLicense;
 
 namespace PipeNetworkTools
 {
-    public class GenPipeNetworkFunctions
+    public partial class GenPipeNetworkFunctions
     {
         /// <summary>
         /// Renames every registered application whose name contains the app name followed by '|',
@@ -491,7 +490,7 @@ namespace PipeNetworkTools
             return pipeSlope;
         }
         /// <summary>
-        /// Reads the casing method under the "-Casing" data set; the last string containing
+        /// Reads the casing method under the "-PipeCasing" data set; the last string containing
         /// "Method" wins.
         /// </summary>
         public static string XDATAGetAssociatedCasingMethod(ObjectId objId, FlexAppData appData)
@@ -505,7 +504,7 @@ namespace PipeNetworkTools
             {
                 var entity = objId.GetObject(OpenMode.ForRead) as Entity;
 
-                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-Casing"))
+                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-PipeCasing"))
                 {
                     if (rb == null)
                         return null;
@@ -526,7 +525,7 @@ namespace PipeNetworkTools
             return method;
         }
         /// <summary>
-        /// Reads the casing length text under the "-Casing" data set; the last string containing
+        /// Reads the casing length text under the "-PipeCasing" data set; the last string containing
         /// "Length" wins.
         /// </summary>
         public static string XDATAGetAssociatedCasingLength(ObjectId objId, FlexAppData appData)
@@ -540,7 +539,7 @@ namespace PipeNetworkTools
             {
                 var entity = objId.GetObject(OpenMode.ForRead) as Entity;
 
-                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-Casing"))
+                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-PipeCasing"))
                 {
                     if (rb == null)
                         return null;
@@ -561,7 +560,7 @@ namespace PipeNetworkTools
             return casingLength;
         }
         /// <summary>
-        /// The first 3D point in the "-Casing" data is the casing start. Points after it are read
+        /// The first 3D point in the "-PipeCasing" data is the casing start. Points after it are read
         /// but not returned. When there is no data or no point, the result is the sentinel with
         /// every coordinate set to double.MinValue, so callers must compare against that value.
         /// </summary>
@@ -580,7 +579,7 @@ namespace PipeNetworkTools
             {
                 var entity = objId.GetObject(OpenMode.ForRead) as Entity;
 
-                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-Casing"))
+                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-PipeCasing"))
                 {
                     if (rb == null)
                         return casingStartPoint;
@@ -623,7 +622,7 @@ namespace PipeNetworkTools
             {
                 var entity = objId.GetObject(OpenMode.ForRead) as Entity;
 
-                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-Casing"))
+                using (ResultBuffer rb = entity.GetXDataForApplication(appData.AppName + "-PipeCasing"))
                 {
                     if (rb == null)
                         return casingEndPoint;

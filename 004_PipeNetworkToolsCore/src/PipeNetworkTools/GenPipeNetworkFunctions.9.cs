@@ -11,9 +11,6 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 
-using MELMEVEX.Logger;
-using MELMEVEX.Resources;
-using GrapeCity.Documents.Excel.Drawing;
 using PipeNetworkTools.Properties;
 using Settings.Enums;
 using Settings;
@@ -23,13 +20,10 @@ using FlexLicense;
 using static PipeNetworkTools.GenFileAndStringFunctions;
 using System.Windows;
 using Autodesk.Civil.Settings;
-using Autodesk.AutoCAD.Internal.Reactors;
 using PipeNetworkTools.Core.GenPropertySetDefinitions;
-using Autodesk.Civil.Settings.Init;
 using System.Windows.Documents;
 using PipeNetworkTools.DataTypes;
 using System.Collections.Concurrent;
-using Autodesk.Aec.PropertyData.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Asdk = Autodesk.AutoCAD.ApplicationServices.Application; // Alias for AutoCAD Application
 

@@ -11,7 +11,6 @@ using MELMEVEX_AppCoreResources;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static MELMEVEX_AppCoreResources.Core;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 
 namespace PipeNetworkTools

@@ -15,7 +15,7 @@ using MELMEVEX_PipeNetworkResources.Localization;
 using MELMEVEX_PipeNetworkResources.Modules;
 using PipeNetworkTools.UI.ViewModels;
 using PipeNetworkTools.UI.Views;
-using PipeNetworkToolsCore.Classes.AutoCAD;
+using static PipeNetworkToolsCore.Classes.AutoCAD;
 using FlexLicense;
 using System.Windows;
 using System.Windows.Controls;

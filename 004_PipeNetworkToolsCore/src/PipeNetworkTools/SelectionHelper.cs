@@ -6,7 +6,7 @@ using MELMEVEX_AppCoreResources.Core;
 using MELMEVEX_AppCoreResources.UI;
 using MELMEVEX_PipeNetworkResources.Localization;
 using TelleRex.ExtensionMethods;
-using MELMEVEX_PipeNetworkResources.Modules.Globals;
+using static MELMEVEX_PipeNetworkResources.Modules.Globals;
 using PipeNetworkTools.Graphics;
 using Settings.Enums;
 using Autodesk.AutoCAD.ApplicationServices.Core;

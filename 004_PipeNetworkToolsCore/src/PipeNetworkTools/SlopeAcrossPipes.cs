@@ -29,6 +29,10 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 // alias when needed
 using Exception = System.Exception;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
+using Pipe = Autodesk.Civil.DatabaseServices.Pipe;
+using Structure = Autodesk.Civil.DatabaseServices.Structure;
+using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
+using ProfileView = Autodesk.Civil.DatabaseServices.ProfileView;
 using Form = System.Windows.Forms.Form;
 using Path = System.IO.Path;
 using ListBox = System.Windows.Forms.ListBox;
@@ -2167,8 +2171,8 @@ namespace PipeNetworkTools
                             if (pr2.GetParts()[cnt].GetType() == typeof(PipeInfo))
                             {
                                 PipeInfo pi = (PipeInfo)pr2.GetParts()[cnt];
-                                StructureInfo structA = GetPipeInfoConnectedStructureInfo(pr, pi, true);
-                                StructureInfo structB = GetPipeInfoConnectedStructureInfo(pr, pi, false);
+                                StructureInfo structA = GetPipeInfoConnectedStructureInfo(pr2, pi, true);
+                                StructureInfo structB = GetPipeInfoConnectedStructureInfo(pr2, pi, false);
 
                                 StructureInfoDisplay structInfdispA = new StructureInfoDisplay(structA.Handle.ToString(), structA.Name);
                                 StructureInfoDisplay structInfdispB = new StructureInfoDisplay(structB.Handle.ToString(), structB.Name);
@@ -2245,6 +2249,8 @@ namespace PipeNetworkTools
                         }
                     }
                 }
+
+                poPipeRuns.ProcessElevations(vmpipeRuns);
 
                 tr.Commit();
 

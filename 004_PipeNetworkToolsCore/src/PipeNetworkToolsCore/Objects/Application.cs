@@ -79,7 +79,7 @@ public class Application : IApplication
         {
             // Only the pipe crossing expression key reads from the drawing; every other key
             // returns an empty list.
-            foreach (IExpression e in CysaVia.ExpressionsCollection.ReadFromDrawing(key))
+            foreach (IExpression e in CysaVia.CysaVia.ExpressionsCollection.ReadFromDrawing(key))
             {
                 retVal.Add(e);
             }
@@ -108,13 +108,13 @@ public class Application : IApplication
                     // A missing FormatResultAs attribute counts as 0; a non-numeric value throws.
                     newExpression.FormatResultAs = int.Parse(el.Attribute("FormatResultAs")?.Value ?? "0");
                     newExpression.ExpressionString = el.Value;
-                    List<ICollectible> exp = CysaVia.ExpressionsCollection.ReadFromDrawing(styleKey);
+                    List<ICollectible> exp = CysaVia.CysaVia.ExpressionsCollection.ReadFromDrawing(styleKey);
                     // Runs at most once: adding the expression to the local list makes the name
                     // test true, so an expression whose name already exists is never added again.
                     while (!exp.Any(x => x.Name == newExpression.Name))
                     {
                         exp.Add(newExpression);
-                        CysaVia.ExpressionsCollection.Add(newExpression);
+                        CysaVia.CysaVia.ExpressionsCollection.Add(newExpression);
                     }
                 }
             }

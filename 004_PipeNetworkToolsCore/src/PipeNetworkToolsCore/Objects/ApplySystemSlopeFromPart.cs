@@ -58,9 +58,9 @@ namespace PipeNetworkToolsCore.Objects
             _globalSettings = globalSettings;
             _lowSystemMode = lowSystemMode;
 
-            // Only the Sap mode fills _sapSettings; in any other mode it stays null, and every
-            // elevation lookup below reads _sapSettings.UseGlobals.
-            if (_lowSystemMode == LowPartSystemMode.Sap)
+            // Only the Normal mode fills _sapSettings; in any other mode it stays null, and every
+            // elevation lookup below reads _sapSettings.AlignModeUseGlobals.
+            if (_lowSystemMode == LowPartSystemMode.Normal)
             {
                 // The cast throws if the settings object passed in is not the type that matches
                 // the mode.
@@ -102,10 +102,10 @@ namespace PipeNetworkToolsCore.Objects
                 {
                     var pipe = id.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
                     // Both end elevations go through ConvertPipeElevationByMode; the global align
-                    // mode replaces the command's own mode only when UseGlobals is true.
+                    // mode replaces the command's own mode only when AlignModeUseGlobals is true.
                     pipeRun.AddPart(new PipeInfo(_appData, pipe.ObjectId, pipe.Handle, pipe.Name,
-                        pipe.Length2DCenterToCenter, PipeNetworkTools.GenPipeNetworkFunctions.ConvertPipeElevationByMode(id, pipe.StartPoint.Z, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode, false),
-                        PipeNetworkTools.GenPipeNetworkFunctions.ConvertPipeElevationByMode(id, pipe.EndPoint.Z, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode, false),
+                        pipe.Length2DCenterToCenter, PipeNetworkTools.GenPipeNetworkFunctions.ConvertPipeElevationByMode(id, pipe.StartPoint.Z, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode, false),
+                        PipeNetworkTools.GenPipeNetworkFunctions.ConvertPipeElevationByMode(id, pipe.EndPoint.Z, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode, false),
                         pipe.Slope, pipe.StartStructureId, pipe.EndStructureId));
                 }
                 else
@@ -122,7 +122,7 @@ namespace PipeNetworkToolsCore.Objects
                 pipeRun.StartPartId = pipeRun.GetParts()[0].Id;
                 pipeRun.StartPartName = pipeObjStart.Name;
                 pipeRun.IsStartPartStructure = false;
-                pipeRun.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeLowElevation(pipeObjStart, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
+                pipeRun.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeLowElevation(pipeObjStart, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
             }
             else
             {
@@ -132,7 +132,7 @@ namespace PipeNetworkToolsCore.Objects
                 pipeRun.IsStartPartStructure = true;
                 // For a structure the low end takes the lowest elevation among its connected
                 // pipes, and the high end below takes the highest.
-                pipeRun.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjStart.Id, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Min();
+                pipeRun.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjStart.Id, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Min();
             }
             //end of pipeRun
             if (PipeNetworkTools.GenPipeNetworkFunctions.IsPipe(pipeRun.GetParts()[pipeRun.GetParts().Count - 1].Id))
@@ -141,7 +141,7 @@ namespace PipeNetworkToolsCore.Objects
                 pipeRun.EndPartId = pipeRun.GetParts()[pipeRun.GetParts().Count - 1].Id;
                 pipeRun.EndPartName = pipeObjEnd.Name;
                 pipeRun.IsEndPartStructure = false;
-                pipeRun.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeHighElevation(pipeObjEnd, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
+                pipeRun.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeHighElevation(pipeObjEnd, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
             }
             else
             {
@@ -149,7 +149,7 @@ namespace PipeNetworkToolsCore.Objects
                 pipeRun.EndPartId = pipeRun.GetParts()[pipeRun.GetParts().Count - 1].Id;
                 pipeRun.EndPartName = structObjEnd.Name;
                 pipeRun.IsEndPartStructure = true;
-                pipeRun.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjEnd.Id, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Max();
+                pipeRun.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjEnd.Id, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Max();
             }
 
             // If this path shared pipes with more than one run, it is added as a child to the last
@@ -200,7 +200,7 @@ namespace PipeNetworkToolsCore.Objects
                     branchedRunPart.StartPartId = branchedRunPart.GetParts()[0].Id;
                     branchedRunPart.StartPartName = pipeObjStart.Name;
                     branchedRunPart.IsStartPartStructure = false;
-                    branchedRunPart.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeLowElevation(pipeObjStart, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
+                    branchedRunPart.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeLowElevation(pipeObjStart, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
                 }
                 else
                 {
@@ -208,7 +208,7 @@ namespace PipeNetworkToolsCore.Objects
                     branchedRunPart.StartPartId = branchedRunPart.GetParts()[0].Id;
                     branchedRunPart.StartPartName = structObjStart.Name;
                     branchedRunPart.IsStartPartStructure = true;
-                    branchedRunPart.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjStart.Id, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Min();
+                    branchedRunPart.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjStart.Id, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Min();
                 }
                 //end of pipeRun
                 if (PipeNetworkTools.GenPipeNetworkFunctions.IsPipe(branchedRunPart.GetParts()[branchedRunPart.GetParts().Count - 1].Id))
@@ -217,7 +217,7 @@ namespace PipeNetworkToolsCore.Objects
                     branchedRunPart.EndPartId = branchedRunPart.GetParts()[branchedRunPart.GetParts().Count - 1].Id;
                     branchedRunPart.EndPartName = pipeObjEnd.Name;
                     branchedRunPart.IsEndPartStructure = false;
-                    branchedRunPart.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeHighElevation(pipeObjEnd, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
+                    branchedRunPart.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeHighElevation(pipeObjEnd, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
                 }
                 else
                 {
@@ -225,7 +225,7 @@ namespace PipeNetworkToolsCore.Objects
                     branchedRunPart.EndPartId = branchedRunPart.GetParts()[branchedRunPart.GetParts().Count - 1].Id;
                     branchedRunPart.EndPartName = structObjEnd.Name;
                     branchedRunPart.IsEndPartStructure = true;
-                    branchedRunPart.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjEnd.Id, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Max();
+                    branchedRunPart.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjEnd.Id, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Max();
                 }
 
                 if (run.ChildRuns.Count == 0)
@@ -266,7 +266,7 @@ namespace PipeNetworkToolsCore.Objects
                             childrenBranch.StartPartId = childrenBranch.GetParts()[0].Id;
                             childrenBranch.StartPartName = pipeObjStart2.Name;
                             childrenBranch.IsStartPartStructure = false;
-                            childrenBranch.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeLowElevation(pipeObjStart2, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
+                            childrenBranch.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeLowElevation(pipeObjStart2, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
                         }
                         else
                         {
@@ -274,7 +274,7 @@ namespace PipeNetworkToolsCore.Objects
                             childrenBranch.StartPartId = childrenBranch.GetParts()[0].Id;
                             childrenBranch.StartPartName = structObjStart2.Name;
                             childrenBranch.IsStartPartStructure = true;
-                            childrenBranch.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjStart2.Id, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Min();
+                            childrenBranch.LowElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjStart2.Id, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Min();
                         }
                         //end of pipeRun
                         if (PipeNetworkTools.GenPipeNetworkFunctions.IsPipe(childrenBranch.GetParts()[childrenBranch.GetParts().Count - 1].Id))
@@ -283,7 +283,7 @@ namespace PipeNetworkToolsCore.Objects
                             childrenBranch.EndPartId = childrenBranch.GetParts()[childrenBranch.GetParts().Count - 1].Id;
                             childrenBranch.EndPartName = pipeObjEnd2.Name;
                             childrenBranch.IsEndPartStructure = false;
-                            childrenBranch.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeHighElevation(pipeObjEnd2, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
+                            childrenBranch.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeHighElevation(pipeObjEnd2, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode);
                         }
                         else
                         {
@@ -291,7 +291,7 @@ namespace PipeNetworkToolsCore.Objects
                             childrenBranch.EndPartId = childrenBranch.GetParts()[childrenBranch.GetParts().Count - 1].Id;
                             childrenBranch.EndPartName = structObjEnd2.Name;
                             childrenBranch.IsEndPartStructure = true;
-                            childrenBranch.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjEnd2.Id, _sapSettings.UseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Max();
+                            childrenBranch.HighElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetStructurePipeElevations(structObjEnd2.Id, _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode).Max();
                         }
 
                         branchedRunPart.ChildRuns.Add(childrenBranch);
@@ -405,7 +405,7 @@ namespace PipeNetworkToolsCore.Objects
                 PipeRun run = PipeRuns[i];
                 // Only the first pipe's end nearest lowPoint sets the direction; every later pipe
                 // in the run is taken to face the same way.
-                var pipe1 = run.GetPipes()[0].Id.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
+                var pipe1 = run.GetPipes()[0].Id.GetObject(OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Pipe;
                 Point2d pt1 = new Point2d(pipe1.StartPoint.X, pipe1.StartPoint.Y);
                 Point2d pt2 = new Point2d(pipe1.EndPoint.X, pipe1.EndPoint.Y);
                 Point2d testPoint1 = pt1;
@@ -444,7 +444,7 @@ namespace PipeNetworkToolsCore.Objects
 
                 for (int j = 1; j < run.GetPipes().Count; j++)
                 {
-                    var pipe = run.GetPipes()[j].Id.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
+                    var pipe = run.GetPipes()[j].Id.GetObject(OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Pipe;
                     if (lowPoint.GetDistanceTo(testPoint1) <= lowPoint.GetDistanceTo(testPoint2))
                     {
                         pipe.StartPoint = new Point3d(pipe.StartPoint.X, pipe.StartPoint.Y, EndElevation);
@@ -513,7 +513,7 @@ namespace PipeNetworkToolsCore.Objects
                         //now set every pipe of the run to the calculated slope
                         foreach (var item in pipeRun.GetPipes())
                         {
-                            var pipe1 = item.Id.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
+                            var pipe1 = item.Id.GetObject(OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Pipe;
                             // Every pipe in the run is set again, including ones set by an earlier
                             // run, and each one keeps its own start elevation.
                             pipe1.SetSlopeHoldStart((appliedSlope));

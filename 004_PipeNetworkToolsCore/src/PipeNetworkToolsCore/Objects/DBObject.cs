@@ -15,12 +15,10 @@ using System.Security.Policy;
 using MELMEVEX_Logger;
 using MELMEVEX_PipeNetworkResources.Modules;
 using MELMEVEX_Resources.Functions;
-using AecBaseMgd.Extension;
 using MELMEVEX_Resources.Structures;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.ApplicationServices;
-using AecBaseMgd;
 using CysaVia.Styles.Labels;
 using Autodesk.AutoCAD.Colors;
 

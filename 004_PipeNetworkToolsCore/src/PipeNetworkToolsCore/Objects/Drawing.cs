@@ -24,8 +24,6 @@ using CysaVia.Pipes;
 using Autodesk.AutoCAD.ApplicationServices;
 using MELMEVEX_Logger;
 using System.Linq.Expressions;
-using static Autodesk.AutoCAD.GraphicsInterface.VideoControl;
-using AecBaseMgd.Extension;
 using MELMEVEX_Resources.Interfaces.PipeNetworks;
 using static MELMEVEX_Resources.Structures.Enums;
 using MELMEVEX_Resources.Xdata.Surfaces;
@@ -59,15 +57,15 @@ namespace PipeNetworkToolsCore.Objects
         /// DBMOD is 0 when the drawing has no unsaved changes; setting it marks the active drawing
         /// saved or modified, whatever database this wrapper holds.
         /// </summary>
-        public bool IsSaved { get=> Convert.ToInt32(Application.GetSystemVariable("DBMOD")) == 0;
-            set => Application.SetSystemVariable("DBMOD", value? 0 : 1);
+        public bool IsSaved { get=> Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("DBMOD")) == 0;
+            set => Autodesk.AutoCAD.ApplicationServices.Application.SetSystemVariable("DBMOD", value? 0 : 1);
         }
 
         /// <summary>
         /// This only checks that some document is current; it does not check that it is this
         /// drawing.
         /// </summary>
-        public bool IsValid => Application.DocumentManager.CurrentDocument != null;
+        public bool IsValid => Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument != null;
         public string Name => System.IO.Path.GetFileNameWithoutExtension(_database.Filename);
         /// <summary>
         /// Both Name and Path come from the database file name, so a drawing that has never been
@@ -131,7 +129,7 @@ namespace PipeNetworkToolsCore.Objects
         public string GetCurrentLayer()
         {
             // CLAYER is read from the active document, not from _database.
-            return Application.GetSystemVariable("CLAYER") as string;
+            return Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("CLAYER") as string;
         }
         public List<ISurface> Surfaces => Civil3D.Surfaces(false, _civilDocument);
         public List<IProfileView> ProfileViews => Civil3D.ProfileViews(_civilDocument);
@@ -205,10 +203,10 @@ namespace PipeNetworkToolsCore.Objects
 
         private void AddHandlers()
         {
-            Application.DocumentManager.DocumentActivated +=
+            Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.DocumentActivated +=
                 new DocumentCollectionEventHandler(DocumentManager_DocumentActivated);
 
-            Application.DocumentManager.DocumentToBeDeactivated +=
+            Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.DocumentToBeDeactivated +=
                 new DocumentCollectionEventHandler(DocumentManager_DocumentToBeDeactivated);
         }
 

@@ -83,7 +83,7 @@ namespace PipeNetworkToolsCore.Objects
                     // because every constructor sets _isUpdating first.
                     if (!_isUpdating) {
                         _isUpdating = true;
-                        CysaVia.CrossingsCollection.Update(this);
+                        CysaVia.CysaVia.CrossingsCollection.Update(this);
                         _isUpdating = false;
                     }
 

@@ -9,7 +9,6 @@ using MELMEVEX_Resources.PluginBaseClasses;
 using CivPS = Autodesk.Civil.DatabaseServices.PressurePipe;
 using CivP = Autodesk.Civil.DatabaseServices.Pipe;
 using PipeNetworkToolsCore.Classes;
-using PipeNetworkToolsCore.Interfaces;
 
 namespace PipeNetworkToolsCore.Objects
 {

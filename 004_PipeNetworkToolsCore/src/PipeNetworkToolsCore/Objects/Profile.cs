@@ -1,7 +1,6 @@
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_PipeNetworkResources.Interfaces;
 using Autodesk.AutoCAD.DatabaseServices;
-using PipeNetworkToolsCore.Interfaces;
 using Settings;
 using FlexLicense;
 using MELMEVEX_Logger;
@@ -9,8 +8,6 @@ using System.Collections.Concurrent;
 using PipeNetworkTools;
 using static PipeNetworkToolsCore.Classes.Civil3D;
 using static PipeNetworkToolsCore.Classes.AutoCAD;
-using static PipeNetworkToolsCore.Classes.Colors;
-using static PipeNetworkToolsCore.Classes.Text;
 using PipeNetworkToolsCore.UI;
 using PipeNetworkToolsCore.Managers;
 using Autodesk.AutoCAD.Runtime;

@@ -136,11 +136,11 @@ namespace PipeNetworkToolsCore.Objects
             }
         }
 
-        public Pipe MainPipe
+        public Autodesk.Civil.DatabaseServices.Pipe MainPipe
         {
             get
             {
-                Pipe mainPipe;
+                Autodesk.Civil.DatabaseServices.Pipe mainPipe;
                 if (MainPipeId != ObjectId.Null)
                 {
                     try
@@ -161,11 +161,11 @@ namespace PipeNetworkToolsCore.Objects
             }
         }
 
-        public Pipe ServicePipe
+        public Autodesk.Civil.DatabaseServices.Pipe ServicePipe
         {
             get
             {
-                Pipe servicePipe;
+                Autodesk.Civil.DatabaseServices.Pipe servicePipe;
                 if (ServicePipeId != ObjectId.Null)
                 {
                     try
@@ -195,12 +195,12 @@ namespace PipeNetworkToolsCore.Objects
                     {
                         // Needs an active document; any failure here is swallowed and the property
                         // returns 0.
-                        Document doc = Application.DocumentManager.MdiActiveDocument;
+                        Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
                         Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;
                         using (Transaction trans = doc.TransactionManager.StartOpenCloseTransaction())
                         {
-                            Pipe mainPipe = trans.GetObject(MainPipeId, OpenMode.ForRead) as Pipe;
-                            Pipe servicePipe = trans.GetObject(ServicePipeId, OpenMode.ForRead) as Pipe;
+                            Autodesk.Civil.DatabaseServices.Pipe mainPipe = trans.GetObject(MainPipeId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
+                            Autodesk.Civil.DatabaseServices.Pipe servicePipe = trans.GetObject(ServicePipeId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
                             double distStart = GenACADFunctions.DistanceToLine(mainPipe.StartPoint, mainPipe.EndPoint, servicePipe.StartPoint);
                             double distEnd = GenACADFunctions.DistanceToLine(mainPipe.StartPoint, mainPipe.EndPoint, servicePipe.EndPoint);
                             double elev = 0;
@@ -237,12 +237,12 @@ namespace PipeNetworkToolsCore.Objects
                 {
                     try
                     {
-                        Document doc = Application.DocumentManager.MdiActiveDocument;
+                        Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
                         Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;
                         using (Transaction trans = doc.TransactionManager.StartOpenCloseTransaction())
                         {
-                            Pipe mainPipe = trans.GetObject(MainPipeId, OpenMode.ForRead) as Pipe;
-                            Pipe servicePipe = trans.GetObject(ServicePipeId, OpenMode.ForRead) as Pipe;
+                            Autodesk.Civil.DatabaseServices.Pipe mainPipe = trans.GetObject(MainPipeId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
+                            Autodesk.Civil.DatabaseServices.Pipe servicePipe = trans.GetObject(ServicePipeId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
                             double distStart = GenACADFunctions.DistanceToLine(mainPipe.StartPoint, mainPipe.EndPoint, servicePipe.StartPoint);
                             double distEnd = GenACADFunctions.DistanceToLine(mainPipe.StartPoint, mainPipe.EndPoint, servicePipe.EndPoint);
                             // The main pipe's elevation is taken under whichever service end is

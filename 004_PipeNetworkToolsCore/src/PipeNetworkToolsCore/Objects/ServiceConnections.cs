@@ -9,18 +9,15 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.Windows.Data;
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;
 using Settings;
 using MELMEVEX_PipeNetworkResources.Localization;
 using Settings.Enums;
 using static Settings.SettingsServicesTable;
-using static Settings.Constants;
 using PipeNetworkToolsCore.UI;
 using Exception = System.Exception;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
-using Settings.Interfaces;
 using System.ComponentModel.Design;
 
 namespace PipeNetworkToolsCore.Objects
@@ -48,7 +45,7 @@ namespace PipeNetworkToolsCore.Objects
             {
                 try
                 {
-                    Document doc = Application.DocumentManager.CurrentDocument;
+                    Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument;
                     if (doc != null)
                     {
                         // Undo recording is turned off while UserData is touched so that reading
@@ -91,7 +88,7 @@ namespace PipeNetworkToolsCore.Objects
             {
                 try
                 {
-                    Document doc = Application.DocumentManager.CurrentDocument;
+                    Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument;
                     doc.Database.DisableUndoRecording(true);
                     var dt = doc.UserData;
                     if (dt[connectionsKey] == null)
@@ -123,7 +120,7 @@ namespace PipeNetworkToolsCore.Objects
             {
                 try
                 {
-                    Document doc = Application.DocumentManager.CurrentDocument;
+                    Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument;
                     doc.Database.DisableUndoRecording(true);
                     var dt = doc.UserData;
                     object result = dt[deletedConnectionsKey] as List<ServiceConnection>;
@@ -147,7 +144,7 @@ namespace PipeNetworkToolsCore.Objects
             {
                 try
                 {
-                    Document doc = Application.DocumentManager.CurrentDocument;
+                    Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument;
                     doc.Database.DisableUndoRecording(true);
                     var dt = doc.UserData;
                     if (dt[deletedConnectionsKey] == null)
@@ -177,7 +174,7 @@ namespace PipeNetworkToolsCore.Objects
         {
             try
             {
-                Document doc = Application.DocumentManager.CurrentDocument;
+                Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument;
                 doc.Database.DisableUndoRecording(true);
                 // Contains and Remove use ServiceConnection equality, so duplicates are judged by
                 // whatever Equals that type defines.
@@ -204,7 +201,7 @@ namespace PipeNetworkToolsCore.Objects
         {
             try
             {
-                Document doc = Application.DocumentManager.CurrentDocument;
+                Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument;
                 doc.Database.DisableUndoRecording(true);
                 if (Connections.Contains(labelToRemove))
                 {
@@ -246,9 +243,9 @@ namespace PipeNetworkToolsCore.Objects
         public static ObjectId CreateServicesTable(List<ServiceConnection> connectionList, Settings.SettingsServicesTable settings, FlexAppData appData, Point3d? insertionPoint = null)
         {
             ObjectId tableId = ObjectId.Null;
-            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
-            Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
+            Editor ed = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
 
             // Columns are keyed by their configured index, so SortedList orders them left to
             // right. Two enabled columns sharing an index make Add throw.
@@ -480,7 +477,7 @@ namespace PipeNetworkToolsCore.Objects
         {
             get
             {
-                var dt = Application.DocumentManager.CurrentDocument.UserData;
+                var dt = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument.UserData;
                 object result = dt[serviceTablesKey] as List<ObjectId>;
 
                 if (result == null)
@@ -492,7 +489,7 @@ namespace PipeNetworkToolsCore.Objects
             }
             set
             {
-                var dt = Application.DocumentManager.CurrentDocument.UserData;
+                var dt = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument.UserData;
                 if (dt[serviceTablesKey] == null)
                 {
                     dt.Add(serviceTablesKey, value);

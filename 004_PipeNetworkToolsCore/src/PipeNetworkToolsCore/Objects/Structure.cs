@@ -2,7 +2,6 @@ using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_PipeNetworkResources.Interfaces;
 using Autodesk.AutoCAD.DatabaseServices;
 using System.Collections.Generic;
-using PipeNetworkToolsCore.Interfaces;
 using Settings;
 using FlexLicense;
 using static PipeNetworkToolsCore.Classes.AutoCAD;

@@ -1,4 +1,3 @@
-using Settings.Commands;
 using PipeNetworkTools;
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -6,7 +5,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;
 using PipeNetworkToolsCore.Objects.Utility;
-using static Settings.Constants;
 using PipeNetworkToolsCore.Objects.Labels;
 using PipeNetworkToolsCore.Objects.LabelStyles;
 using PipeNetworkToolsCore.Objects.Events;

@@ -3,7 +3,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
 using PipeNetworkToolsCore.Classes;
-using PipeNetworkToolsCore.Classes.Civil3D.Settings;
+using static PipeNetworkToolsCore.Classes.Civil3D.Settings;
 using PipeNetworkToolsCore.Objects.Labels;
 using PipeNetworkToolsCore.Objects.Styles;
 using MELMEVEX_Resources.Enums;

@@ -14,7 +14,7 @@ namespace PipeNetworkToolsCore.Objects
             {
                 // Each open document has its own UserData table, so this list follows whichever
                 // drawing is current when the property is read.
-                Hashtable userData = Application.DocumentManager.CurrentDocument.UserData;
+                Hashtable userData = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument.UserData;
                 // The first read stores an empty dictionary, and later reads return that same
                 // instance, so callers' edits go straight into the shared list.
                 if ((userData[CrossingTablesRemovedLabelsKey] as Dictionary<ObjectId, IPipeCrossingLabel>) == null)
@@ -26,7 +26,7 @@ namespace PipeNetworkToolsCore.Objects
             set
             {
                 // Replaces the stored list outright rather than merging it into the existing one.
-                Hashtable userData = Application.DocumentManager.CurrentDocument.UserData;
+                Hashtable userData = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.CurrentDocument.UserData;
                 if (userData[CrossingTablesRemovedLabelsKey] == null)
                     userData.Add(CrossingTablesRemovedLabelsKey, value);
                 else

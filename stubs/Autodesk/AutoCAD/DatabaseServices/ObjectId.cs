@@ -57,7 +57,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>The object exists in a live database (erased or not).</summary>
         public bool IsValid => !IsNull && _db.Lookup(_handle) != null;
 
-        public bool IsErased => IsNull || Target == null || Target.IsErased;
+        public bool IsErased => !IsNull && (Target == null || Target.IsErased);
 
         public bool IsEffectivelyErased => IsErased;
 

@@ -89,8 +89,8 @@ namespace Autodesk.AutoCAD.Geometry
                 }
                 for (int k = 0; k < 4; k++)
                 {
-                    (a[col * 4 + k], a[piv * 4 + k]) = (a[piv * 4 + k], a[col * 4 + k]);
-                    (inv[col * 4 + k], inv[piv * 4 + k]) = (inv[piv * 4 + k], inv[col * 4 + k]);
+                    Swap(a, col * 4 + k, piv * 4 + k);
+                    Swap(inv, col * 4 + k, piv * 4 + k);
                 }
                 double p = a[col * 4 + col];
                 for (int k = 0; k < 4; k++)
@@ -113,6 +113,13 @@ namespace Autodesk.AutoCAD.Geometry
                 }
             }
             return new Matrix3d(inv);
+        }
+
+        private static void Swap(double[] d, int i, int j)
+        {
+            double t = d[i];
+            d[i] = d[j];
+            d[j] = t;
         }
 
         public double[] ToArray() => Data;

@@ -6,21 +6,10 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.GraphicsInterface
 {
-    /// <summary>Anything that can be drawn; database objects derive from it.</summary>
+    /// <summary>Anything that can be drawn; database objects derive from it (and say what disposing does).</summary>
     public abstract class Drawable : IDisposable
     {
-        public bool IsDisposed { get; private set; }
-
-        public void Dispose()
-        {
-            if (!IsDisposed)
-            {
-                Dispose(true);
-                IsDisposed = true;
-            }
-        }
-
-        protected virtual void Dispose(bool disposing) { }
+        public abstract void Dispose();
     }
 
     public enum TransientDrawingMode
@@ -40,7 +29,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
 
         public bool AddTransient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
         {
-            if (drawable == null || drawable.IsDisposed || shown.Contains(drawable))
+            if (drawable == null || shown.Contains(drawable))
             {
                 return false;
             }

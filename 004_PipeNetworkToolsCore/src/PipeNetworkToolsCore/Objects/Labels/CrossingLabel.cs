@@ -5,7 +5,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
 using PipeNetworkToolsCore.Classes;
-using PipeNetworkToolsCore.Interfaces;
 using PipeNetworkToolsCore.Objects;
 using PipeNetworkToolsCore.Objects.Labels;
 using PipeNetworkToolsCore.Styles;
@@ -314,7 +313,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
             {
                 Expressions = new List<IExpression>();
             }
-            foreach (IExpression expression in CysaVia.ExpressionsCollection)
+            foreach (IExpression expression in CysaVia.CysaVia.ExpressionsCollection)
             {
                 Expressions.Add(expression);
             }
@@ -390,7 +389,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
             {
                 if (_cachedCrossing == null)
                 {
-                    foreach (var crossing in CysaVia.CrossingsCollection)
+                    foreach (var crossing in CysaVia.CysaVia.CrossingsCollection)
                     {
                         if (crossing.ID == pipeCrossingId)
                         {
@@ -1836,7 +1835,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
             if (!label.AlignmentId.IsNull)
                 xdata.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, ("Alignment=" + label.Alignment.Handle.ToString())));
             if (!label.ProfileViewId.IsNull)
-                xdata.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, ("PView=" + label.ProfileViewId.Handle.ToString())));
+                xdata.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, ("PView=" + label.ProfileViewId.Handle.Value.ToString())));
             // A value of -1 is what GetNextCrossingLabelNumber returns when no settings exist.
             // Such a number, or any other negative one, is never written out.
             if (label.CrossingNumber >= 0)
@@ -1884,26 +1883,26 @@ namespace PipeNetworkToolsCore.Objects.Labels
                         // The crossing is looked up in the live collection at read time. If no
                         // crossing with that ID is loaded, pipeCrossing stays null.
                         crossingId = long.Parse(value.Value.ToString().Trim("Crossing=".ToCharArray()));
-                        pipeCrossing = CysaVia.CrossingsCollection.Where(x => x.ID == crossingId).FirstOrDefault() as PipeCrossing;
+                        pipeCrossing = CysaVia.CysaVia.CrossingsCollection.Where(x => x.ID == crossingId).FirstOrDefault() as PipeCrossing;
                     }
                     // StartsWith("Style") never matches "PlanStyle" or "ProfileStyle", because
                     // those entries start with other letters. This branch only reads entries that
                     // literally begin with "Style".
                     if (value.Value.ToString().StartsWith("Style"))
                     {
-                        planStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(7))) as CrossingLabelStyle;
+                        planStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(6))) as CrossingLabelStyle;
                     }
                     if (value.Value.ToString().StartsWith("PlanStyle"))
                     {
-                        planStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(11))) as CrossingLabelStyle;
+                        planStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(10))) as CrossingLabelStyle;
                     }
                     if (value.Value.ToString().StartsWith("ProfileStyle"))
                     {
-                        profileStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(14))) as CrossingLabelStyle;
+                        profileStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(13))) as CrossingLabelStyle;
                     }
                     if (value.Value.ToString().StartsWith("ConflictStyle"))
                     {
-                        conflictStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(15))) as CrossingLabelStyle;
+                        conflictStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == long.Parse(value.Value.ToString().Substring(14))) as CrossingLabelStyle;
                     }
                     if (value.Value.ToString().StartsWith("ProximityStyle"))
                     {
@@ -2581,12 +2580,12 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                     // "SeparationDecimalAsInches". It is created and added to the
                                     // global expression collection the first time it is needed,
                                     // then reused.
-                                    TelleRex.Objects.Labels.Expression inchExpression = CysaVia.ExpressionsCollection.FirstOrDefault(x => x.Name == "SeparationDecimalAsInches") as TelleRex.Objects.Labels.Expression;
+                                    TelleRex.Objects.Labels.Expression inchExpression = CysaVia.CysaVia.ExpressionsCollection.FirstOrDefault(x => x.Name == "SeparationDecimalAsInches") as TelleRex.Objects.Labels.Expression;
                                     if (inchExpression == null)
                                     {
                                         inchExpression = new TelleRex.Objects.Labels.Expression("SeparationDecimalAsInches", "Provides the decimal value of the separation distance in inch format.");
                                         inchExpression.ExpressionString = "({Separation Distance} - FLOOR({Separation Distance}))*12";
-                                        CysaVia.ExpressionsCollection.Add(inchExpression);
+                                        CysaVia.CysaVia.ExpressionsCollection.Add(inchExpression);
                                     }
                                     TelleRex.Objects.Labels.Property separationInchProperty = new TelleRex.Objects.Labels.Property(inchExpression, valueIn);
                                     propertyCodes = separationInchProperty.RawCodes;
@@ -2760,7 +2759,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                     {
                         IPipeCrossing crossing = this.PipeCrossing;
                         crossing.CrossingLabels.Add(this);
-                        CysaVia.CrossingsCollection.Update(crossing);
+                        CysaVia.CysaVia.CrossingsCollection.Update(crossing);
                         OnModified(EventArgs.Empty);
                     }
                 }
@@ -2788,7 +2787,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                     if (!(sender as Autodesk.AutoCAD.DatabaseServices.MLeader).IsUndoing && !this.IsDrawn && !this.ObjectId.IsErased)
                     {
                         this.PipeCrossing.CrossingLabels.Add(this);
-                        CysaVia.CrossingsCollection.Update(this.PipeCrossing);
+                        CysaVia.CysaVia.CrossingsCollection.Update(this.PipeCrossing);
                         OnModified(EventArgs.Empty);
                     }
                 }
@@ -2822,7 +2821,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                             if (crossing.CrossingLabels.Contains(this) && !this.Keep)
                             {
                                 crossing.CrossingLabels.Remove(this);
-                                CysaVia.CrossingsCollection.Update(crossing);
+                                CysaVia.CysaVia.CrossingsCollection.Update(crossing);
                             }
                         }
                         else
@@ -2830,7 +2829,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                             if (!crossing.CrossingLabels.Contains(this))
                             {
                                 crossing.CrossingLabels.Add(this);
-                                CysaVia.CrossingsCollection.Update(crossing);
+                                CysaVia.CysaVia.CrossingsCollection.Update(crossing);
                             }
                         }
                     }
@@ -2841,7 +2840,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                             if (!crossing.CrossingLabels.Contains(this))
                             {
                                 crossing.CrossingLabels.Add(this);
-                                CysaVia.CrossingsCollection.Update(crossing);
+                                CysaVia.CysaVia.CrossingsCollection.Update(crossing);
                             }
                         }
                     }

@@ -19,7 +19,7 @@ namespace TelleRex.Objects.Labels {
 
                 // Reads the expressions saved under this key. The key must match the one used when
                 // the expressions were saved, or none are listed.
-                foreach (IExpression expression in CysaVia.ExpressionsCollection.ReadFromDrawing("Melmevex_PipeCrossingLabelExpressions")) {
+                foreach (IExpression expression in CysaVia.CysaVia.ExpressionsCollection.ReadFromDrawing("Melmevex_PipeCrossingLabelExpressions")) {
                     returnValue.Add(expression.AsProperty());
                 }
 

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using PipeNetworkToolsCore.Classes.Civil3D.Settings;
+using static PipeNetworkToolsCore.Classes.Civil3D.Settings;
 using AmbientSettings = PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.AmbientSettings;
 
 namespace TelleRex.Objects.Labels

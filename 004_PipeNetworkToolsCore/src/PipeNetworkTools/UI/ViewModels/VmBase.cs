@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace PipeNetworkTools.UI.ViewModels
+{
+    /// <summary>
+    /// Base of the dialog view models: change notification, the window title, the menu switch and
+    /// the accept step that Dlg_Container runs when OK is pressed.
+    /// </summary>
+    public abstract class VmBase : INotifyPropertyChanged
+    {
+        private string title = "";
+        private bool menuVisibility = true;
+        private string validationMessage = "";
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Title { get => title; set => Set(ref title, value); }
+
+        public bool MenuVisibility { get => menuVisibility; set => Set(ref menuVisibility, value); }
+
+        /// <summary>Why the last Accept refused to close the dialog; empty when it did not.</summary>
+        public string ValidationMessage { get => validationMessage; set => Set(ref validationMessage, value); }
+
+        /// <summary>
+        /// Commits the edits of the dialog. False keeps the dialog open (ValidationMessage says why).
+        /// </summary>
+        public virtual bool Accept()
+        {
+            ValidationMessage = "";
+            return true;
+        }
+
+        protected bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return false;
+            }
+            field = value;
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
