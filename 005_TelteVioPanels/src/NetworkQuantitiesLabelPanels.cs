@@ -3,7 +3,6 @@ using Autodesk.Windows;
 using Melmevex_AutoCadRibbonCore.Objects;
 using Melmevex_AutoCadRibbonCore.RibbonHelpers;
 using MELMEVEX_PipeNetworkResources.Localization;
-using MELMEVEX_PipeNetworkResources.Ribbon;
 
 namespace TelteVio.Panels
 {

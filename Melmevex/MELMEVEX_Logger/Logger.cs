@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using MELMEVEX_Resources.Interfaces;
 
 namespace MELMEVEX_Logger
@@ -20,11 +19,13 @@ namespace MELMEVEX_Logger
     }
 
     /// <summary>The entries of one logger, oldest first.</summary>
-    public class LogTrace : ILog
+    public class LogTrace : ILog, IEnumerable<LogData>
     {
         private readonly List<LogData> _entries = new List<LogData>();
 
-        public IEnumerable<string> Entries => _entries.Select(e => e.ToString());
+        public IEnumerator<LogData> GetEnumerator() => _entries.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => _entries.GetEnumerator();
 
         public void Add(LogData data)
         {

@@ -6,7 +6,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
-using Autodesk.Civil.DatabaseServices.Styles.Label;
 using Autodesk.Civil;
 using Autodesk.Civil.Settings;
 using System;

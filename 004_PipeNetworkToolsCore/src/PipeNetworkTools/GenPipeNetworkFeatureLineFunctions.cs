@@ -185,7 +185,7 @@ namespace PipeNetworkTools
                     if (unitEnt.GetType() == typeof(Pipe))
                     {
                         Pipe pipe = (Pipe)unitID.GetObject(OpenMode.ForRead);
-                        if (pipe.SubEntityType == Pipe.SubEntityTypeFlags.Straight)
+                        if (pipe.SubEntityType == PipeSubEntityType.Straight)
                         {
                             // Only the first straight pipe uses the caller's holdStart. Every
                             // later pipe works out its own orientation from prevPt.
@@ -238,7 +238,7 @@ namespace PipeNetworkTools
 
                             }
                         }
-                        else if (pipe.SubEntityType == Pipe.SubEntityTypeFlags.Curved)
+                        else if (pipe.SubEntityType == PipeSubEntityType.Curved)
                         {
                             Autodesk.AutoCAD.Geometry.Curve2d pipCurve2d = pipe.Curve2d;
 

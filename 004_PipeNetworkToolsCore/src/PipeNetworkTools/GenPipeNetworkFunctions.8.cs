@@ -15,7 +15,6 @@ using PipeNetworkTools;
 using xLine = Autodesk.AutoCAD.DatabaseServices.Line;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 
-using ActiveDocument = PipeNetworkToolsCore.Classes.AutoCAD.Active.Document;
 
 using FlexLicense;
 
@@ -35,7 +34,7 @@ namespace PipeNetworkTools
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
             Database db = Application.DocumentManager.MdiActiveDocument.Database;
 
-            using (ActiveDocument.LockDocument())
+            using (PipeNetworkToolsCore.Classes.AutoCAD.Active.Document.LockDocument())
             {
                 using (Transaction t = db.TransactionManager.StartTransaction())
                 {

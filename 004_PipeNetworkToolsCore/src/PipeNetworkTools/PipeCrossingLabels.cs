@@ -344,11 +344,11 @@ namespace PipeNetworkTools
                 // and skipped.
                 if (firstPipe != null)
                 {
-                    if (firstPipe.SubEntityType == SubentityType.Segment)
+                    if (firstPipe.SubEntityType == PipeSubEntityType.Straight)
                     {
                         intPl1 = GenACADFunctions.AddLine(new Point3d(firstPipe.StartPoint.X, firstPipe.StartPoint.Y, 0), new Point3d(firstPipe.EndPoint.X, firstPipe.EndPoint.Y, 0));
                     }
-                    else if (firstPipe.SubEntityType == SubentityType.AlignmentArc)
+                    else if (firstPipe.SubEntityType == PipeSubEntityType.Curved)
                     {
                         Curve2d curve2d = firstPipe.Curve2d;
                         // Civil 3D's arc pipe is redrawn as an AutoCAD arc through its start, the
@@ -365,11 +365,11 @@ namespace PipeNetworkTools
                 }
                 if (secondPipe != null)
                 {
-                    if (secondPipe.SubEntityType == SubentityType.Segment)
+                    if (secondPipe.SubEntityType == PipeSubEntityType.Straight)
                     {
                         intPl2 = GenACADFunctions.AddLine(new Point3d(secondPipe.StartPoint.X, secondPipe.StartPoint.Y, 0), new Point3d(secondPipe.EndPoint.X, secondPipe.EndPoint.Y, 0));
                     }
-                    else if (secondPipe.SubEntityType == SubentityType.AlignmentArc)
+                    else if (secondPipe.SubEntityType == PipeSubEntityType.Curved)
                     {
                         Curve2d curve2d = secondPipe.Curve2d;
                         intPl2 = GenACADFunctions.AddArcBy3Pts(new Point3d(curve2d.StartPoint.X, curve2d.StartPoint.Y, 0), new Point3d(curve2d.EvaluatePoint(0.5).X, curve2d.EvaluatePoint(0.5).Y, 0), new Point3d(curve2d.EndPoint.X, curve2d.EndPoint.Y, 0));

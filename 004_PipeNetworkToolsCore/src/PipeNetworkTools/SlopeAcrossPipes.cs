@@ -12,7 +12,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 
 // civil 3d using statements
-using Autodesk.Civil.DataShortcuts;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
 

@@ -14,6 +14,7 @@ using MELMEVEX_PipeNetworkResources.Localization;
 
 using CivilApplication = Autodesk.Civil.ApplicationServices.CivilApplication;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 using Exception = Autodesk.AutoCAD.Runtime.Exception;
 
 namespace PipeNetworkTools;

@@ -21,7 +21,7 @@ namespace PipeNetworkTools.NetworkQuantityLabel
             }
             using (Transaction tr = partId.Database.TransactionManager.StartTransaction())
             {
-                DBObject obj = tr.GetObject(partId, OpenMode.ForRead);
+                object obj = tr.GetObject(partId, OpenMode.ForRead);
                 switch (obj)
                 {
                     case Pipe pipe:

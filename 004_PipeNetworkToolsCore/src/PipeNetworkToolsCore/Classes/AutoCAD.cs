@@ -14,6 +14,7 @@ using Exception = System.Exception;
 using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 using LayerTableRecord = Autodesk.AutoCAD.DatabaseServices.LayerTableRecord;
 using Table = Autodesk.AutoCAD.DatabaseServices.Table;
+using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
 using Autodesk.AutoCAD.Colors;
 
 namespace PipeNetworkToolsCore.Classes;

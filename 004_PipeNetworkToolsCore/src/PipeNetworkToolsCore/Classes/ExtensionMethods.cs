@@ -11,7 +11,7 @@ namespace PipeNetworkToolsCore.Classes {
     /// enumerated while the transaction is still open.
     /// </summary>
     public static class ExtensionMethods {
-        public static IEnumerable<T> OfType<T>(this IEnumerable<ObjectId> enumerable, Transaction tr, OpenMode openMode)
+        public static IEnumerable<T> OfType<T>(this IEnumerable<ObjectId> enumerable, Transaction tr, OpenMode openMode = OpenMode.ForRead)
     where T : DBObject {
             var rxClass = RXObject.GetClass(typeof(T));
             return enumerable.Cast<ObjectId>()
@@ -23,7 +23,7 @@ namespace PipeNetworkToolsCore.Classes {
         /// Same filter for an ObjectIdCollection; opening is deferred until enumeration, inside the
         /// caller's transaction.
         /// </summary>
-        public static IEnumerable<T> OfType<T>(this ObjectIdCollection enumerable, Transaction tr, OpenMode openMode)
+        public static IEnumerable<T> OfType<T>(this ObjectIdCollection enumerable, Transaction tr, OpenMode openMode = OpenMode.ForRead)
             where T : DBObject {
             var rxClass = RXObject.GetClass(typeof(T));
             return enumerable.Cast<ObjectId>()
@@ -35,7 +35,7 @@ namespace PipeNetworkToolsCore.Classes {
         /// Same filter for a label style collection, whose items enumerate as ObjectIds.
         /// </summary>
         public static IEnumerable<T> OfType<T>(this Autodesk.Civil.DatabaseServices.Styles.LabelStyleCollection enumerable,
-                                               Transaction tr, OpenMode openMode)
+                                               Transaction tr, OpenMode openMode = OpenMode.ForRead)
             where T : DBObject {
             var rxClass = RXObject.GetClass(typeof(T));
             return enumerable.Cast<ObjectId>()

@@ -14,7 +14,6 @@ using System.Linq;
 using PipeNetworkToolsCore.Classes;
 using MELMEVEX_Resources.Interfaces.PipeNetworks.Parts;
 using MELMEVEX_Resources.Interfaces.Polylines;
-using Autodesk.Civil.DatabaseServices.Styles.Label;
 using MELMEVEX_Resources.MathAndGeometry;
 using Autodesk.AutoCAD.Geometry;
 using MELMEVEX_Resources.Xdata.Basic;

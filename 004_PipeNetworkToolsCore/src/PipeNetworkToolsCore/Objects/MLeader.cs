@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using AcAp = Autodesk.AutoCAD.ApplicationServices.Application;
 using AcColor = Autodesk.AutoCAD.Colors.Color;
 using AcDb = Autodesk.AutoCAD.DatabaseServices;

@@ -18,7 +18,7 @@ namespace PipeNetworkToolsCore.Objects
     /// </summary>
     public class MelmevexEntity : IEntity, IComparable, IEquatable<MelmevexEntity>, IDataShortcut
     {
-        public ObjectId ObjectId;
+        public ObjectId ObjectId { get; set; }
 
         public event EventHandler Modified;
 

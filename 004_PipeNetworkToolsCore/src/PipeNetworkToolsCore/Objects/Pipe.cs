@@ -290,7 +290,7 @@ namespace PipeNetworkToolsCore.Objects
                         Autodesk.Civil.DatabaseServices.Pipe pipe = AutoCAD.GetDBObject(ObjectId) as Autodesk.Civil.DatabaseServices.Pipe;
                         // A gravity pipe counts as curved only when its sub-entity type is
                         // ParabolicPipe.
-                        retVal = (SubEntityType.ParabolicPipe == pipe.SubEntityType);
+                        retVal = (PipeSubEntityType.Curved == pipe.SubEntityType);
                     }
                     else if (ObjectId.ObjectClass == RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.PressurePipe)))
                     {
@@ -318,7 +318,7 @@ namespace PipeNetworkToolsCore.Objects
                     {
                         Autodesk.Civil.DatabaseServices.Pipe pipe = AutoCAD.GetDBObject(ObjectId) as Autodesk.Civil.DatabaseServices.Pipe;
                         // Straight gravity pipes leave the radius as NaN.
-                        if (SubEntityType.ParabolicPipe == pipe.SubEntityType)
+                        if (PipeSubEntityType.Curved == pipe.SubEntityType)
                         {
                             retVal = pipe.Radius;
                         }
@@ -687,7 +687,7 @@ namespace PipeNetworkToolsCore.Objects
         /// Converts the point to a plan distance from the start point and then defers to
         /// GetElevationAtDistance.
         /// </summary>
-        public double GetElevationAtPoint(Enums.AlignMode alignMode, IPoint point)
+        public double GetElevationAtPoint(Settings.Enums.AlignMode alignMode, IPoint point)
         {
             double retVal = double.NaN;
 

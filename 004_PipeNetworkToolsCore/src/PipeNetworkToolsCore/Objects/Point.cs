@@ -1,3 +1,4 @@
+using System;
 using MELMEVEX_Resources.Interfaces;
 
 namespace PipeNetworkToolsCore.Objects

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PipeNetworkTools;
-using MELMEVEX_Resources;
+using Interfaces = MELMEVEX_Resources.Interfaces;
 
 namespace PipeNetworkToolsCore.Objects
 {

@@ -219,7 +219,7 @@ namespace TelleRex.Modules
 
                 // determine if swap points or swaps points and elevations
 
-                if (pipe.SubEntityType == PartSubEntityType.Tank)
+                if (pipe.SubEntityType == PipeSubEntityType.Curved)
                 {
                     // check for structures and disconnect them
                     Point3d startPoint = pipe.StartPoint;

@@ -66,6 +66,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public event EventHandler Modified;
         public event ObjectErasedEventHandler Erased;
+        public event EventHandler Reappended;
+        public event EventHandler Unappended;
+
+        /// <summary>True while the host undoes a command; there is no undo command here.</summary>
+        public bool IsUndoing => false;
 
         protected internal void AssertWriteEnabled()
         {
@@ -196,6 +201,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _xdata = f.ReadAll("XData").Select(f.ParseTypedValue).ToList();
         }
 
+        /// <summary>Called when the object has just joined a database (its handle is set).</summary>
+        internal virtual void OnAdded() { }
+
         /// <summary>Called once a drawing is read, to join the owner (block, symbol table) named by Owner.</summary>
         protected internal virtual void OnLoaded() { }
 
@@ -204,6 +212,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         /// <summary>Objects this one owns that go with it (block contents, dictionary entries).</summary>
         protected internal virtual IEnumerable<ObjectId> OwnedIds() => Enumerable.Empty<ObjectId>();
+
+        /// <summary>Copies this object (fields, extended data) into the owner's database under the owner; the map gets the id pair.</summary>
+        public DBObject DeepClone(DBObject ownerObject, IdMapping idMap, bool isPrimary)
+        {
+            DBObject copy = (DBObject)Clone();
+            if (ownerObject is BlockTableRecord btr && copy is Entity ent)
+                btr.Append(ent);
+            else
+                ownerObject.Database.AddObject(copy, ownerObject._handle);
+            idMap.Add(new IdPair(ObjectId, copy.ObjectId, true, isPrimary, true));
+            return copy;
+        }
 
         /// <summary>Copy of this object's fields (not added to any database).</summary>
         public virtual object Clone()
@@ -284,6 +304,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         internal readonly List<KeyValuePair<string, string>> Fields = new List<KeyValuePair<string, string>>();
+        private readonly Dictionary<long, Database> _idDatabases = new Dictionary<long, Database>();
 
         public DwgFiler(Database db)
         {
@@ -299,10 +320,26 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Write(string name, Point3d p) => Write(name, Format(p));
         public void Write(string name, Point2d p) => Write(name, Format(p.X) + "," + Format(p.Y));
         public void Write(string name, Vector3d v) => Write(name, Format(v.X) + "," + Format(v.Y) + "," + Format(v.Z));
-        public void Write(string name, ObjectId id) => Write(name, id.Handle.ToString());
+        public void Write(string name, ObjectId id)
+        {
+            Remember(id);
+            Write(name, id.Handle.ToString());
+        }
+
+        /// <summary>Keeps the id's database for ParseObjectId (ids written inside a longer value).</summary>
+        public void Remember(ObjectId id)
+        {
+            if (!id.IsNull)
+                _idDatabases[id.Handle.Value] = id.Database;
+        }
         public void Write(string name, Handle h) => Write(name, h.ToString());
         public void Write(string name, Enum value) => Write(name, value.ToString());
-        public void Write(string name, TypedValue tv) => Write(name, FormatTypedValue(tv));
+        public void Write(string name, TypedValue tv)
+        {
+            if (tv.Value is ObjectId id)
+                Remember(id);
+            Write(name, FormatTypedValue(tv));
+        }
 
         public bool Has(string name) => Fields.Any(kv => kv.Key == name);
 
@@ -330,7 +367,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId ParseObjectId(string s)
         {
             long h = ParseHandle(s);
-            return h == 0 || Database == null ? ObjectId.Null : new ObjectId(Database, h);
+            Database db = _idDatabases.TryGetValue(h, out Database known) ? known : Database;
+            return h == 0 || db == null ? ObjectId.Null : new ObjectId(db, h);
         }
 
         public static long ParseHandle(string s) => long.Parse(s.Trim(), NumberStyles.HexNumber, Inv);

@@ -27,7 +27,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         Centimeters = 5,
         Meters = 6,
         Kilometers = 7,
-        Microinches = 8,
+        MicroInches = 8,
         Mils = 9,
         Yards = 10,
         Angstroms = 11,
@@ -107,6 +107,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId ContinuousLinetype => ((SymbolTable)Lookup(_linetypeTable)).Record("Continuous");
         public ObjectId LayerZero => ((SymbolTable)Lookup(_layerTable)).Record("0");
 
+        /// <summary>The current annotation scale (CANNOSCALE); drawings here are at 1:1 unless the file says otherwise.</summary>
+        public AnnotationScale Cannoscale { get; set; } = new AnnotationScale { Name = "1:1", PaperUnits = 1, DrawingUnits = 1 };
+
         public ObjectId Clayer { get => Id(_clayer); set => _clayer = value.Handle.Value; }
         public ObjectId Textstyle { get => Id(_textstyle); set => _textstyle = value.Handle.Value; }
         public ObjectId Tablestyle { get => Id(_tablestyle); set => _tablestyle = value.Handle.Value; }
@@ -135,6 +138,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             obj._ownerHandle = ownerHandle;
             _objects[obj._handle] = obj;
             TransactionManager.ObjectAdded(obj);
+            obj.OnAdded();
             ObjectAppended?.Invoke(this, new ObjectEventArgs(obj));
         }
 
@@ -167,16 +171,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Copies the objects (their fields and extended data) into the owner; the map pairs source and copy ids.</summary>
         public void DeepCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, bool deferTranslation)
         {
-            DBObject owner = id.Target;
             foreach (ObjectId src in identifiers)
-            {
-                DBObject copy = (DBObject)src.Target.Clone();
-                if (owner is BlockTableRecord btr && copy is Entity ent)
-                    btr.Append(ent);
-                else
-                    AddObject(copy, id.Handle.Value);
-                mapping.Add(new IdPair(src, copy.ObjectId, true, false, true));
-            }
+                src.Target.DeepClone(id.Target, mapping, true);
         }
 
         /// <summary>Creates whatever a drawing needs and lacks: tables, model and paper space, layer 0, styles.</summary>
@@ -231,6 +227,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (Lookup(_celtype) == null)
                 _celtype = ByLayerLinetype.Handle.Value;
         }
+
+        /// <summary>DWG cannot be read here: reads the drawing text file of this stand-in (DBObject.cs) instead.</summary>
+        public void ReadDwgFile(string fileName, FileShare shareOption, bool allowCPConversion, string password) => ReadStubDrawing(fileName);
+
+        /// <summary>The graph of this drawing and its external references; no references are attached here, so only the host node.</summary>
+        public XrefGraph GetHostDwgXrefGraph(bool includeGhosts) => new XrefGraph(new XrefGraphNode(this, Path.GetFileNameWithoutExtension(Filename)));
 
         /// <summary>Reads a drawing text file (format: DBObject.cs) into this database, replacing its contents.</summary>
         public void ReadStubDrawing(string fileName)
@@ -294,15 +296,25 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 else if (l.Item1 is RegAppTable) _regAppTable = l.Item1._handle;
                 else if (l.Item1 is DimStyleTable) _dimStyleTable = l.Item1._handle;
             }
-            _nod = header.Has("NamedObjectsDictionary") ? DwgFiler.ParseHandle(header.ReadString("NamedObjectsDictionary")) : 0;
+            _nod = header.Has("NamedObjectsDictionary") ? DwgFiler.ParseHandle(header.ReadString("NamedObjectsDictionary"))
+                : loaded.Select(l => l.Item1).FirstOrDefault(o => o is DBDictionary && o._ownerHandle == 0)?._handle ?? 0;
             EnsureDefaults();
-            foreach (var l in loaded)
-                if (l.Item1._ownerHandle == 0 && l.Item1._handle != _nod)
-                    l.Item1._ownerHandle = l.Item1.DefaultOwnerId(this).Handle.Value;
-            foreach (var l in loaded)
-                l.Item1.OnLoaded();
-            ReadHeader(header);
-            EnsureDefaultRecords();
+            // records and other non-entities join their owners first, then what the drawing lacks is
+            // created (model space, layer 0, ...), then entities join their blocks
+            foreach (bool entities in new[] { false, true })
+            {
+                foreach (var l in loaded.Where(l => l.Item1 is Entity == entities))
+                {
+                    if (l.Item1._ownerHandle == 0 && l.Item1._handle != _nod)
+                        l.Item1._ownerHandle = l.Item1.DefaultOwnerId(this).Handle.Value;
+                    l.Item1.OnLoaded();
+                }
+                if (!entities)
+                {
+                    ReadHeader(header);
+                    EnsureDefaultRecords();
+                }
+            }
             Filename = Path.GetFullPath(fileName);
         }
 
@@ -314,6 +326,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _mleaderstyle = h.Has("MLeaderstyle") ? DwgFiler.ParseHandle(h.ReadString("MLeaderstyle")) : 0;
             _celtype = h.Has("Celtype") ? DwgFiler.ParseHandle(h.ReadString("Celtype")) : 0;
             Insunits = h.ReadEnum("Insunits", Insunits);
+            if (h.Has("Cannoscale"))
+            {
+                string[] c = h.ReadString("Cannoscale").Split(',');
+                Cannoscale = new AnnotationScale { Name = c[0], PaperUnits = DwgFiler.ParseDouble(c[1]), DrawingUnits = DwgFiler.ParseDouble(c[2]) };
+            }
         }
 
         /// <summary>Writes the drawing text file (format: DBObject.cs); erased objects are left out.</summary>
@@ -331,6 +348,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             sb.AppendLine("MLeaderstyle = " + new Handle(_mleaderstyle));
             sb.AppendLine("Celtype = " + new Handle(_celtype));
             sb.AppendLine("Insunits = " + Insunits);
+            sb.AppendLine("Cannoscale = " + Cannoscale.Name + "," + DwgFiler.Format(Cannoscale.PaperUnits) + "," + DwgFiler.Format(Cannoscale.DrawingUnits));
             foreach (DBObject obj in _objects.Values.Where(o => !o.IsErased).OrderBy(o => o._handle))
             {
                 DwgFiler f = new DwgFiler(this);
@@ -349,6 +367,50 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             IsDisposed = true;
         }
+    }
+
+    /// <summary>Name = paper units : drawing units; Scale = paper / drawing.</summary>
+    public class AnnotationScale
+    {
+        public string Name { get; set; }
+        public double PaperUnits { get; set; }
+        public double DrawingUnits { get; set; }
+        public double Scale => PaperUnits / DrawingUnits;
+    }
+
+    public class GraphNode
+    {
+        internal readonly List<GraphNode> Outs = new List<GraphNode>();
+
+        public int NumOut => Outs.Count;
+
+        public GraphNode Out(int index) => Outs[index];
+    }
+
+    public class XrefGraphNode : GraphNode
+    {
+        internal XrefGraphNode(Database db, string name)
+        {
+            Database = db;
+            Name = name;
+        }
+
+        public Database Database { get; }
+        public string Name { get; }
+    }
+
+    public class XrefGraph
+    {
+        private readonly List<XrefGraphNode> _nodes = new List<XrefGraphNode>();
+
+        internal XrefGraph(XrefGraphNode host)
+        {
+            _nodes.Add(host);
+        }
+
+        public int NumNodes => _nodes.Count;
+
+        public XrefGraphNode GetXrefNode(int index) => _nodes[index];
     }
 
     public class IdPair

@@ -11,20 +11,24 @@ namespace Autodesk.Civil.DatabaseServices
 {
     public enum ProfileType { EG, FG, File, CorridorFeature, OffsetProfile, CurbReturnProfile }
 
-    /// <summary>An alignment: vertices in plan with a bulge per segment (0 = straight), stations from StartingStation.</summary>
+    /// <summary>
+    /// An alignment: its path in plan, stations from StartingStation. In the drawing file one
+    /// "Vertex = x,y[,bulge]" per vertex, the bulge (tan of a quarter of the arc's angle, ccw
+    /// positive, 0 = straight) belonging to the segment to the next vertex.
+    /// </summary>
     public class Alignment : Entity
     {
-        internal readonly List<Point2d> Vertices = new List<Point2d>();
-        internal readonly List<double> Bulges = new List<double>();
+        [Saved("Vertex")] internal readonly List<Point3d> Path = new List<Point3d>();
         public ObjectId SiteId { get; set; }
         public double StartingStation { get; set; }
         public double EndingStation => StartingStation + Length;
-        public double Length { get { double l = 0; for (int i = 0; i + 1 < Vertices.Count; i++) l += SegLength(i); return l; } }
+        public double Length { get { double l = 0; for (int i = 0; i + 1 < Path.Count; i++) l += SegLength(i); return l; } }
 
-        double Bulge(int i) => i < Bulges.Count ? Bulges[i] : 0;
+        double Bulge(int i) => i < Path.Count ? Path[i].Z : 0;
+        Point2d V(int i) => new Point2d(Path[i].X, Path[i].Y);
         double SegLength(int i)
         {
-            double c = Vertices[i].GetDistanceTo(Vertices[i + 1]), b = Bulge(i);
+            double c = V(i).GetDistanceTo(V(i + 1)), b = Bulge(i);
             if (b == 0) return c;
             double ang = 4 * Math.Atan(Math.Abs(b));
             return c / (2 * Math.Sin(ang / 2)) * ang;
@@ -33,7 +37,7 @@ namespace Autodesk.Civil.DatabaseServices
         /// <summary>Arc of segment i: centre, radius, start angle and signed sweep (ccw positive).</summary>
         void Arc(int i, out Point2d c, out double r, out double a0, out double sweep)
         {
-            Point2d p = Vertices[i], q = Vertices[i + 1];
+            Point2d p = V(i), q = V(i + 1);
             sweep = 4 * Math.Atan(Bulge(i));
             double chord = p.GetDistanceTo(q);
             r = chord / (2 * Math.Sin(Math.Abs(sweep) / 2));
@@ -47,7 +51,7 @@ namespace Autodesk.Civil.DatabaseServices
         /// <summary>Point and unit direction at a distance along segment i.</summary>
         void At(int i, double s, out Point2d pt, out Vector2d dir)
         {
-            Point2d p = Vertices[i], q = Vertices[i + 1];
+            Point2d p = V(i), q = V(i + 1);
             if (Bulge(i) == 0)
             {
                 double len = p.GetDistanceTo(q);
@@ -68,10 +72,10 @@ namespace Autodesk.Civil.DatabaseServices
             double best = double.MaxValue, before = 0;
             bool found = false;
             var pt = new Point2d(x, y);
-            for (int i = 0; i + 1 < Vertices.Count; i++)
+            for (int i = 0; i + 1 < Path.Count; i++)
             {
                 double len = SegLength(i), s;
-                bool first = i == 0, last = i + 2 == Vertices.Count;
+                bool first = i == 0, last = i + 2 == Path.Count;
                 if (Bulge(i) == 0)
                 {
                     At(i, 0, out var p0, out var dir);
@@ -102,6 +106,9 @@ namespace Autodesk.Civil.DatabaseServices
             return found;
         }
 
+        internal override List<CurveSegment> Segments()
+            => Enumerable.Range(0, Math.Max(0, Path.Count - 1)).Select(i => CivilDb.Bulged(new Point3d(Path[i].X, Path[i].Y, 0), new Point3d(Path[i + 1].X, Path[i + 1].Y, 0), Path[i].Z)).ToList();
+
         public void StationOffset(double x, double y, ref double station, ref double offset)
         {
             if (!Project(x, y, false, out var s, out var o)) throw new PointNotOnEntityException("The point is not within the alignment's station range.");
@@ -119,10 +126,10 @@ namespace Autodesk.Civil.DatabaseServices
         {
             double d = station - StartingStation;
             if (d < -1e-9 || d > Length + 1e-9) throw new ArgumentException("The station is outside the alignment.");
-            for (int i = 0; i + 1 < Vertices.Count; i++)
+            for (int i = 0; i + 1 < Path.Count; i++)
             {
                 double len = SegLength(i);
-                if (d <= len + 1e-9 || i + 2 == Vertices.Count)
+                if (d <= len + 1e-9 || i + 2 == Path.Count)
                 {
                     At(i, Math.Min(d, len), out var p, out var dir);
                     x = p.X + dir.Y * offset; y = p.Y - dir.X * offset;
@@ -143,10 +150,13 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectIdCollection GetProfileViewIds() => CivilDb.ToIds(CivilDb.ObjectsOf<ProfileView>(Database).Where(p => p.AlignmentId == ObjectId));
     }
 
-    public class ProfilePVI
+    /// <summary>A PVI; in the drawing file "PVI = station,elevation".</summary>
+    public class ProfilePVI : ICivilItem
     {
         public double Station { get; set; }
         public double Elevation { get; set; }
+        string ICivilItem.Format() => DwgFiler.Format(Station) + "," + DwgFiler.Format(Elevation);
+        void ICivilItem.Parse(string s, DwgFiler f) { var p = DwgFiler.ParsePoint2d(s); Station = p.X; Elevation = p.Y; }
     }
 
     public class ProfilePVICollection : List<ProfilePVI> { }
@@ -158,7 +168,8 @@ namespace Autodesk.Civil.DatabaseServices
         public ProfileType ProfileType { get; set; } = ProfileType.FG;
         /// <summary>For an EG profile, the surface it samples.</summary>
         public ObjectId DataSourceId { get; set; }
-        public ProfilePVICollection PVIs { get; } = new ProfilePVICollection();
+        [Saved("PVI")] readonly ProfilePVICollection pvis = new ProfilePVICollection();
+        public ProfilePVICollection PVIs => pvis;
         public double StartingStation => PVIs.Count == 0 ? 0 : PVIs[0].Station;
         public double EndingStation => PVIs.Count == 0 ? 0 : PVIs[PVIs.Count - 1].Station;
 
@@ -189,6 +200,9 @@ namespace Autodesk.Civil.DatabaseServices
         public double ElevationMin { get; set; }
         public double ElevationMax { get; set; }
         public double VerticalExaggeration { get; set; } = 10;
+
+        /// <summary>The view's outline (its grid's frame).</summary>
+        internal override List<CurveSegment> Segments() => CivilDb.Box(Location, StationEnd - StationStart, (ElevationMax - ElevationMin) * VerticalExaggeration);
 
         public void FindXYAtStationAndElevation(double station, double elevation, ref double x, ref double y)
         {
@@ -236,5 +250,51 @@ namespace Autodesk.Civil.DatabaseServices
         }
         public ObjectIdCollection GetAlignmentIds() => CivilDb.ToIds(CivilDb.ObjectsOf<Alignment>(Database).Where(a => a.SiteId == ObjectId));
         public ObjectIdCollection GetFeatureLineIds() => CivilDb.ToIds(CivilDb.ObjectsOf<FeatureLine>(Database).Where(a => a.SiteId == ObjectId));
+    }
+}
+
+namespace Autodesk.Civil.DatabaseServices
+{
+    /// <summary>A section point: Location.X is its offset, Location.Y its elevation.</summary>
+    public class SectionPoint : ICivilItem
+    {
+        public Point2d Location { get; set; }
+        string ICivilItem.Format() => DwgFiler.Format(Location.X) + "," + DwgFiler.Format(Location.Y);
+        void ICivilItem.Parse(string s, DwgFiler f) => Location = DwgFiler.ParsePoint2d(s);
+    }
+
+    /// <summary>A section across an alignment at a station: offset/elevation points ("SectionPoint = offset,elevation").</summary>
+    public class Section : Entity
+    {
+        [Saved("SectionPoint")] readonly List<SectionPoint> points = new List<SectionPoint>();
+        public double Station { get; set; }
+        public List<SectionPoint> SectionPoints => points;
+    }
+
+    /// <summary>A section view: its corner (Location) shows OffsetLeft at ElevationMin, VerticalExaggeration up.</summary>
+    public class SectionView : Entity
+    {
+        public Point3d Location { get; set; }
+        public double OffsetLeft { get; set; }
+        public double OffsetRight { get; set; }
+        public double ElevationMin { get; set; }
+        public double ElevationMax { get; set; }
+        public double VerticalExaggeration { get; set; } = 1;
+
+        internal override List<CurveSegment> Segments() => CivilDb.Box(Location, OffsetRight - OffsetLeft, (ElevationMax - ElevationMin) * VerticalExaggeration);
+
+        public void FindXYAtOffsetAndElevation(double offset, double elevation, ref double x, ref double y)
+        {
+            x = Location.X + (offset - OffsetLeft);
+            y = Location.Y + (elevation - ElevationMin) * VerticalExaggeration;
+        }
+
+        public bool FindOffsetAndElevationAtXY(double x, double y, ref double offset, ref double elevation)
+        {
+            offset = OffsetLeft + (x - Location.X);
+            elevation = ElevationMin + (y - Location.Y) / VerticalExaggeration;
+            const double eps = 1e-9;
+            return offset >= OffsetLeft - eps && offset <= OffsetRight + eps && elevation >= ElevationMin - eps && elevation <= ElevationMax + eps;
+        }
     }
 }

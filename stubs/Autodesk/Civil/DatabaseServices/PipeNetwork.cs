@@ -9,7 +9,7 @@ using Autodesk.Civil.ApplicationServices;
 
 namespace Autodesk.Civil.DatabaseServices
 {
-    public enum PartType { Unknown = 0, None = 1, Pipe = 2, Structure = 3, StructNull = 4, ConcreteBarrelRect = 5, Wall = 101, Junction = 102 }
+    public enum PartType { Unknown = 0, None = 1, Pipe = 2, Structure = 3, StructNull = 4, ConcreteBarrelRect = 5 }
     public enum SweptShapeType { Circular, Box, Rectangular, Arch, Elliptical, Egg }
     public enum BoundingShapeType { Cylinder, Box, Sphere, Undefined }
     public enum PipeSubEntityType { Straight, Curved, Segmented, Flex }
@@ -28,6 +28,7 @@ namespace Autodesk.Civil.DatabaseServices
     public class Network : Entity
     {
         public ObjectId PartsListId { get; set; }
+        public string PartsListName => CivilDb.Get<DBObject>(PartsListId)?.Name ?? "";
         public ObjectId ReferenceAlignmentId { get; set; }
         public ObjectId ReferenceSurfaceId { get; set; }
 
@@ -127,21 +128,26 @@ namespace Autodesk.Civil.DatabaseServices
     /// <summary>A part of a network (pipe or structure).</summary>
     public abstract class Part : Entity
     {
-        PartDataRecord partData;
+        [Saved("PartData")] internal readonly List<PartDataField> partDataFields = new List<PartDataField>();
         public ObjectId NetworkId { get; set; }
         public string NetworkName => CivilDb.Get<Network>(NetworkId)?.Name ?? "";
         public ObjectId PartFamilyId { get; set; }
-        public string PartFamilyName { get; set; } = "";
+        [Saved("PartFamilyName")] string familyName = "";
+        /// <summary>The name of the part's family (the family object's name when the part names one).</summary>
+        public string PartFamilyName { get => CivilDb.Get<Styles.PartFamily>(PartFamilyId)?.Name ?? familyName; set => familyName = value; }
         public string PartSizeName { get; set; } = "";
         public PartType PartType { get; set; }
         public string PartDescription { get => Description; set => Description = value; }
         public ObjectId RefSurfaceId { get; set; }
         public ObjectId RefAlignmentId { get; set; }
+        public ObjectId RuleSetStyleId { get; set; }
+        /// <summary>The first profile view part drawing this part (null when none).</summary>
+        public ObjectId ProfileViewPartId => CivilDb.ObjectsOf<ProfileViewPart>(Database).FirstOrDefault(p => p.ModelPartId == ObjectId)?.ObjectId ?? ObjectId.Null;
         public string RefSurfaceName => CivilDb.Get<Entity>(RefSurfaceId)?.Name ?? "";
         public string RefAlignmentName => CivilDb.Get<Entity>(RefAlignmentId)?.Name ?? "";
         public double WallThickness { get; set; }
         public double InnerDiameterOrWidth { get; set; }
-        public PartDataRecord PartData { get => partData ?? (partData = new PartDataRecord()); set => partData = value; }
+        public PartDataRecord PartData => new PartDataRecord(partDataFields);
     }
 
     /// <summary>
@@ -150,13 +156,16 @@ namespace Autodesk.Civil.DatabaseServices
     /// </summary>
     public class Pipe : Part
     {
-        Point3d start, end;
+        [Saved("StartPoint")] Point3d start;
+        [Saved("EndPoint")] Point3d end;
+        [Saved("StartStructureId")] ObjectId startStructureId;
+        [Saved("EndStructureId")] ObjectId endStructureId;
         public Pipe() { PartType = PartType.Pipe; }
 
-        public Point3d StartPoint { get => start; set => start = value; }
-        public Point3d EndPoint { get => end; set => end = value; }
-        public ObjectId StartStructureId { get; set; }
-        public ObjectId EndStructureId { get; set; }
+        public Point3d StartPoint { get => start; set { AssertWriteEnabled(); start = value; } }
+        public Point3d EndPoint { get => end; set { AssertWriteEnabled(); end = value; } }
+        public ObjectId StartStructureId => startStructureId;
+        public ObjectId EndStructureId => endStructureId;
         public double InnerHeight { get; set; }
         public double InnerDiameter => InnerDiameterOrWidth;
         public double OuterDiameterOrWidth => InnerDiameterOrWidth + 2 * WallThickness;
@@ -177,6 +186,8 @@ namespace Autodesk.Civil.DatabaseServices
         public FlowDirectionType FlowDirection { get; set; }
 
         /// <summary>Plan angle of the chord from start to end, radians counter-clockwise from X.</summary>
+        /// <summary>Number of structures the pipe's ends are connected to (0..2).</summary>
+        public int ConnectedPartCount => (startStructureId.IsNull ? 0 : 1) + (endStructureId.IsNull ? 0 : 1);
         public double Bearing => Math.Atan2(end.Y - start.Y, end.X - start.X);
         double Chord => Math.Sqrt((end.X - start.X) * (end.X - start.X) + (end.Y - start.Y) * (end.Y - start.Y));
         public double Length2D => Bulge == 0 ? Chord : Chord * (4 * Math.Atan(Math.Abs(Bulge))) / (2 * Math.Sin(2 * Math.Atan(Math.Abs(Bulge))));
@@ -187,6 +198,7 @@ namespace Autodesk.Civil.DatabaseServices
         public double Slope => Length2D == 0 ? 0 : (end.Z - start.Z) / Length2D;
         public double StartElevation => start.Z;
         public double EndElevation => end.Z;
+        public double Radius => HorizontalRadius;
         public double HorizontalRadius => Bulge == 0 ? 0 : Chord / (2 * Math.Sin(2 * Math.Atan(Math.Abs(Bulge))));
 
         /// <summary>2D length measured between the centres of the end structures (a free end counts itself).</summary>
@@ -219,21 +231,25 @@ namespace Autodesk.Civil.DatabaseServices
             }
         }
 
+        internal override List<CurveSegment> Segments() => new List<CurveSegment> { CivilDb.Bulged(start, end, Bulge) };
+
         /// <summary>Keeps the start elevation and sets the end so the pipe has the given slope.</summary>
-        public void SetSlopeHoldStart(double slope) => end = new Point3d(end.X, end.Y, start.Z + slope * Length2D);
+        public void SetSlopeHoldStart(double slope) => EndPoint = new Point3d(end.X, end.Y, start.Z + slope * Length2D);
         /// <summary>Keeps the end elevation and sets the start so the pipe has the given slope.</summary>
-        public void SetSlopeHoldEnd(double slope) => start = new Point3d(start.X, start.Y, end.Z - slope * Length2D);
+        public void SetSlopeHoldEnd(double slope) => StartPoint = new Point3d(start.X, start.Y, end.Z - slope * Length2D);
 
         public void ConnectToStructure(ConnectorPositionType position, ObjectId structureId, bool applyRules)
         {
+            AssertWriteEnabled();
             if (CivilDb.Get<Structure>(structureId) is not Structure s || s.NetworkId != NetworkId)
                 throw new CivilException("The structure is not a part of the pipe's network.");
-            if (position == ConnectorPositionType.Start) StartStructureId = structureId; else EndStructureId = structureId;
+            if (position == ConnectorPositionType.Start) startStructureId = structureId; else endStructureId = structureId;
         }
 
         public void Disconnect(ConnectorPositionType position)
         {
-            if (position == ConnectorPositionType.Start) StartStructureId = ObjectId.Null; else EndStructureId = ObjectId.Null;
+            AssertWriteEnabled();
+            if (position == ConnectorPositionType.Start) startStructureId = ObjectId.Null; else endStructureId = ObjectId.Null;
         }
     }
 
@@ -242,18 +258,26 @@ namespace Autodesk.Civil.DatabaseServices
     {
         public Structure() { PartType = PartType.Structure; }
 
-        public Point3d Position { get; set; }
+        [Saved("Position")] Point3d position;
+        [Saved("RimElevation")] double rim;
+        [Saved("SumpElevation")] double sump;
+        public Point3d Position { get => position; set { AssertWriteEnabled(); position = value; } }
         public Point3d Location { get => Position; set => Position = value; }
         public double Rotation { get; set; }
-        public double RimElevation { get; set; }
-        public double SumpElevation { get; set; }
+        public double RimElevation { get => rim; set { AssertWriteEnabled(); rim = value; } }
+        public double SumpElevation { get => sump; set { AssertWriteEnabled(); sump = value; } }
         /// <summary>Depth of the sump below the lowest invert of the connected pipes.</summary>
         public double SumpDepth { get; set; }
         public StructureControlSumpType ControlSumpBy { get; set; }
         public double RimToSumpHeight => RimElevation - SumpElevation;
+        public double Height => RimElevation - SumpElevation;
+        public double HeadwallBaseThickness { get; set; }
         public double InnerLength { get; set; }
         public double FloorThickness { get; set; }
         public BoundingShapeType BoundingShape { get; set; }
+        /// <summary>When on, the rim follows the reference surface at the position plus SurfaceAdjustmentValue.</summary>
+        public bool AutomaticRimSurfaceAdjustment { get; set; }
+        public double SurfaceAdjustmentValue { get; set; }
 
         List<Pipe> Connected()
         {
@@ -266,9 +290,14 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId get_ConnectedPipe(int index) => Connected()[index].ObjectId;
         public ObjectIdCollection ConnectedPipes() => CivilDb.ToIds(Connected());
 
-        /// <summary>Sets the sump below the lowest connected invert by the sump depth.</summary>
+        /// <summary>
+        /// Fits the structure to its pipes: controlled by depth, the sump goes SumpDepth below the
+        /// lowest connected invert; controlled by elevation, the sump stays and SumpDepth follows.
+        /// With automatic rim adjustment the rim follows the reference surface (plus the adjustment).
+        /// </summary>
         public void ResizeByPipeDepths()
         {
+            AssertWriteEnabled();
             double low = double.MaxValue;
             foreach (var p in Connected())
             {
@@ -276,20 +305,34 @@ namespace Autodesk.Civil.DatabaseServices
                 double half = p.CrossSectionalShape == SweptShapeType.Circular ? p.InnerDiameterOrWidth / 2 : p.InnerHeight / 2;
                 low = Math.Min(low, z - half);
             }
-            if (low != double.MaxValue) SumpElevation = low - SumpDepth;
+            if (low != double.MaxValue)
+            {
+                if (ControlSumpBy == StructureControlSumpType.ByDepth) sump = low - SumpDepth;
+                else SumpDepth = low - sump;
+            }
+            if (AutomaticRimSurfaceAdjustment && CivilDb.Get<Surface>(RefSurfaceId) is Surface surface)
+            {
+                try { rim = surface.FindElevationAtXY(position.X, position.Y) + SurfaceAdjustmentValue; }
+                catch (PointNotOnEntityException) { }
+            }
         }
     }
 
     /// <summary>The data fields of a part (context, value, and the list or range it must keep to).</summary>
     public class PartDataRecord
     {
-        internal readonly List<PartDataField> Fields = new List<PartDataField>();
+        internal readonly List<PartDataField> Fields;
+        internal PartDataRecord(List<PartDataField> fields) { Fields = fields; }
         public PartDataField[] GetAllDataFields() => Fields.ToArray();
         public PartDataField GetDataFieldBy(PartContextType context) => Fields.FirstOrDefault(f => f.Context == context);
         public PartDataField GetDataFieldBy(string name) => Fields.FirstOrDefault(f => f.Name == name);
     }
 
-    public class PartDataField
+    /// <summary>
+    /// One data field of a part. In the drawing file: "PartData = Context,Value[,list=a;b;c][,range=min;max][,readonly]"
+    /// (Context a PartContextType name or any other field name).
+    /// </summary>
+    public class PartDataField : ICivilItem
     {
         public string Name { get; set; } = "";
         public string Description { get; set; } = "";
@@ -300,6 +343,29 @@ namespace Autodesk.Civil.DatabaseServices
         public bool IsFromRange => ValueRange != null;
         public PartDataList ValueList { get; set; }
         public PartDataRange ValueRange { get; set; }
+
+        string ICivilItem.Format()
+        {
+            string s = (Context != PartContextType.Undefined ? Context.ToString() : Name) + "," + Convert.ToString(Value, System.Globalization.CultureInfo.InvariantCulture);
+            if (ValueList != null) s += ",list=" + string.Join(";", ValueList.Values.Select(v => v.ToString("R", System.Globalization.CultureInfo.InvariantCulture)));
+            if (ValueRange != null) s += ",range=" + ValueRange.Minimum.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + ";" + ValueRange.Maximum.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+            return IsReadOnly ? s + ",readonly" : s;
+        }
+
+        void ICivilItem.Parse(string s, DwgFiler f)
+        {
+            var parts = s.Split(',').Select(x => x.Trim()).ToArray();
+            Name = parts[0];
+            Context = Enum.TryParse(parts[0], true, out PartContextType c) ? c : PartContextType.Undefined;
+            string v = parts.Length > 1 ? parts[1] : "";
+            Value = double.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : (object)v;
+            foreach (var p in parts.Skip(2))
+            {
+                if (p.StartsWith("list=")) { ValueList = new PartDataList(); ValueList.Values.AddRange(p.Substring(5).Split(';').Select(DwgFiler.ParseDouble)); }
+                else if (p.StartsWith("range=")) { var r = p.Substring(6).Split(';'); ValueRange = new PartDataRange { Minimum = DwgFiler.ParseDouble(r[0]), Maximum = DwgFiler.ParseDouble(r[1]) }; }
+                else if (p == "readonly") IsReadOnly = true;
+            }
+        }
     }
 
     public class PartDataList
@@ -318,7 +384,7 @@ namespace Autodesk.Civil.DatabaseServices
     /// <summary>A parts list: the part families a network may use.</summary>
     public class PartList : DBObject
     {
-        public List<ObjectId> FamilyIds { get; } = new List<ObjectId>();
+        [Saved("Family")] internal readonly List<ObjectId> FamilyIds = new List<ObjectId>();
         public int PartFamilyCount => FamilyIds.Count;
         public ObjectId this[int index] => FamilyIds[index];
         public ObjectIdCollection GetPartFamilyIdsByDomain(DomainType domain) => CivilDb.ToIds(FamilyIds.Select(CivilDb.Get<Styles.PartFamily>).Where(f => f != null && f.Domain == domain));

@@ -13,14 +13,18 @@ namespace Autodesk.Civil.DatabaseServices
     public abstract class Surface : Entity
     {
         /// <summary>The surface points; triangles index into them (three indices each).</summary>
-        internal readonly List<Point3d> Points = new List<Point3d>();
-        internal readonly List<int[]> Faces = new List<int[]>();
+        [Saved("Point")] internal readonly List<Point3d> Points = new List<Point3d>();
+        [Saved("Triangle")] internal readonly List<int[]> Faces = new List<int[]>();
         public bool AutoRebuild { get; set; } = true;
         public int RevisionNumber { get; internal set; }
         public bool IsVolumeSurface => this is TinVolumeSurface || this is GridVolumeSurface;
         public SurfaceDefinitionBoundaries BoundariesDefinition { get; } = new SurfaceDefinitionBoundaries();
 
         public void Rebuild() => RevisionNumber++;
+
+        /// <summary>The triangle edges (for extents and intersections).</summary>
+        internal override List<CurveSegment> Segments()
+            => Faces.SelectMany(f => new[] { CurveSegment.Line(Points[f[0]], Points[f[1]]), CurveSegment.Line(Points[f[1]], Points[f[2]]), CurveSegment.Line(Points[f[2]], Points[f[0]]) }).ToList();
 
         internal static Surface Make(Surface s, Database db, string name)
         {
@@ -100,6 +104,7 @@ namespace Autodesk.Civil.DatabaseServices
             return new TerrainSurfaceProperties
             {
                 SurfaceArea = FaceAreas3d().Sum(),
+                SurfaceArea2D = Enumerable.Range(0, Faces.Count).Select(i => Math.Abs(Normal(i).Z) / 2).Sum(),
                 MinimumGradeOrSlope = g.Count == 0 ? 0 : g.Min(), MaximumGradeOrSlope = g.Count == 0 ? 0 : g.Max(), MeanGradeOrSlope = g.Count == 0 ? 0 : g.Average(),
             };
         }
@@ -111,7 +116,7 @@ namespace Autodesk.Civil.DatabaseServices
         public double MaximumElevation { get; internal set; }
         public double MeanElevation { get; internal set; }
         public int RevisionNumber { get; internal set; }
-        public long NumberOfPoints { get; internal set; }
+        public int NumberOfPoints { get; internal set; }
         public double MinimumCoordinateX { get; internal set; }
         public double MaximumCoordinateX { get; internal set; }
         public double MinimumCoordinateY { get; internal set; }
@@ -121,6 +126,8 @@ namespace Autodesk.Civil.DatabaseServices
     public class TerrainSurfaceProperties
     {
         public double SurfaceArea { get; internal set; }
+        public double SurfaceArea2D { get; internal set; }
+        public double SurfaceArea3D => SurfaceArea;
         public double MinimumGradeOrSlope { get; internal set; }
         public double MaximumGradeOrSlope { get; internal set; }
         public double MeanGradeOrSlope { get; internal set; }
@@ -128,7 +135,7 @@ namespace Autodesk.Civil.DatabaseServices
 
     public class TinSurfaceProperties
     {
-        public long NumberOfTriangles { get; internal set; }
+        public int NumberOfTriangles { get; internal set; }
         public double MinimumTriangleArea { get; internal set; }
         public double MaximumTriangleArea { get; internal set; }
         public double MinimumTriangleLength { get; internal set; }
@@ -144,12 +151,16 @@ namespace Autodesk.Civil.DatabaseServices
 
     public class VolumeSurfaceProperties
     {
+        public ObjectId BaseSurface { get; internal set; }
+        public ObjectId ComparisonSurface { get; internal set; }
+        public double CutFactor { get; internal set; } = 1;
+        public double FillFactor { get; internal set; } = 1;
         public double UnadjustedCutVolume { get; internal set; }
         public double UnadjustedFillVolume { get; internal set; }
         public double UnadjustedNetVolume => UnadjustedFillVolume - UnadjustedCutVolume;
-        public double AdjustedCutVolume => UnadjustedCutVolume;
-        public double AdjustedFillVolume => UnadjustedFillVolume;
-        public double AdjustedNetVolume => UnadjustedNetVolume;
+        public double AdjustedCutVolume => UnadjustedCutVolume * CutFactor;
+        public double AdjustedFillVolume => UnadjustedFillVolume * FillFactor;
+        public double AdjustedNetVolume => AdjustedFillVolume - AdjustedCutVolume;
     }
 
     public class SurfaceDefinitionBoundaries
@@ -269,7 +280,7 @@ namespace Autodesk.Civil.DatabaseServices
         /// <summary>Cut and fill between the two surfaces, summed over a sampling grid on the base surface's extents.</summary>
         internal static VolumeSurfaceProperties Volumes(ObjectId baseId, ObjectId compId)
         {
-            var b = CivilDb.Get<Surface>(baseId); var p = new VolumeSurfaceProperties();
+            var b = CivilDb.Get<Surface>(baseId); var p = new VolumeSurfaceProperties { BaseSurface = baseId, ComparisonSurface = compId };
             if (b == null || b.Points.Count == 0) return p;
             var g = b.GetGeneralProperties();
             const int n = 200;

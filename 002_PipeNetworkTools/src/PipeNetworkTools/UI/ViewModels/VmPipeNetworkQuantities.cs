@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using FlexLicense;
 using PipeNetworkTools.NetworkQuantityLabel;
 using Settings;

@@ -22,7 +22,7 @@ namespace PipeNetworkTools.UI.ViewModels
         {
             SettingsCollection = settingsCollection;
             AppData = appData;
-            Title = appData?.AppName ?? settingsCollection?.Product ?? "";
+            Title = (appData ?? MELMEVEX_PipeNetworkResources.Modules.Globals.AppData)?.AppName ?? settingsCollection?.Product ?? "";
             if (settingsCollection != null)
             {
                 foreach (SettingsBase section in settingsCollection.CommandSettings.Where(s => s != null).OrderBy(s => s.OrderId))

@@ -25,7 +25,8 @@ namespace PipeNetworkTools.UI.Views
                     (Window.GetWindow(this) as Dlg_Container)?.AcceptAndClose();
                 }
             };
-            DataContextChanged += (s, e) =>
+            // The caller may set the selection mode after building the dialog, so it is taken when shown.
+            Loaded += (s, e) =>
             {
                 if (DataContext is VmObjectList vm && vm.MultipleSelection is SelectionMode mode)
                 {

@@ -389,7 +389,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
             {
                 if (_cachedCrossing == null)
                 {
-                    foreach (var crossing in CysaVia.CysaVia.CrossingsCollection)
+                    foreach (IPipeCrossing crossing in CysaVia.CysaVia.CrossingsCollection)
                     {
                         if (crossing.ID == pipeCrossingId)
                         {

@@ -99,7 +99,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                 Expressions = new List<IExpression>();
             }
 
-            foreach (var expression in CysaVia.CysaVia.ExpressionsCollection)
+            foreach (IExpression expression in CysaVia.CysaVia.ExpressionsCollection)
             {
                 Expressions.Add(expression);
             }

@@ -575,7 +575,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
                 // change has already been committed.
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForWrite) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         surfaceStyle.ContourStyle.UseColorScheme = true;
                     }
@@ -606,7 +606,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
                 // in its own transaction after the visibility write.
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForWrite) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         surfaceStyle.ContourStyle.UseColorScheme = true;
                     }
@@ -629,7 +629,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
                 // held or when the id does not open as a SurfaceStyle.
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.Boundary, ObjectDisplayView.Plan);
                         // The layer is stored on the display style by name. It is turned back into
@@ -661,7 +661,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.Boundary, ObjectDisplayView.Model);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -689,7 +689,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.Triangles, ObjectDisplayView.Plan);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -717,7 +717,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.Triangles, ObjectDisplayView.Model);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -756,7 +756,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.Points, ObjectDisplayView.Plan);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -786,7 +786,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.Points, ObjectDisplayView.Model);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -814,7 +814,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.MinorContour, ObjectDisplayView.Plan);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -842,7 +842,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.MinorContour, ObjectDisplayView.Model);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -870,7 +870,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.MajorContour, ObjectDisplayView.Model);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -898,7 +898,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.MajorContour, ObjectDisplayView.Plan);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -926,7 +926,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.UserContours, ObjectDisplayView.Plan);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -956,7 +956,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
                 {
-                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                    if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                     {
                         var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.UserContours, ObjectDisplayView.Model);
                         retVal = AutoCAD.Layers.LayerId(displayStyle.Layer, surfaceStyle.Database);
@@ -994,7 +994,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
         {
             AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
             {
-                if ((tr.GetObject(_styleId, OpenMode.ForRead) as SurfaceStyle) is {} surfaceStyle)
+                if ((tr.GetObject(_styleId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                 {
                     // Any view other than Plan, Model or Section leaves retVal null.
                     if (objectDisplayView == ObjectDisplayView.Plan)
@@ -1033,7 +1033,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 // Opened for write because the display style fetched from it is changed before the
                 // transaction commits.
-                if ((tr.GetObject(_styleId, OpenMode.ForWrite) as SurfaceStyle) is {} surfaceStyle)
+                if ((tr.GetObject(_styleId, OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                 {
                     if (objectDisplayView == ObjectDisplayView.Plan)
                     {
@@ -1074,7 +1074,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             {
                 // Opened for write so the layer name set below is kept when the transaction
                 // commits.
-                if ((tr.GetObject(_styleId, OpenMode.ForWrite) as SurfaceStyle) is {} surfaceStyle)
+                if ((tr.GetObject(_styleId, OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle) is {} surfaceStyle)
                 {
                     if (objectDisplayView == ObjectDisplayView.Plan)
                     {
@@ -1103,7 +1103,7 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
     /// Create a SurfaceDisplayStyle object with a given Civil 3D Surface Style.
     /// </summary>
     /// <param name="civilSurfaceStyle">Civil 3D Surface Style object.</param>
-    public SurfaceDisplayStyles(SurfaceStyle civilSurfaceStyle)
+    public SurfaceDisplayStyles(Autodesk.Civil.DatabaseServices.Styles.SurfaceStyle civilSurfaceStyle)
     {
         // Only the id is kept. Each property call reopens the style in its own transaction, so
         // reads always reflect the current database state.

@@ -7,7 +7,7 @@ namespace Autodesk.Civil.DatabaseServices.Styles
     /// <summary>A part family (of a parts list): its sizes by id.</summary>
     public class PartFamily : Autodesk.Civil.DatabaseServices.DBObject
     {
-        internal readonly List<ObjectId> SizeIds = new List<ObjectId>();
+        [Saved("Size")] internal readonly List<ObjectId> SizeIds = new List<ObjectId>();
         public DomainType Domain { get; set; }
         public PartType PartType { get; set; }
         public int PartSizeCount => SizeIds.Count;
@@ -28,6 +28,8 @@ namespace Autodesk.Civil.DatabaseServices.Styles
         public BoundingShapeType BoundingShape { get; set; }
         public double InnerLength { get; set; }
         public double FloorThickness { get; set; }
+        /// <summary>The data fields a part of this size starts with (same lines as a part's "PartData").</summary>
+        [Saved("PartData")] internal readonly List<PartDataField> DataFields = new List<PartDataField>();
 
         internal void ApplyTo(Part part)
         {
@@ -37,6 +39,11 @@ namespace Autodesk.Civil.DatabaseServices.Styles
             if (part is Pipe p) { p.InnerHeight = InnerHeight == 0 ? InnerDiameterOrWidth : InnerHeight; p.CrossSectionalShape = CrossSectionalShape; }
             if (part is Structure s) { s.BoundingShape = BoundingShape; s.InnerLength = InnerLength; s.FloorThickness = FloorThickness; }
             part.StyleId = PartStyleId;
+            part.RuleSetStyleId = RulesStyleId;
+            part.PartFamilyName = CivilDb.Get<PartFamily>(part.PartFamilyId)?.Name ?? part.PartFamilyName;
+            part.partDataFields.Clear();
+            foreach (var f in DataFields)
+                part.partDataFields.Add(new PartDataField { Name = f.Name, Description = f.Description, Context = f.Context, Value = f.Value, IsReadOnly = f.IsReadOnly, ValueList = f.ValueList, ValueRange = f.ValueRange });
         }
     }
 }

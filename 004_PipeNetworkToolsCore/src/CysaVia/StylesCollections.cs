@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MELMEVEX_Resources.Interfaces.Collections;
+using MELMEVEX_Resources.Interfaces.Styles;
+
+namespace CysaVia
+{
+    /// <summary>
+    /// Shared access point for the label style collections of the active drawing, each created on
+    /// first read.
+    /// </summary>
+    public static class StylesCollections
+    {
+        private static CrossingLabelStylesCollection _crossingLabelStylesCollection;
+
+        public static CrossingLabelStylesCollection CrossingLabelStylesCollection
+        {
+            get => _crossingLabelStylesCollection ??= new CrossingLabelStylesCollection();
+            set => _crossingLabelStylesCollection = value;
+        }
+
+        /// <summary>Starts new collections, read again from the (newly) active drawing.</summary>
+        public static void LoadCollections()
+        {
+            _crossingLabelStylesCollection = new CrossingLabelStylesCollection();
+        }
+    }
+
+    /// <summary>
+    /// The crossing label styles, stored in the drawing under "Melmevex_PipeCrossingLabelStyles".
+    /// </summary>
+    public class CrossingLabelStylesCollection : PnptStyleCollectionBase
+    {
+        private const string key = "Melmevex_PipeCrossingLabelStyles";
+
+        public override List<KeyValuePair<string, Type>> CollectibleKeys => new List<KeyValuePair<string, Type>>
+        {
+            new KeyValuePair<string, Type>(key, typeof(CrossingLabelStyle))
+        };
+
+        public CrossingLabelStylesCollection() : base(key)
+        {
+        }
+
+        protected override List<ICollectible> ReadFromDrawing(string styleKey)
+        {
+            return styleKey == key
+                ? ReadFromDrawing().Where(s => s.GetType() == typeof(CrossingLabelStyle)).ToList()
+                : new List<ICollectible>();
+        }
+
+        protected override ICollectible ConvertXrecordDataToCollectible(List<KeyValuePair<string, object>> data, KeyValuePair<string, Type> contentKeyPair)
+        {
+            return contentKeyPair.Key == key ? new CrossingLabelStyle(data) : new CollectibleBase();
+        }
+
+        /// <summary>Adds a style held by its style interface (every style here is a collectible).</summary>
+        public void Add(ICrossingLabelStyle style)
+        {
+            Add(style as ICollectible);
+        }
+
+        public override ICollectible NewCollectible(string collectibleName = "")
+        {
+            return new CrossingLabelStyle { Name = collectibleName };
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELMEVEX_Resources.Interfaces
+{
+    public interface ILayer
+    {
+        string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MELMEVEX_Resources.Interfaces
+{
+    public interface ISurfaceAnalysisData
+    {
+    }
+}
