@@ -11,7 +11,6 @@ using PipeNetworkToolsCore.Objects.Labels;
 
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Collections;
-using MELMEVEX_Styles;
 
 using PipeNetworkTools;
 

@@ -11,7 +11,6 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 
-using PipeNetworkTools.Properties;
 using Settings.Enums;
 using Settings;
 using static PipeNetworkTools.GenACADFunctions;
@@ -20,9 +19,7 @@ using FlexLicense;
 using static PipeNetworkTools.GenFileAndStringFunctions;
 using System.Windows;
 using Autodesk.Civil.Settings;
-using PipeNetworkTools.Core.GenPropertySetDefinitions;
 using System.Windows.Documents;
-using PipeNetworkTools.DataTypes;
 using System.Collections.Concurrent;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Asdk = Autodesk.AutoCAD.ApplicationServices.Application; // Alias for AutoCAD Application

@@ -7,7 +7,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.GraphicsInterface;
 using MELMEVEX_Resources.Interfaces;
-using MELMEVEX_Resources.Interfaces.Geometries;
 using MELMEVEX_Resources.Interfaces.Styles;
 using PipeNetworkToolsCore.Objects;
 using Exception = System.Exception;

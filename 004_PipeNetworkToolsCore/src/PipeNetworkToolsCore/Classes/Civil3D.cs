@@ -16,8 +16,6 @@ using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Styles;
 using Surface = PipeNetworkToolsCore.Objects.Surface;
 using Autodesk.Civil;
-using MELMEVEX_Resources.Interfaces.PipeNetwork;
-using MELMEVEX_Resources.Interfaces.PipeNetwork.Parts;
 using PipeNetworkToolsCore.Objects;
 using Autodesk.AutoCAD.EditorInput;
 

@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using MELMEVEX_Resources.Classes;
 using MELMEVEX_Resources.Enums;
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Styles;

@@ -1,12 +1,8 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.DatabaseServices;
-using PipeNetworkToolsCore.Properties;
 using MELMEVEX_Resources.Enums;
 using MELMEVEX_Resources.Interfaces;
-using MELMEVEX_Resources.MathAndGeometry;
 using MELMEVEX_Resources.Xdata.Basic;
-using MELMEVEX_Resources.Xdata.Pipes;
-using MELMEVEX_Resources.Xdata.Surfaces;
 using System;
 using System.Collections.Generic;
 using PipeNetworkToolsCore.Classes;
@@ -14,12 +10,9 @@ using Autodesk.Civil.DatabaseServices.Styles;
 using System.Security.Policy;
 using MELMEVEX_Logger;
 using MELMEVEX_PipeNetworkResources.Modules;
-using MELMEVEX_Resources.Functions;
-using MELMEVEX_Resources.Structures;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.ApplicationServices;
-using CysaVia.Styles.Labels;
 using Autodesk.AutoCAD.Colors;
 
 namespace PipeNetworkToolsCore.Objects

@@ -2,8 +2,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 using Autodesk.Civil.DatabaseServices;
-using CysaVia.Styles;
-using CysaVia.Styles.PipeNetworks;
 using MELMEVEX_PipeNetworkResources.Modules;
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Collections;
@@ -12,28 +10,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PipeNetworkToolsCore.Classes;
-using MELMEVEX_Resources.Interfaces.PipeNetworks.Parts;
-using MELMEVEX_Resources.Interfaces.Polylines;
-using MELMEVEX_Resources.MathAndGeometry;
 using Autodesk.AutoCAD.Geometry;
 using MELMEVEX_Resources.Xdata.Basic;
 using System.IO;
 using System.Runtime.CompilerServices;
-using CysaVia.Pipes;
 using Autodesk.AutoCAD.ApplicationServices;
 using MELMEVEX_Logger;
 using System.Linq.Expressions;
-using MELMEVEX_Resources.Interfaces.PipeNetworks;
-using static MELMEVEX_Resources.Structures.Enums;
-using MELMEVEX_Resources.Xdata.Surfaces;
-using MELMEVEX_Resources.Structures;
-using MELMEVEX_Resources.Interfaces.Styles.Labels;
 using MELMEVEX_Resources.Interfaces.Styles;
 using Entity = Autodesk.Civil.DatabaseServices.Entity;
-using CysaVia.Entities;
-using MELMEVEX_Resources.Interfaces.PipeNetworks.Structures;
-using CysaVia.Interfaces.Collections;
-using MELMEVEX_Resources.Xdata.Pipes;
 
 namespace PipeNetworkToolsCore.Objects
 {

@@ -2,9 +2,6 @@ using _Autodesk = Autodesk.AutoCAD.DatabaseServices;
 using Point = PipeNetworkToolsCore.Objects.Point;
 
 using MELMEVEX_Resources;
-using MELMEVEX_Resources.Classes;
-using MELMEVEX_Resources.DocProperties;
-using MELMEVEX_Resources.Framework;
 using MELMEVEX_Resources.Interfaces;
 
 

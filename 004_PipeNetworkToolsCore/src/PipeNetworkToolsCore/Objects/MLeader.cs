@@ -3,7 +3,6 @@ using AcAp = Autodesk.AutoCAD.ApplicationServices.Application;
 using AcColor = Autodesk.AutoCAD.Colors.Color;
 using AcDb = Autodesk.AutoCAD.DatabaseServices;
 using AcGe = Autodesk.AutoCAD.Geometry;
-using Base = MELMEVEX_Resources.Objects.Base;
 using MELMEVEX_Resources.Interfaces;
 
 namespace PipeNetworkToolsCore.Objects

@@ -12,7 +12,6 @@ using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Collections;
 using MELMEVEX_Resources.Interfaces.Labels;
 using MELMEVEX_Resources.Interfaces.Styles;
-using MELMEVEX_Styles;
 using PipeNetworkToolsCore.Classes;
 using PipeNetworkToolsCore.Objects.Labels;
 using MELMEVEX_PipeNetworkResources.Modules;

@@ -4,8 +4,6 @@ using MELMEVEX_Resources.Enums;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
-using MELMEVEX_Resources.Classes;
-using MELMEVEX_Resources.PluginBaseClasses;
 using CivPS = Autodesk.Civil.DatabaseServices.PressurePipe;
 using CivP = Autodesk.Civil.DatabaseServices.Pipe;
 using PipeNetworkToolsCore.Classes;

@@ -1,5 +1,4 @@
 using MELMEVEX_Resources.Interfaces;
-using MELMEVEX_PipeNetworkResources.Interfaces;
 using Autodesk.AutoCAD.DatabaseServices;
 using Settings;
 using FlexLicense;
@@ -9,7 +8,6 @@ using PipeNetworkTools;
 using static PipeNetworkToolsCore.Classes.Civil3D;
 using static PipeNetworkToolsCore.Classes.AutoCAD;
 using PipeNetworkToolsCore.UI;
-using PipeNetworkToolsCore.Managers;
 using Autodesk.AutoCAD.Runtime;
 
 namespace PipeNetworkToolsCore.Objects

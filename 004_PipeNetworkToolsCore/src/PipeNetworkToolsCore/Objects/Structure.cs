@@ -1,5 +1,4 @@
 using MELMEVEX_Resources.Interfaces;
-using MELMEVEX_PipeNetworkResources.Interfaces;
 using Autodesk.AutoCAD.DatabaseServices;
 using System.Collections.Generic;
 using Settings;

@@ -4,10 +4,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;
-using PipeNetworkToolsCore.Objects.Utility;
 using PipeNetworkToolsCore.Objects.Labels;
-using PipeNetworkToolsCore.Objects.LabelStyles;
-using PipeNetworkToolsCore.Objects.Events;
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Styles;
 

@@ -104,8 +104,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set
             {
                 AssertWriteEnabled();
-                if (_db != null && !((SymbolTable)LayerTable()).Has(value))
-                    throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.KeyNotFound, "eKeyNotFound");
+                CheckRecord(LookupDatabase?.LayerTableId, value);
                 _layer = value;
             }
         }
@@ -122,6 +121,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set
             {
                 AssertWriteEnabled();
+                CheckRecord(LookupDatabase?.LinetypeTableId, value);
                 _linetype = value;
             }
         }
@@ -225,6 +225,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _linetypeScale = e._linetypeScale;
             _visible = e._visible;
             _transparency = e._transparency;
+        }
+
+        /// <summary>The database names are looked up in: the object's, else the working database (as the host does).</summary>
+        private Database LookupDatabase => _db ?? HostApplicationServices.WorkingDatabase;
+
+        private static void CheckRecord(ObjectId? tableId, string name)
+        {
+            if (tableId?.Target is SymbolTable table && !table.Has(name))
+                throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.KeyNotFound, "eKeyNotFound");
         }
 
         private SymbolTable LayerTable() => _db == null ? null : (SymbolTable)_db.LayerTableId.Target;

@@ -166,9 +166,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 _entities.Add(e._handle);
         }
 
-        /// <summary>Ids of the entities in this block (erased ones included, as the host enumerates them).</summary>
-        public IEnumerator<ObjectId> GetEnumerator() =>
-            _entities.Select(h => _db.Lookup(h)).Where(o => o != null && o._ownerHandle == _handle).Select(o => o.ObjectId).ToList().GetEnumerator();
+        /// <summary>Ids of the entities in this block that are not erased.</summary>
+        public IEnumerator<ObjectId> GetEnumerator() => Ids(false).GetEnumerator();
+
+        internal List<ObjectId> Ids(bool includingErased) =>
+            _entities.Select(h => _db.Lookup(h)).Where(o => o != null && o._ownerHandle == _handle && (includingErased || !o.IsErased)).Select(o => o.ObjectId).ToList();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
@@ -184,7 +186,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _btr = btr;
         }
 
-        public IEnumerator<ObjectId> GetEnumerator() => _btr.GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _btr.Ids(true).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 

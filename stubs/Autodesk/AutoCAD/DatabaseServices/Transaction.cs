@@ -169,7 +169,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             foreach (DBObject obj in _opened)
                 if (obj.IsModified)
+                {
                     obj.RaiseModified();
+                    obj._db?.RaiseObjectModified(obj);
+                }
             Close();
         }
 

@@ -3,7 +3,6 @@ using PipeNetworkTools;
 using PipeNetworkToolsCore.Classes;
 using CysaVia;
 using TelleRex.Objects.Labels;
-using TelleRex.Styles;
 using MELMEVEX_Resources.Enums;
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Labels;

@@ -1,10 +1,7 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using PipeNetworkToolsCore.Objects.Events;
-using PipeNetworkToolsCore.Objects.Labels.Utility.Data;
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Styles;
-using MELMEVEX_Resources.Interfaces.Styles.Styles;
 using System;
 using System.Xml.Serialization;
 

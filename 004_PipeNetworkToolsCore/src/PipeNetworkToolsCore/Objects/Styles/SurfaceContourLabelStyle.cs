@@ -3,7 +3,6 @@ using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.DatabaseServices.Styles;
 using PipeNetworkToolsCore.Classes;
 using MELMEVEX_Resources.Interfaces.Styles;
-using MELMEVEX_Resources.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using MELMEVEX_Logger;
-using Err = MELMEVEX_Resources.Error.ErrorString;
 
 namespace PipeNetworkToolsCore.Objects.Styles
 {

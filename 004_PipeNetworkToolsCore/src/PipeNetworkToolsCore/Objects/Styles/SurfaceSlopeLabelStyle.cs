@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using MELMEVEX_Logger;
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Styles;
-using Err = MELMEVEX_Resources.Error.ErrorString;
 
 namespace PipeNetworkToolsCore.Objects.Styles
 {
