@@ -68,7 +68,5 @@ namespace CysaVia
 
         [DataSerialize("StyleType")]
         public StyleType StyleType { get => _styleType; set { if (_styleType != value) { _styleType = value; OnModified(); } } }
-
-        public override string ToString() => Name;
     }
 }

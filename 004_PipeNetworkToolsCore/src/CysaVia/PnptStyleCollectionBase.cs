@@ -27,8 +27,6 @@ namespace CysaVia
         /// <summary>The dictionary key and the type of collectible stored under it.</summary>
         public abstract List<KeyValuePair<string, Type>> CollectibleKeys { get; }
 
-        public string Key => _key;
-
         /// <summary>Set while a change is made in several steps; Modified is not raised meanwhile.</summary>
         protected bool IsModifying { get; set; }
 

@@ -14,11 +14,8 @@ namespace CysaVia
     {
         private static CrossingLabelStylesCollection _crossingLabelStylesCollection;
 
-        public static CrossingLabelStylesCollection CrossingLabelStylesCollection
-        {
-            get => _crossingLabelStylesCollection ??= new CrossingLabelStylesCollection();
-            set => _crossingLabelStylesCollection = value;
-        }
+        public static CrossingLabelStylesCollection CrossingLabelStylesCollection =>
+            _crossingLabelStylesCollection ??= new CrossingLabelStylesCollection();
 
         /// <summary>Starts new collections, read again from the (newly) active drawing.</summary>
         public static void LoadCollections()

@@ -12,7 +12,6 @@ using MELMEVEX_PipeNetworkResources.Localization;
 using Settings;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using ObjectId = Autodesk.AutoCAD.DatabaseServices.ObjectId;
-using static PipeNetworkTools.PNListStructureExporter;
 using MELMEVEX_PipeNetworkResources;
 using PipeNetworkTools;
 using System;

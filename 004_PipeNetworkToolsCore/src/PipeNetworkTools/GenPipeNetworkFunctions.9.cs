@@ -13,10 +13,7 @@ using Autodesk.Civil.DatabaseServices.Styles;
 
 using Settings.Enums;
 using Settings;
-using static PipeNetworkTools.GenACADFunctions;
-using static PipeNetworkTools.GenACADFunctionsCore;
 using FlexLicense;
-using static PipeNetworkTools.GenFileAndStringFunctions;
 using System.Windows;
 using Autodesk.Civil.Settings;
 using System.Windows.Documents;

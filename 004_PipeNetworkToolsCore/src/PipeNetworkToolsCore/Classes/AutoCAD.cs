@@ -1552,7 +1552,7 @@ public static class AutoCAD
     /// to another drawing. Any exception is swallowed, so callers only see the default value they
     /// set before the call (for example ObjectId.Null or false).
     /// </summary>
-    public static void UsingTransactionCommit(Database database, Action<Transaction> action)
+    public static void UsingTransactionCommit(this Database database, Action<Transaction> action)
     {
         using (Active.Document.LockDocument())
         {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using MELMEVEX_Resources.Interfaces;
 using FlexLicense;
-using PipeNetworkToolsCore.UI;
 using Settings;
 using PipeNetworkToolsCore.Enums;
 using Autodesk.AutoCAD.DatabaseServices;

@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Civil.DatabaseServices;
 using PipeNetworkToolsCore.Classes;
-using PipeNetworkToolsCore.PipeNetworkToolsUI.windows;
 using Settings;
 using MELMEVEX_Resources.Interfaces;
 using System;

@@ -2,7 +2,6 @@ using System;
 using Autodesk.AutoCAD.DatabaseServices;
 using FlexLicense;
 using PipeNetworkTools;
-using PipeNetworkToolsUI;
 using static PipeNetworkTools.GenPipeNetworkFunctions;
 
 namespace PipeNetworkToolsCore.Objects

@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;
 using PipeNetworkTools;
-using PipeNetworkToolsUI;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -7,7 +7,6 @@ using System.Collections.Concurrent;
 using PipeNetworkTools;
 using static PipeNetworkToolsCore.Classes.Civil3D;
 using static PipeNetworkToolsCore.Classes.AutoCAD;
-using PipeNetworkToolsCore.UI;
 using Autodesk.AutoCAD.Runtime;
 
 namespace PipeNetworkToolsCore.Objects

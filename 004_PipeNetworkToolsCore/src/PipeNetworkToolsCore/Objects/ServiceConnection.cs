@@ -4,7 +4,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
 using FlexLicense;
 using PipeNetworkTools;
-using PipeNetworkToolsUI;
 using MELMEVEX_PipeNetworkResources.Localization;
 using System;
 using static PipeNetworkTools.GenC3DFunctions;

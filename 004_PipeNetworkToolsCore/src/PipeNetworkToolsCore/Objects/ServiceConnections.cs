@@ -15,7 +15,6 @@ using Settings;
 using MELMEVEX_PipeNetworkResources.Localization;
 using Settings.Enums;
 using static Settings.SettingsServicesTable;
-using PipeNetworkToolsCore.UI;
 using Exception = System.Exception;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using System.ComponentModel.Design;

@@ -1,31 +1,33 @@
 // Stand-in for the AutoCAD .NET API (the CAD host cannot run here): the database object base class,
 // and the drawing text file it is saved to.
 //
-// Drawing text file (Database.ReadStubDrawing(path) / Database.SaveAs(path, DwgVersion)), one object a block:
+// Drawing text file (Database.ReadStubDrawing(path), also ReadDwgFile; Database.SaveAs(path, DwgVersion)):
 //     # comment                      (lines starting with # or ; and blank lines are skipped)
-//     [Database]                     database values: HandSeed, Clayer, Textstyle, Tablestyle, MLeaderstyle, Insunits, ...
-//     HandSeed = 1A0
-//     [Line 2A]                      [<type> <handle hex>]; the handle may be left out (then a fresh one is given)
-//     Owner = 1F                     owner by handle; left out = model space for entities, the symbol table for records
+//     [Database]                     HandSeed, NamedObjectsDictionary, Clayer, Textstyle, Tablestyle, MLeaderstyle,
+//     Insunits = Meters              Celtype (handles), Insunits (UnitsValue name), Cannoscale = name,paper,drawing
+//     [Line 2A]                      [<type> <handle hex>]; the handle may be left out (a fresh one is given)
+//     Owner = 1F                     owner by handle; left out = model space for entities, the table for records
 //     Layer = PIPES
-//     StartPoint = 0,0,0             points x,y[,z]; numbers invariant culture; booleans true/false
+//     StartPoint = 0,0,0             points x,y[,z]; numbers invariant culture; booleans true/false; enums by name
 //     XData = 1001,MyApp             typed values <dxf code>,<value> (points x,y,z; ids by handle)
 //     XData = 1000,PipeSlope|0.01
 // A field is "Name = value"; a name may repeat (lists, in order). A value beginning with a double quote is
 // a C-style quoted string (\\ \" \n \r \t); any other value is taken raw and trimmed. References between
 // objects are handles (hex, 0 = null). <type> is the class name (Line, Pipe, ...), or the full name where
-// two classes share a name (Autodesk.AutoCAD.* wins the short name). Entities are appended to their owner
-// block in file order; symbol table records join their table by Name; DBDictionary lists its entries
-// ("Entry = name,handle"). On reading, what a drawing lacks (tables, model space, layer 0, Standard styles,
-// named-object dictionary) is created after the file's objects.
+// two classes share a name (Autodesk.AutoCAD.* wins the short name). Entities join their owner block in
+// file order; symbol table records join their table; vertices their polyline; DBDictionary lists its
+// entries ("Entry = name,handle"); the first dictionary without owner is the named-object dictionary unless
+// [Database] names it. What a drawing lacks (tables, model and paper space, layer 0, Standard styles,
+// ACAD regapp, named-object dictionary) is created after the file's objects. SaveAs leaves erased objects out.
 //
 // Persistence hook: each class overrides
 //     protected internal override void WriteFields(DwgFiler f) { base.WriteFields(f); f.Write("Name", value); ... }
 //     protected internal override void ReadFields(DwgFiler f)  { base.ReadFields(f); x = f.ReadDouble("Name", x); ... }
-// ReadFields must set every field WriteFields writes (lists replaced, not appended): the same pair also takes
-// the snapshot that Transaction.Abort restores. Every concrete class needs a constructor without parameters
-// (any access) and is found by reflection over this assembly. Setters of database-resident objects call
-// AssertWriteEnabled() (the host refuses changes to an object not open for write, and Abort relies on it).
+// WriteFields writes every field; ReadFields reads each with the current value as default (a hand-written file
+// may leave fields out) and replaces lists. The same pair takes the snapshot Transaction.Abort restores and
+// makes Clone() copies. Every concrete class needs a constructor without parameters (any access); the type
+// registry (DBObjectTypes) finds them by reflection over this assembly. Setters call AssertWriteEnabled()
+// (the host refuses changes to an object not open for write, and Abort relies on it).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -123,7 +125,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>All extended data, one group per application (1001 first), or null when there is none.</summary>
         public ResultBuffer XData
         {
-            get => _xdata.Count == 0 ? null : new ResultBuffer(_xdata.ToArray());
+            get => _xdata.Count == 0 ? null : new ResultBuffer(Named().ToArray());
             set
             {
                 AssertWriteEnabled();
@@ -133,7 +135,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     string app = (string)group[0].Value;
                     if (_db != null && !_db.IsRegApp(app))
                         throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.RegappIdNotFound, "eRegappIdNotFound");
-                    List<List<TypedValue>> groups = SplitXData(_xdata.ToArray()).ToList();
+                    List<List<TypedValue>> groups = SplitXData(Named().ToArray()).ToList();
                     int i = groups.FindIndex(g => string.Equals((string)g[0].Value, app, StringComparison.OrdinalIgnoreCase));
                     if (group.Count == 1 && i >= 0)
                         groups.RemoveAt(i);
@@ -143,12 +145,26 @@ namespace Autodesk.AutoCAD.DatabaseServices
                         groups.Add(group);
                     _xdata = groups.SelectMany(g => g).ToList();
                 }
+                BindXData();
             }
+        }
+
+        /// <summary>The extended data with application names. In a database a group's 1001 value holds the id of its
+        /// registered application (as the host links them), so renaming the application renames the group.</summary>
+        private List<TypedValue> Named() => _xdata.Select(tv => tv.TypeCode == (short)DxfCode.ExtendedDataRegAppName && tv.Value is ObjectId id
+            ? new TypedValue(tv.TypeCode, (id.Target as SymbolTableRecord)?.Name ?? "") : tv).ToList();
+
+        internal void BindXData()
+        {
+            if (_db == null || !(_db.RegAppTableId.Target is SymbolTable apps))
+                return;
+            _xdata = _xdata.Select(tv => tv.TypeCode == (short)DxfCode.ExtendedDataRegAppName && tv.Value is string s && apps.Has(s)
+                ? new TypedValue(tv.TypeCode, apps[s]) : tv).ToList();
         }
 
         public ResultBuffer GetXDataForApplication(string applicationName)
         {
-            List<TypedValue> group = SplitXData(_xdata.ToArray())
+            List<TypedValue> group = SplitXData(Named().ToArray())
                 .FirstOrDefault(g => string.Equals((string)g[0].Value, applicationName, StringComparison.OrdinalIgnoreCase));
             return group == null ? null : new ResultBuffer(group.ToArray());
         }
@@ -188,7 +204,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 f.Write("Erased", true);
             if (_extDictHandle != 0)
                 f.Write("ExtensionDictionary", new Handle(_extDictHandle).ToString());
-            foreach (TypedValue tv in _xdata)
+            foreach (TypedValue tv in Named())
                 f.Write("XData", tv);
         }
 
@@ -199,6 +215,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _erased = f.ReadBool("Erased", false);
             _extDictHandle = f.Has("ExtensionDictionary") ? DwgFiler.ParseHandle(f.ReadString("ExtensionDictionary")) : 0;
             _xdata = f.ReadAll("XData").Select(f.ParseTypedValue).ToList();
+            BindXData();
         }
 
         /// <summary>Called when the object has just joined a database (its handle is set).</summary>

@@ -138,6 +138,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             obj._ownerHandle = ownerHandle;
             _objects[obj._handle] = obj;
             TransactionManager.ObjectAdded(obj);
+            obj.BindXData();
             obj.OnAdded();
             ObjectAppended?.Invoke(this, new ObjectEventArgs(obj));
         }
@@ -315,6 +316,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     EnsureDefaultRecords();
                 }
             }
+            foreach (var l in loaded)
+                l.Item1.BindXData();
             Filename = Path.GetFullPath(fileName);
         }
 

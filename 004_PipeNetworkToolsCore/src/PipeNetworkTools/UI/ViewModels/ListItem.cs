@@ -1,7 +1,7 @@
 namespace PipeNetworkTools.UI.ViewModels
 {
     /// <summary>One row of a list dialog: its text, a description and an image path.</summary>
-    public class ListItem : VmBase
+    public class ListItem : ObservableObject
     {
         private string text = "";
         private string description = "";

@@ -94,7 +94,7 @@ namespace PipeNetworkTools.UI.ViewModels
     }
 
     /// <summary>A description of the filter with how many selected pipes and structures have it.</summary>
-    public class PartFilterRow : VmBase
+    public class PartFilterRow : ObservableObject
     {
         private bool isChecked;
 

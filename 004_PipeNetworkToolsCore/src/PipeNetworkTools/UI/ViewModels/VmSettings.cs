@@ -114,7 +114,7 @@ namespace PipeNetworkTools.UI.ViewModels
     }
 
     /// <summary>One edited value of a section. Text holds the edit; IsChecked stands for it for yes/no values.</summary>
-    public class VmSettingsValue : VmBase
+    public class VmSettingsValue : ObservableObject
     {
         private readonly SettingsBase section;
         private readonly PropertyInfo property;

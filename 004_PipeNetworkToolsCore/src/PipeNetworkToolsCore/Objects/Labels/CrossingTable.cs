@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
@@ -85,6 +86,29 @@ namespace PipeNetworkToolsCore.Objects.Labels
         /// <param name="xdata">The TypedValue containing the crossing table Xdata from the AutoCAD drawing.</param>
         public CrossingTable(ResultBuffer xdata)
         {
+        }
+
+        /// <summary>
+        /// Create a crossing table from its Xrecord data: "ID" holds the table's handle and
+        /// "Crossings" the IDs of its crossing labels, as the Xrecord operator writes them.
+        /// </summary>
+        public CrossingTable(List<KeyValuePair<string, object>> data)
+            : base(TableIdFromData(data))
+        {
+            CrossingLabels = new List<IPipeCrossingLabel>();
+            string crossings = data.FirstOrDefault(d => d.Key == "Crossings").Value?.ToString() ?? "";
+            foreach (string id in crossings.Trim('[', ']').Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var label = CysaVia.CysaVia.CrossingsCollection.OfType<PipeCrossing>().SelectMany(c => c.CrossingLabels).FirstOrDefault(l => l.ID.ToString() == id);
+                if (label != null)
+                    CrossingLabels.Add(label);
+            }
+        }
+
+        private static ObjectId TableIdFromData(List<KeyValuePair<string, object>> data)
+        {
+            object handle = data.FirstOrDefault(d => d.Key == "ID").Value;
+            return handle == null ? ObjectId.Null : AutoCAD.Active.Database.GetObjectId(false, new Handle(long.Parse(handle.ToString())), 0);
         }
 
         #endregion
