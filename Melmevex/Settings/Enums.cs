@@ -108,8 +108,11 @@ namespace Settings.Enums
         Length3DToInsideEdge = EdgeToEdge3D
     }
 
-    /// <summary>The part filter's mode (SettingsGlobals.FilterPartDescriptionMode); the code names no member.</summary>
+    /// <summary>What the part filter (SettingsGlobals.FilterPartDescriptionMode) lists the selected parts by.</summary>
     public enum PartDescriptionMode
     {
+        Description = 0,
+        PartSizeName = 1,
+        PartFamilyName = 2
     }
 }

@@ -30,10 +30,6 @@ namespace Settings
         public const string RootElement = "SettingsCollection";
         public const string FormatVersion = "1";
 
-        private static readonly Dictionary<string, Type> SectionTypes = typeof(SettingsBase).Assembly.GetTypes()
-            .Where(t => t.IsSubclassOf(typeof(SettingsBase)) && !t.IsAbstract)
-            .ToDictionary(t => t.Name);
-
         public SettingsCollection()
         {
             FileName = DefaultFileName;
@@ -184,7 +180,10 @@ namespace Settings
             List<SettingsBase> sections = new List<SettingsBase>();
             foreach (XmlElement el in root.ChildNodes.OfType<XmlElement>())
             {
-                if (!SectionTypes.TryGetValue(el.Name, out Type type))
+                // Looked up by name only: listing every type of this assembly would load its WPF
+                // views, which cannot load where WPF is missing.
+                Type type = typeof(SettingsBase).Assembly.GetType(typeof(SettingsBase).Namespace + "." + el.Name, false);
+                if (type == null || type.IsAbstract || !type.IsSubclassOf(typeof(SettingsBase)))
                 {
                     continue;
                 }

@@ -16,6 +16,7 @@ using PipeNetworkTools;
 
 using static PipeNetworkToolsCore.Classes.AutoCAD;
 using static MELMEVEX_PipeNetworkResources.Modules.Globals;
+using DBDictionary = Autodesk.AutoCAD.DatabaseServices.DBDictionary;
 
 #pragma warning disable CS1591
 namespace CysaVia
@@ -402,7 +403,7 @@ namespace CysaVia
 			List<IPipeCrossing> retVal = new List<IPipeCrossing>();
 
 			// Only care about settings not being default for importing legacy labels
-			var settings = Application.GetSettings() as Settings.SettingsCollection;
+			var settings = MELMEVEX_PipeNetworkResources.Modules.Globals.Application.GetSettings() as Settings.SettingsCollection;
 			var s = settings.GetSettingsByType(typeof(Settings.SettingsCrossingPipeLabel)) as Settings.SettingsCrossingPipeLabel;
 			// Need to get the style for a shenanigans check!
 			var styles = StylesCollections.CrossingLabelStylesCollection;

@@ -51,9 +51,9 @@ namespace PipeNetworkTools
 					{
 						// Only pipes carrying the first service-connection xdata are processed;
 						// other ids in the collection are ignored.
-						if (CheckForXData(id, checkMain: false, checkConn1: true, checkConn2: false, checkConn3: false, checkConn4: false, appData: appData))
+						if (CheckForXData(id, false, true, false, false, false, appData))
 						{
-							string hndl = XDATAGetAssociatedPipe1Handle(id, verifyHandle: true, appData: appData);
+							string hndl = XDATAGetAssociatedPipe1Handle(id, true, appData);
 							bool found = false;
 							ObjectId mainId = GetPipeIdByHandle(hndl, ref found);
 

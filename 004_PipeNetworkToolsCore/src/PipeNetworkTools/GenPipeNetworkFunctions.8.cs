@@ -14,6 +14,7 @@ using Autodesk.Civil.ApplicationServices;
 using PipeNetworkTools;
 using xLine = Autodesk.AutoCAD.DatabaseServices.Line;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
+using Exception = System.Exception;
 
 
 using FlexLicense;

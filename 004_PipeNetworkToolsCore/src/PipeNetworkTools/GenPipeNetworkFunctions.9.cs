@@ -13,6 +13,7 @@ using Autodesk.Civil.DatabaseServices.Styles;
 
 using Settings.Enums;
 using Settings;
+using static PipeNetworkTools.GenACADFunctions;
 using FlexLicense;
 using System.Windows;
 using Autodesk.Civil.Settings;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.ApplicationServices.Core;
@@ -5,6 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using MELMEVEX_PipeNetworkResources.Localization;
+using AcAp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace PipeNetworkTools
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -9,6 +10,7 @@ using Autodesk.Civil.DatabaseServices;
 using MELMEVEX_PipeNetworkResources.Localization;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using Surface = Autodesk.Civil.DatabaseServices.Surface;
+using AcAp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace PipeNetworkTools
 {
@@ -293,7 +295,7 @@ namespace PipeNetworkTools
         /// <param name="includeSelect">True to add the "select surface" prompt item to the list.</param>
         /// <returns>A list of strings containing the names of all surfaces in the drawing. Returns an empty list if no
         /// surfaces are found and the prompt item is not requested.</returns>
-        public static List<string> GetListOfSurfacesInDwg(bool includeSelect)
+        public static List<string> GetListOfSurfacesInDwg(bool includeSelect = false)
         {
             List<string> retLst = new List<string>();
             Database db = AcAp.DocumentManager.MdiActiveDocument.Database;

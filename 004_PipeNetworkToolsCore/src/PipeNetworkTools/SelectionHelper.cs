@@ -16,6 +16,7 @@ using PipeNetworkTools.UI.Views;
 using PipeNetworkTools.UI.ViewModels;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 using SelectionMode = Settings.Enums.SelectionMode;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
  
 
 // ----------------------------------------------------------------------------------

@@ -14,6 +14,10 @@ using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 using LayerTableRecord = Autodesk.AutoCAD.DatabaseServices.LayerTableRecord;
 using Table = Autodesk.AutoCAD.DatabaseServices.Table;
 using DBObject = Autodesk.AutoCAD.DatabaseServices.DBObject;
+using DBDictionary = Autodesk.AutoCAD.DatabaseServices.DBDictionary;
+using MText = Autodesk.AutoCAD.DatabaseServices.MText;
+using MLeader = Autodesk.AutoCAD.DatabaseServices.MLeader;
+using Line = Autodesk.AutoCAD.DatabaseServices.Line;
 using Autodesk.AutoCAD.Colors;
 
 namespace PipeNetworkToolsCore.Classes;
@@ -225,7 +229,7 @@ public static class AutoCAD
     /// Opens an object in a short open/close transaction that is disposed before returning, so the
     /// caller gets an object whose transaction is already ended. Returns null for ObjectId.Null.
     /// </summary>
-    public static DBObject GetDBObject(ObjectId objectId, 
+    public static DBObject GetDBObject(this ObjectId objectId, 
         OpenMode mode = OpenMode.ForRead, Database db = null)
     {
         if (db == null)
@@ -1552,17 +1556,17 @@ public static class AutoCAD
     /// to another drawing. Any exception is swallowed, so callers only see the default value they
     /// set before the call (for example ObjectId.Null or false).
     /// </summary>
-    public static void UsingTransactionCommit(this Database database, Action<Transaction> action)
+    public static void UsingTransactionCommit(this Database acDocMgd, Action<Transaction> command)
     {
         using (Active.Document.LockDocument())
         {
             try
             {
-                using Transaction tr = database.TransactionManager.StartTransaction();
+                using Transaction tr = acDocMgd.TransactionManager.StartTransaction();
 
                 // If the action throws, Commit is skipped and disposing the transaction rolls back
                 // everything the action did.
-                action(tr);
+                command(tr);
                 tr.Commit();
             }
             catch (Exception e)
@@ -1671,15 +1675,15 @@ public static class AutoCAD
     /// <summary>
     /// Read-only pattern. The transaction is aborted, so any change the action makes is discarded.
     /// </summary>
-    public static void UsingTransactionAbort(Database database, Action<Transaction> action)
+    public static void UsingTransactionAbort(Database acDocMgd, Action<Transaction> command)
     {
         using (Active.Document.LockDocument())
         {
             try
             {
-                using Transaction tr = database.TransactionManager.StartTransaction();
+                using Transaction tr = acDocMgd.TransactionManager.StartTransaction();
 
-                action(tr);
+                command(tr);
                 tr.Abort();
             }
             catch (Exception e)

@@ -15,6 +15,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using MELMEVEX_Resources.Interfaces;
 using MELMEVEX_Resources.Interfaces.Styles;
 using Surface = PipeNetworkToolsCore.Objects.Surface;
+using Polyline = Autodesk.AutoCAD.DatabaseServices.Polyline;
 using Autodesk.Civil;
 using PipeNetworkToolsCore.Objects;
 using Autodesk.AutoCAD.EditorInput;
@@ -101,7 +102,7 @@ namespace PipeNetworkToolsCore.Classes
          * ***************************/
         #region Get Civil3D Objects of Type
 
-        public static List<ISurface> Surfaces(bool includeXrefs, CivilDocument civilDocument = null, Database db = null)
+        public static List<ISurface> Surfaces(bool includeXrefs = false, CivilDocument civilDocument = null, Database db = null)
         {
             if (db == null) db = AutoCAD.Active.Database; if (civilDocument == null) civilDocument = Active.CivilDocument;
             var retVal = new List<ISurface>(civilDocument.GetSurfaceIds().OfType<Autodesk.Civil.DatabaseServices.Surface>(db.TransactionManager.StartOpenCloseTransaction()).Select(s => new Surface(s)));

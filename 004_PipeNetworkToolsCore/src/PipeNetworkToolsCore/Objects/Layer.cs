@@ -168,7 +168,7 @@ namespace PipeNetworkToolsCore.Objects
                         LayerTableRecord oLayer = tr.GetObject(LayerId, OpenMode.ForWrite) as LayerTableRecord;
                         // The line type is looked up by name in this database; a name it cannot
                         // resolve leaves the layer unchanged once the error is swallowed.
-                        oLayer.LinetypeObjectId = Classes.AutoCAD.LineTypeId(lineTypeName: value, database: db);
+                        oLayer.LinetypeObjectId = Classes.AutoCAD.LineTypeId(value, db);
                     });
                 }
                 catch (Exception)
@@ -206,7 +206,7 @@ namespace PipeNetworkToolsCore.Objects
                     Classes.AutoCAD.UsingTransactionCommit(acDocMgd: Classes.AutoCAD.Active.Database, command: tr =>
                     {
                         LayerTableRecord oLayer = tr.GetObject(LayerId, OpenMode.ForWrite) as LayerTableRecord;
-                        oLayer.LineWeight = Classes.AutoCAD.GetLineWeight(lineWeightName: value);
+                        oLayer.LineWeight = Classes.AutoCAD.GetLineWeight(value);
                     });
                 }
                 catch (Exception)

@@ -190,7 +190,7 @@ namespace PipeNetworkToolsCore.Objects
             ObjectId = Classes.AutoCAD.CreateLine(startPoint: startPoint, endPoint: endPoint);
         }
 
-        public Line(_Autodesk.ObjectId lineId) : base(objectId: lineId)
+        public Line(_Autodesk.ObjectId lineId) : base(lineId)
         {
             // Set again after the base constructor so this class sees the id whether or not the
             // base stores it.

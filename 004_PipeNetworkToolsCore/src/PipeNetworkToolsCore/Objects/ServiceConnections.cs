@@ -369,7 +369,7 @@ namespace PipeNetworkToolsCore.Objects
                 // Hidden MText used only to measure how wide each cell's text renders; it is
                 // appended so it has database context, and it is erased once all cells are
                 // measured.
-                MText nm = new MText
+                Autodesk.AutoCAD.DatabaseServices.MText nm = new Autodesk.AutoCAD.DatabaseServices.MText
                 {
                     Location = new Point3d(0, 0, 0),
                     Contents = ""
@@ -378,7 +378,7 @@ namespace PipeNetworkToolsCore.Objects
                 nm.Visible = false;
                 btr.AppendEntity(nm);
                 tr.AddNewlyCreatedDBObject(nm, true);
-                MText reference = nm;
+                Autodesk.AutoCAD.DatabaseServices.MText reference = nm;
                 for (int row_i = 1; row_i <= connectionList.Count + 1; row_i++)
                 {
                     // populate table

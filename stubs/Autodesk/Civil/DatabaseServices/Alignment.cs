@@ -271,6 +271,11 @@ namespace Autodesk.Civil.DatabaseServices
         public List<SectionPoint> SectionPoints => points;
     }
 
+    /// <summary>The pipe network parts drawn in a section view; the section prompts accept it as a pick.</summary>
+    public class SectionPipeNetwork : Entity
+    {
+    }
+
     /// <summary>A section view: its corner (Location) shows OffsetLeft at ElevationMin, VerticalExaggeration up.</summary>
     public class SectionView : Entity
     {

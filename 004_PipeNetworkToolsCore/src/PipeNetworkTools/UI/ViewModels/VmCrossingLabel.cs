@@ -13,6 +13,7 @@ using System.ComponentModel;
 using System.Linq;
 
 using Exception = Autodesk.AutoCAD.Runtime.Exception;
+using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace PipeNetworkTools.UI.ViewModels;
 

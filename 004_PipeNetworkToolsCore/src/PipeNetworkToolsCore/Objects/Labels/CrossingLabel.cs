@@ -730,7 +730,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                     Color color = PipeNetworkTools.GenACADFunctions.ColorFromString(Style.Color.ToString());
                     PipeNetworkTools.GenACADFunctions.ChangeEntityColor(ObjectId, color);
                     Autodesk.AutoCAD.DatabaseServices.MLeader mleader = tr.GetObject(ObjectId, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.MLeader;
-                    using (MText mtext = mleader.MText)
+                    using (Autodesk.AutoCAD.DatabaseServices.MText mtext = mleader.MText)
                     {
                         mtext.Rotation = GenMath.DegreesToRadians(Style.LabelRotation);
                         mleader.MText = mtext;
@@ -832,7 +832,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                             // The text alignment is read before the MText is replaced and restored
                             // afterwards. Assigning new MText and style values can change it.
                             TextAlignmentType textAlignment = mleader.TextAlignmentType;
-                            using (MText mtext = new MText())
+                            using (Autodesk.AutoCAD.DatabaseServices.MText mtext = new Autodesk.AutoCAD.DatabaseServices.MText())
                             {
                                 // A new MText with database defaults and the style's text style is
                                 // used in place of editing the existing one. The contents come

@@ -252,168 +252,168 @@ namespace TelleRex.Objects.Labels
                     _modifiers.Add(LabelStyleModifierType.Case, 0);// Case Preserve
                     break;
                 case LabelStylePropertyBaseType.station:
-                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Station.Unit);
-                    _modifiers.Add(LabelStyleModifierType.StationFormat, (int)AmbientSettings.Station.Format);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Station.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Station.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Station.Unit());
+                    _modifiers.Add(LabelStyleModifierType.StationFormat, (int)AmbientSettings.Station.Format());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Station.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Station.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Station.Sign);
-                    _modifiers.Add(LabelStyleModifierType.StationCharacter, (int)AmbientSettings.Station.StationCharacter);
-                    _modifiers.Add(LabelStyleModifierType.StationPosition, (int)AmbientSettings.Station.StationPosition);
-                    _modifiers.Add(LabelStyleModifierType.MinimumDisplayWidth, (int)AmbientSettings.Station.MinimumDisplayWidth);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Station.Sign());
+                    _modifiers.Add(LabelStyleModifierType.StationCharacter, (int)AmbientSettings.Station.StationCharacter());
+                    _modifiers.Add(LabelStyleModifierType.StationPosition, (int)AmbientSettings.Station.StationPosition());
+                    _modifiers.Add(LabelStyleModifierType.MinimumDisplayWidth, (int)AmbientSettings.Station.MinimumDisplayWidth());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.elevation:
-                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Elevation.Unit);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Elevation.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Elevation.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Elevation.Unit());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Elevation.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Elevation.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Elevation.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Elevation.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.grade:
-                    _modifiers.Add(LabelStyleModifierType.GradeFormat, (int)AmbientSettings.Grade.Format);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Grade.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Grade.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.GradeFormat, (int)AmbientSettings.Grade.Format());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Grade.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Grade.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Grade.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Grade.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.slope:
-                    _modifiers.Add(LabelStyleModifierType.GradeFormat, (int)AmbientSettings.Grade.Format);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Slope.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Slope.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.GradeFormat, (int)AmbientSettings.Grade.Format());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Slope.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Slope.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Slope.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Slope.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.percent:
-                    _modifiers.Add(LabelStyleModifierType.GradeSlopeFormat, (int)AmbientSettings.GradeSlope.Format);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.GradeSlope.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.GradeSlope.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.GradeSlopeFormat, (int)AmbientSettings.GradeSlope.Format());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.GradeSlope.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.GradeSlope.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.GradeSlope.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.GradeSlope.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.distance:
-                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Distance.Unit);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Distance.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Distance.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Distance.Unit());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Distance.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Distance.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Distance.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Distance.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.coordinate:
-                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Coordinate.Unit);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Coordinate.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Coordinate.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Coordinate.Unit());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Coordinate.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Coordinate.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Coordinate.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Coordinate.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.degree:
-                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.LatLong.Unit);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.LatLong.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.LatLong.Rounding);
-                    _modifiers.Add(LabelStyleModifierType.LatLonFormat, (int)AmbientSettings.LatLong.Format);
-                    _modifiers.Add(LabelStyleModifierType.LatLonDirection, (int)AmbientSettings.LatLong.Direction);
+                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.LatLong.Unit());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.LatLong.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.LatLong.Rounding());
+                    _modifiers.Add(LabelStyleModifierType.LatLonFormat, (int)AmbientSettings.LatLong.Format());
+                    _modifiers.Add(LabelStyleModifierType.LatLonDirection, (int)AmbientSettings.LatLong.Direction());
                     _modifiers.Add(LabelStyleModifierType.Case, 0); // Case Preserve
-                    _modifiers.Add(LabelStyleModifierType.DropDecimalSeconds, (int)AmbientSettings.LatLong.DropDecimal);
-                    _modifiers.Add(LabelStyleModifierType.DropZeroMinutesSeconds, (int)AmbientSettings.LatLong.DropLeadingZeroes);
+                    _modifiers.Add(LabelStyleModifierType.DropDecimalSeconds, (int)AmbientSettings.LatLong.DropDecimal());
+                    _modifiers.Add(LabelStyleModifierType.DropZeroMinutesSeconds, (int)AmbientSettings.LatLong.DropLeadingZeroes());
                     break;
                 case LabelStylePropertyBaseType.angle:
-                    _modifiers.Add(LabelStyleModifierType.DegreeUnit, (int)AmbientSettings.Angle.Unit);
-                    _modifiers.Add(LabelStyleModifierType.AngleFormat, (int)AmbientSettings.Angle.Format);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Angle.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Angle.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.DegreeUnit, (int)AmbientSettings.Angle.Unit());
+                    _modifiers.Add(LabelStyleModifierType.AngleFormat, (int)AmbientSettings.Angle.Format());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Angle.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Angle.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Angle.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Angle.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.area:
-                    _modifiers.Add(LabelStyleModifierType.AreaUnit, (int)AmbientSettings.Area.Unit);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Area.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Area.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.AreaUnit, (int)AmbientSettings.Area.Unit());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Area.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Area.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Area.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Area.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.azimuth:
-                    _modifiers.Add(LabelStyleModifierType.DegreeUnit, (int)AmbientSettings.Angle.Unit);
-                    _modifiers.Add(LabelStyleModifierType.AngleFormat, (int)AmbientSettings.Angle.Format);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Angle.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Angle.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.DegreeUnit, (int)AmbientSettings.Angle.Unit());
+                    _modifiers.Add(LabelStyleModifierType.AngleFormat, (int)AmbientSettings.Angle.Format());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Angle.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Angle.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Angle.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Angle.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.bearing:
-                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Dimension.Unit);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Dimension.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Dimension.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.Unit, (int)AmbientSettings.Dimension.Unit());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Dimension.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Dimension.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Dimension.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Dimension.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.dimension:
-                    _modifiers.Add(LabelStyleModifierType.DegreeUnit, (int)AmbientSettings.Angle.Unit);
-                    _modifiers.Add(LabelStyleModifierType.AngleFormat, (int)AmbientSettings.Angle.Format);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Angle.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Angle.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.DegreeUnit, (int)AmbientSettings.Angle.Unit());
+                    _modifiers.Add(LabelStyleModifierType.AngleFormat, (int)AmbientSettings.Angle.Format());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Angle.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Angle.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Angle.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Angle.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.unitLess:
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Unitless.Precision);
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Unitless.Precision());
                     _modifiers.Add(LabelStyleModifierType.ForceDecimal, (int)0);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Unitless.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Unitless.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Unitless.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Unitless.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.volume:
-                    _modifiers.Add(LabelStyleModifierType.VolumeUnit, (int)AmbientSettings.Volume.Unit);
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Volume.Precision);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Volume.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.VolumeUnit, (int)AmbientSettings.Volume.Unit());
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Volume.Precision());
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Volume.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Volume.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Volume.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
                 case LabelStylePropertyBaseType.count:
-                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Unitless.Precision);
+                    _modifiers.Add(LabelStyleModifierType.Precision, (int)AmbientSettings.Unitless.Precision());
                     _modifiers.Add(LabelStyleModifierType.ForceDecimal, (int)0);
-                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Unitless.Rounding);
+                    _modifiers.Add(LabelStyleModifierType.Rounding, (int)AmbientSettings.Unitless.Rounding());
                     _modifiers.Add(LabelStyleModifierType.DecimalSeparator, 0); // DecimalSeparator Period
                     _modifiers.Add(LabelStyleModifierType.ThousandSeparator, 1); // ThousandSeparator Period
                     _modifiers.Add(LabelStyleModifierType.Format, 0); // Format None
-                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Unitless.Sign);
+                    _modifiers.Add(LabelStyleModifierType.Sign, (int)AmbientSettings.Unitless.Sign());
                     _modifiers.Add(LabelStyleModifierType.DecimalOutput, 0); // Full output
                     break;
 
@@ -1268,45 +1268,45 @@ namespace TelleRex.Objects.Labels
                 switch (unitModifier.Value)
                 {
                     case 0: //Foot
-                        if (!PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet) 
+                        if (!PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet()) 
                             valueToFormat = PipeNetworkTools.GenMath.ConvertMeterToFoot(valueToFormat);
                         break;
                     case 1: 
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(valueToFormat, UnitType.Meter);
                         break;
                     case 2:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(valueToFormat, UnitType.Mile);
                         else
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(PipeNetworkTools.GenMath.ConvertMeterToFoot(valueToFormat), UnitType.Mile);
                         break;
                     case 3:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(valueToFormat, UnitType.Kilometer);
                         else
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(PipeNetworkTools.GenMath.ConvertMeterToFoot(valueToFormat), UnitType.Kilometer);
                         break;
                     case 4:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(valueToFormat, UnitType.Inch);
                         else
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(PipeNetworkTools.GenMath.ConvertMeterToFoot(valueToFormat), UnitType.Inch);
                         break;
                     case 5:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(valueToFormat, UnitType.Yard);
                         else
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(PipeNetworkTools.GenMath.ConvertMeterToFoot(valueToFormat), UnitType.Yard);
                         break;
                     case 6:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(valueToFormat, UnitType.Centimeter);
                         else
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(PipeNetworkTools.GenMath.ConvertMeterToFoot(valueToFormat), UnitType.Centimeter);
                         break;
                     case 7:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(valueToFormat, UnitType.Decimeter);
                         else
                             valueToFormat = PipeNetworkTools.GenMath.ConvertFootToOther(PipeNetworkTools.GenMath.ConvertMeterToFoot(valueToFormat), UnitType.Decimeter);
@@ -1319,39 +1319,39 @@ namespace TelleRex.Objects.Labels
                 switch (unitModifier.Value)
                 {
                     case 0:
-                        if (!PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (!PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat *= 10.764;
                         break; //Square foot
                     case 1: 
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 10.764;
                         break;
                     case 2:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 9d;
                         else
                             valueToFormat /= 1.196;
                         break;
                     case 3:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 43560d;
                         else
                             valueToFormat /= 4047d;
                         break;
                     case 4:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 107600d;
                         else
                             valueToFormat /= (10000d);
                         break;
                     case 5:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 10760000d;
                         else
                             valueToFormat /= (10000000000 / 10000d);
                         break;
                     case 6:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 27880000d;
                         else
                             valueToFormat /= (25900000000 / 10000d);
@@ -1375,15 +1375,15 @@ namespace TelleRex.Objects.Labels
                 switch (unitModifier.Value)
                 {
                     case 0: 
-                        if (!PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (!PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat *= 35.315;
                         break; //Cubic foot
                     case 1:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 35.315;
                         break;
                     case 2:
-                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet)
+                        if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat *= 27d;
                         else
                             valueToFormat *= 1.308;
