@@ -262,8 +262,10 @@ namespace AcadHost
 
         private static string TopFrame(System.Exception e)
         {
-            string frame = e.StackTrace?.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0);
-            return frame == null ? "" : " (" + frame + ")";
+            string frame = e.StackTrace?.Split('\n').Select(l => l.Trim())
+                            .FirstOrDefault(l => l.Length > 0 && !l.Contains("(wrapper ") && !l.StartsWith("at System.Reflection."));
+            int cut = frame?.IndexOf(" [0x", StringComparison.Ordinal) ?? -1;
+            return frame == null ? "" : " (" + (cut > 0 ? frame.Substring(0, cut) : frame) + ")";
         }
     }
 }

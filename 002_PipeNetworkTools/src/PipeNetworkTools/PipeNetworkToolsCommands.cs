@@ -28,19 +28,14 @@ using MELMEVEX_AppCoreResources.Logging;
 using MELMEVEX_AppCoreResources.UI;
 using CysaVia;
 using MELMEVEX_Logger;
-using MELMEVEX_PipeNetworkResources.Classes;
 using MELMEVEX_PipeNetworkResources.Localization;
 using MELMEVEX_PipeNetworkResources.Modules;
 using MELMEVEX_PipeNetworkResources.Properties;
-using MELMEVEX_PipeNetworkToolsUI.Declarations;
-using RenroFen.Objects;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using DialogHelper = PipeNetworkTools.Objects.DialogHelper;
 using GlobalCommands = MELMEVEX_PipeNetworkResources.Localization.Commands;
 using Point3d = Autodesk.AutoCAD.Geometry.Point3d;
 using Melmevex_AutoCadRibbonCore.Objects;
-using MELMEVEX_AppCoreResources.AdjustmentCurves;
-using MELMEVEX_AppCoreResources.Objects;
 using TelteVio.Panels;
 
 #pragma warning restore CS0105 
