@@ -6,12 +6,15 @@ namespace Settings.Enums
     /// settings reaches every function that tests it, whatever names that function uses. A switch
     /// may therefore list only one name of each reference (two equal case labels do not compile).
     ///   0 centreline:     Centerline, Center, Centre, Axis, inside_crown, atCenter, ToAlignmentOrSurface, A
-    ///   1 inside top:     Crown, Obvert, SoffitSoffit, inside_obvert, Inside_Top_No_Wall, ToCrown
-    ///   2 inside bottom:  Invert, InvertInvert, inside_invert, Inside_Bottom_No_Wall, ToInvert
-    ///   3 outside top:    Top, Outside, OtsideCrownOutside, outside_obvert, Inside_Top, ToOutsideCrown, atOuterEdge
-    ///   4 outside bottom: Bottom, Inside, OutsideInvertOutside, outside_invert, Inside_Bottom, ToOutsideInvert
+    ///   1 inside top:     Crown, Obvert, SoffitSoffit, inside_invert, Inside_Bottom_No_Wall, ToCrown
+    ///   2 inside bottom:  Invert, InvertInvert, inside_obvert, Inside_Top_No_Wall, ToInvert
+    ///   3 outside top:    Top, Outside, OtsideCrownOutside, outside_invert, Inside_Bottom, ToOutsideCrown, atOuterEdge
+    ///   4 outside bottom: Bottom, Inside, OutsideInvertOutside, outside_obvert, Inside_Top, ToOutsideInvert
     ///   5 TopOutside:     the pipe wrapper tests Outside and TopOutside side by side, so it keeps its own value.
     /// inside_crown is the centreline because the functions testing it leave the elevation unchanged;
+    /// the inside_/outside_ names (CalculatePipeInput/OutputElevation) and the Inside_ names
+    /// (ConvertPipeElevationByMode) are the references their functions' offsets put them at, the
+    /// same offsets GetPipeStart/EndElevation give Crown, Invert, Top and Bottom;
     /// Inside is the bottom and Outside the top as the crossing label's elevation properties use them.
     /// </summary>
     public enum AlignMode
@@ -32,26 +35,26 @@ namespace Settings.Enums
 
         Obvert = Crown,
         SoffitSoffit = Crown,
-        inside_obvert = Crown,
-        Inside_Top_No_Wall = Crown,
+        inside_invert = Crown,
+        Inside_Bottom_No_Wall = Crown,
         ToCrown = Crown,
 
         InvertInvert = Invert,
-        inside_invert = Invert,
-        Inside_Bottom_No_Wall = Invert,
+        inside_obvert = Invert,
+        Inside_Top_No_Wall = Invert,
         ToInvert = Invert,
 
         Outside = Top,
         OtsideCrownOutside = Top,
-        outside_obvert = Top,
-        Inside_Top = Top,
+        outside_invert = Top,
+        Inside_Bottom = Top,
         ToOutsideCrown = Top,
         atOuterEdge = Top,
 
         Inside = Bottom,
         OutsideInvertOutside = Bottom,
-        outside_invert = Bottom,
-        Inside_Bottom = Bottom,
+        outside_obvert = Bottom,
+        Inside_Top = Bottom,
         ToOutsideInvert = Bottom,
 
         TopOutside = 5

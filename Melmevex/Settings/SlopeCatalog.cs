@@ -43,16 +43,6 @@ namespace Settings
             }
         }
     }
-
-    /// <summary>Constants of the settings editor's registry entry.</summary>
-    public static class ConstantsCore
-    {
-        public static class Literal
-        {
-            public const string PNT_ComputerRegistryPath = @"Software\Melmevex\PipeNetworkTools";
-            public const string PNT_SettingsEditorOpenKey = "SettingsEditorOpened";
-        }
-    }
 }
 
 namespace PipeStandardData

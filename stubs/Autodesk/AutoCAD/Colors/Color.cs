@@ -35,11 +35,9 @@ namespace Autodesk.AutoCAD.Colors
         public string ColorName { get; private set; } = "";
         public string BookName { get; private set; } = "";
         public bool HasBookName => !string.IsNullOrEmpty(BookName);
-        public bool HasColorName => !string.IsNullOrEmpty(ColorName);
 
         public bool IsByLayer => ColorMethod == ColorMethod.ByLayer;
         public bool IsByBlock => ColorMethod == ColorMethod.ByBlock;
-        public bool IsByAci => ColorMethod == ColorMethod.ByAci;
         public bool IsByColor => ColorMethod == ColorMethod.ByColor;
 
         public static Color FromRgb(byte red, byte green, byte blue) =>
@@ -84,12 +82,6 @@ namespace Autodesk.AutoCAD.Colors
 
         /// <summary>"BYLAYER", "BYBLOCK", the index number, "r,g,b", or "book$name".</summary>
         public override string ToString() => ColorMethod == ColorMethod.ByAci ? ColorIndex.ToString() : ColorNameForDisplay;
-
-        public override bool Equals(object obj) =>
-            obj is Color c && c.ColorMethod == ColorMethod && c.ColorIndex == ColorIndex && c.Red == Red && c.Green == Green
-            && c.Blue == Blue && c.ColorName == ColorName && c.BookName == BookName;
-
-        public override int GetHashCode() => ((int)ColorMethod << 24) ^ ColorIndex ^ (Red << 16) ^ (Green << 8) ^ Blue;
     }
 
     public struct Transparency

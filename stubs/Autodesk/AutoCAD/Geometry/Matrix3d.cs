@@ -3,23 +3,17 @@ using System;
 
 namespace Autodesk.AutoCAD.Geometry
 {
-    public struct Matrix3d : IEquatable<Matrix3d>
+    public struct Matrix3d
     {
         // Row-major 4x4; null (the default value) stands for the identity.
         private readonly double[] m;
 
-        public Matrix3d(double[] data)
+        private Matrix3d(double[] data)
         {
-            if (data == null || data.Length != 16)
-            {
-                throw new ArgumentException("16 values expected", nameof(data));
-            }
-            m = (double[])data.Clone();
+            m = data;
         }
 
-        public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
-
-        public double this[int row, int column] => m == null ? (row == column ? 1 : 0) : m[row * 4 + column];
+        public static Matrix3d Identity => new Matrix3d(null);
 
         public static Matrix3d Displacement(Vector3d v) =>
             new Matrix3d(new double[] { 1, 0, 0, v.X, 0, 1, 0, v.Y, 0, 0, 1, v.Z, 0, 0, 0, 1 });
@@ -32,47 +26,26 @@ namespace Autodesk.AutoCAD.Geometry
         {
             Vector3d u = axis.GetNormal();
             double c = Math.Cos(angle), s = Math.Sin(angle), t = 1 - c;
-            double[] r =
+            double[] d =
             {
-                t * u.X * u.X + c, t * u.X * u.Y - s * u.Z, t * u.X * u.Z + s * u.Y,
-                t * u.X * u.Y + s * u.Z, t * u.Y * u.Y + c, t * u.Y * u.Z - s * u.X,
-                t * u.X * u.Z - s * u.Y, t * u.Y * u.Z + s * u.X, t * u.Z * u.Z + c
+                t * u.X * u.X + c, t * u.X * u.Y - s * u.Z, t * u.X * u.Z + s * u.Y, 0,
+                t * u.X * u.Y + s * u.Z, t * u.Y * u.Y + c, t * u.Y * u.Z - s * u.X, 0,
+                t * u.X * u.Z - s * u.Y, t * u.Y * u.Z + s * u.X, t * u.Z * u.Z + c, 0,
+                0, 0, 0, 1
             };
-            var d = new double[16];
-            for (int i = 0; i < 3; i++)
-            {
-                for (int j = 0; j < 3; j++)
-                {
-                    d[i * 4 + j] = r[i * 3 + j];
-                }
-                d[i * 4 + 3] = center[i] - (r[i * 3] * center.X + r[i * 3 + 1] * center.Y + r[i * 3 + 2] * center.Z);
-            }
-            d[15] = 1;
-            return new Matrix3d(d);
+            // Rotate about the origin, then move the centre back onto itself.
+            var r = new Matrix3d(d);
+            Vector3d shift = center - r.Apply(center);
+            d[3] = shift.X;
+            d[7] = shift.Y;
+            d[11] = shift.Z;
+            return r;
         }
-
-        /// <summary>Maps coordinates in the given system (origin and axes) to world coordinates.</summary>
-        public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromX, Vector3d fromY, Vector3d fromZ,
-            Point3d toOrigin, Vector3d toX, Vector3d toY, Vector3d toZ) =>
-            FromAxes(toOrigin, toX, toY, toZ) * FromAxes(fromOrigin, fromX, fromY, fromZ).Inverse();
-
-        public static Matrix3d PlaneToWorld(Plane plane) => FromAxes(plane.PointOnPlane(Point2d.Origin), plane.UAxis, plane.VAxis, plane.Normal);
-
-        public static Matrix3d WorldToPlane(Plane plane) => PlaneToWorld(plane).Inverse();
-
-        private static Matrix3d FromAxes(Point3d o, Vector3d x, Vector3d y, Vector3d z) =>
-            new Matrix3d(new double[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });
-
-        public Matrix3d PreMultiplyBy(Matrix3d left) => left * this;
-
-        public Matrix3d PostMultiplyBy(Matrix3d right) => this * right;
 
         public Matrix3d Inverse()
         {
             // Gauss-Jordan elimination with partial pivoting.
-            var a = new double[16];
-            var inv = Identity.Data;
-            Array.Copy(Data, a, 16);
+            double[] a = Data, inv = Identity.Data;
             for (int col = 0; col < 4; col++)
             {
                 int piv = col;
@@ -100,11 +73,11 @@ namespace Autodesk.AutoCAD.Geometry
                 }
                 for (int r = 0; r < 4; r++)
                 {
-                    if (r == col)
+                    double f = a[r * 4 + col];
+                    if (r == col || f == 0)
                     {
                         continue;
                     }
-                    double f = a[r * 4 + col];
                     for (int k = 0; k < 4; k++)
                     {
                         a[r * 4 + k] -= f * a[col * 4 + k];
@@ -115,36 +88,6 @@ namespace Autodesk.AutoCAD.Geometry
             return new Matrix3d(inv);
         }
 
-        private static void Swap(double[] d, int i, int j)
-        {
-            double t = d[i];
-            d[i] = d[j];
-            d[j] = t;
-        }
-
-        public double[] ToArray() => Data;
-
-        private double[] Data => m == null ? Identity.m : (double[])m.Clone();
-
-        internal Point3d Apply(Point3d p)
-        {
-            var d = Data;
-            double w = d[12] * p.X + d[13] * p.Y + d[14] * p.Z + d[15];
-            return new Point3d(
-                (d[0] * p.X + d[1] * p.Y + d[2] * p.Z + d[3]) / w,
-                (d[4] * p.X + d[5] * p.Y + d[6] * p.Z + d[7]) / w,
-                (d[8] * p.X + d[9] * p.Y + d[10] * p.Z + d[11]) / w);
-        }
-
-        internal Vector3d Apply(Vector3d v)
-        {
-            var d = Data;
-            return new Vector3d(
-                d[0] * v.X + d[1] * v.Y + d[2] * v.Z,
-                d[4] * v.X + d[5] * v.Y + d[6] * v.Z,
-                d[8] * v.X + d[9] * v.Y + d[10] * v.Z);
-        }
-
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
         {
             double[] x = a.Data, y = b.Data, r = new double[16];
@@ -152,35 +95,47 @@ namespace Autodesk.AutoCAD.Geometry
             {
                 for (int j = 0; j < 4; j++)
                 {
-                    double s = 0;
                     for (int k = 0; k < 4; k++)
                     {
-                        s += x[i * 4 + k] * y[k * 4 + j];
+                        r[i * 4 + j] += x[i * 4 + k] * y[k * 4 + j];
                     }
-                    r[i * 4 + j] = s;
                 }
             }
             return new Matrix3d(r);
         }
 
-        public bool IsEqualTo(Matrix3d other)
+        private double[] Data => m == null ? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } : (double[])m.Clone();
+
+        private static void Swap(double[] d, int i, int j)
         {
-            double[] x = Data, y = other.Data;
-            for (int i = 0; i < 16; i++)
-            {
-                if (Math.Abs(x[i] - y[i]) > Tolerance.Global.EqualVector)
-                {
-                    return false;
-                }
-            }
-            return true;
+            double t = d[i];
+            d[i] = d[j];
+            d[j] = t;
         }
 
-        public bool Equals(Matrix3d other) => IsEqualTo(other);
-        public override bool Equals(object obj) => obj is Matrix3d o && Equals(o);
-        public override int GetHashCode() => this[0, 3].GetHashCode() ^ this[1, 3].GetHashCode();
-        public static bool operator ==(Matrix3d a, Matrix3d b) => a.IsEqualTo(b);
-        public static bool operator !=(Matrix3d a, Matrix3d b) => !a.IsEqualTo(b);
-        public override string ToString() => "(" + string.Join(",", Data) + ")";
+        internal Point3d Apply(Point3d p)
+        {
+            if (m == null)
+            {
+                return p;
+            }
+            double w = m[12] * p.X + m[13] * p.Y + m[14] * p.Z + m[15];
+            return new Point3d(
+                (m[0] * p.X + m[1] * p.Y + m[2] * p.Z + m[3]) / w,
+                (m[4] * p.X + m[5] * p.Y + m[6] * p.Z + m[7]) / w,
+                (m[8] * p.X + m[9] * p.Y + m[10] * p.Z + m[11]) / w);
+        }
+
+        internal Vector3d Apply(Vector3d v)
+        {
+            if (m == null)
+            {
+                return v;
+            }
+            return new Vector3d(
+                m[0] * v.X + m[1] * v.Y + m[2] * v.Z,
+                m[4] * v.X + m[5] * v.Y + m[6] * v.Z,
+                m[8] * v.X + m[9] * v.Y + m[10] * v.Z);
+        }
     }
 }

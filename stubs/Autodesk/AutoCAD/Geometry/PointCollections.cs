@@ -5,12 +5,7 @@ using System.Collections.ObjectModel;
 
 namespace Autodesk.AutoCAD.Geometry
 {
-    public class Point3dCollection : Collection<Point3d>
-    {
-        public Point3dCollection() { }
-
-        public Point3dCollection(Point3d[] points) : base(new List<Point3d>(points)) { }
-    }
+    public class Point3dCollection : Collection<Point3d> { }
 
     public class Point3dRefCollection : Collection<Point3d> { }
 
@@ -18,10 +13,6 @@ namespace Autodesk.AutoCAD.Geometry
 
     public class Point2dCollection : Collection<Point2d>
     {
-        public Point2dCollection() { }
-
-        public Point2dCollection(Point2d[] points) : base(new List<Point2d>(points)) { }
-
         public new Point2dCollectionEnumerator GetEnumerator() => new Point2dCollectionEnumerator(Items.GetEnumerator());
     }
 

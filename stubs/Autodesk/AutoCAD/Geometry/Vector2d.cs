@@ -14,9 +14,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double X { get; }
         public double Y { get; }
 
-        public static Vector2d XAxis => new Vector2d(1, 0);
-        public static Vector2d YAxis => new Vector2d(0, 1);
-
         public double Length => Math.Sqrt(X * X + Y * Y);
 
         /// <summary>Angle from the X axis, counter-clockwise, in [0, 2π).</summary>
@@ -35,18 +32,8 @@ namespace Autodesk.AutoCAD.Geometry
             return l == 0 ? this : new Vector2d(X / l, Y / l);
         }
 
-        public double DotProduct(Vector2d v) => X * v.X + Y * v.Y;
-
-        /// <summary>Unsigned angle to another vector, in [0, π].</summary>
-        public double GetAngleTo(Vector2d v)
-        {
-            double l = Length * v.Length;
-            return l == 0 ? 0 : Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(v) / l)));
-        }
-
+        /// <summary>This vector turned a quarter turn counter-clockwise.</summary>
         public Vector2d GetPerpendicularVector() => new Vector2d(-Y, X);
-
-        public Vector2d Negate() => new Vector2d(-X, -Y);
 
         public Vector2d RotateBy(double angle)
         {
@@ -54,15 +41,11 @@ namespace Autodesk.AutoCAD.Geometry
             return new Vector2d(X * c - Y * s, X * s + Y * c);
         }
 
-        public Vector3d Convert3d(Plane plane) => plane.VectorOnPlane(this);
-
-        public bool IsEqualTo(Vector2d v) => IsEqualTo(v, Tolerance.Global);
-
-        public bool IsEqualTo(Vector2d v, Tolerance tol) => (this - v).Length <= tol.EqualVector;
+        public bool IsEqualTo(Vector2d v) => (this - v).Length <= Tolerance.Global.EqualVector;
 
         public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
         public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static Vector2d operator -(Vector2d a) => a.Negate();
+        public static Vector2d operator -(Vector2d a) => new Vector2d(-a.X, -a.Y);
         public static Vector2d operator *(double s, Vector2d v) => new Vector2d(v.X * s, v.Y * s);
         public static Vector2d operator *(Vector2d v, double s) => new Vector2d(v.X * s, v.Y * s);
         public static Vector2d operator /(Vector2d v, double s) => new Vector2d(v.X / s, v.Y / s);

@@ -14,7 +14,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
 
     public enum TransientDrawingMode
     {
-        Main = 0,
         Highlight = 2,
         DirectShortTerm = 3
     }

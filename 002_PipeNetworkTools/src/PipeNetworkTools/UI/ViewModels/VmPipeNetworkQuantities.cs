@@ -102,7 +102,7 @@ namespace PipeNetworkTools.UI.ViewModels
                     lines.Add(network.Name);
                     foreach (PipeQuantity pipe in network.PipeQuantities)
                     {
-                        lines.Add(string.Format(CultureInfo.CurrentCulture, "{0} x {1} {2}, {3}", pipe.Count, pipe.Size, pipe.Material, FormatLength(pipe.Length)).Replace("  ", " "));
+                        lines.Add(string.Format(CultureInfo.CurrentCulture, "{0} x {1}, {2}", pipe.Count, string.Join(" ", new[] { pipe.Size, pipe.Material }.Where(t => t.Length > 0)), FormatLength(pipe.Length)));
                     }
                     foreach (StructureQuantity structure in network.StructureQuantities)
                     {
