@@ -241,11 +241,11 @@ namespace PipeNetworkTools
                     // plural message.
                     if (numSelected == 1)
                     {
-                        myEd.WriteMessage(Environment.NewLine + numSelected.ToString() + " " + MessageStrings.MessagePipeSlopeAssignedSingle + " " + GenMath.ConvertSlopeToDecimal(sloopValue, settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "(" + (settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "), " + MessageStrings.MessageForPipeSlopeCommands + " ");
+                        myEd.WriteMessage(Environment.NewLine + numSelected.ToString() + " " + MessageStrings.MessagePipeSlopeAssignedSingle + " " + GenMath.ConvertDecimalToSlope(sloopValue, settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "(" + (settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "), " + MessageStrings.MessageForPipeSlopeCommands + " ");
                     }
                     else
                     {
-                        myEd.WriteMessage(Environment.NewLine + numSelected.ToString() + " " + MessageStrings.MessagePipeSlopeAssignedMultiple + " " + GenMath.ConvertSlopeToDecimal(sloopValue, settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "(" + (settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "), " + MessageStrings.MessageForPipeSlopeCommands + " ");
+                        myEd.WriteMessage(Environment.NewLine + numSelected.ToString() + " " + MessageStrings.MessagePipeSlopeAssignedMultiple + " " + GenMath.ConvertDecimalToSlope(sloopValue, settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "(" + (settingsAssignPSV.SlopeModeUseGlobals == true ? settingsGlobals.SlopeMode : settingsAssignPSV.SlopeMode).ToString() + "), " + MessageStrings.MessageForPipeSlopeCommands + " ");
                     }
                 }
                 settingsAssignPSV.Keyword = settingsGeneral.Keyword;

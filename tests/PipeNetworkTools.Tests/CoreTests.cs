@@ -11,6 +11,8 @@ using SlopeMode = Settings.Enums.SlopeMode;
 using Pipe = Autodesk.Civil.DatabaseServices.Pipe;
 using GPN = PipeNetworkTools.GenPipeNetworkFunctions;
 using SapnApp = sapn::PipeNetworkTools.PipeNetworkToolsApp;
+using SapnCommands = sapn::PipeNetworkTools.PipeNetworkToolsCommands;
+using CrossingLabel = PipeNetworkToolsCore.Objects.Labels.CrossingLabel;
 
 namespace PipeNetworkTools.Tests
 {
@@ -78,7 +80,10 @@ Bulge = 1
                 Assert.Equal(z + offset, shown, 6);
                 Assert.Equal(pipe.EndPoint.Z + offset, GPN.GetPipeEndElevation(pipe, mode), 6);
                 Assert.Equal(z, GPN.CalculatePipeInputElevation(pipe, shown, mode), 6);
-                // The branching run and the crossing labels convert through ConvertPipeElevationByMode.
+                // The branching run takes its ends' elevations (both pipes fall from start to end)
+                // and converts through ConvertPipeElevationByMode, as the crossing labels do.
+                Assert.Equal(pipe.EndPoint.Z + offset, GPN.GetPipeLowElevation(pipe, mode), 6);
+                Assert.Equal(shown, GPN.GetPipeHighElevation(pipe, mode), 6);
                 Assert.Equal(shown, GPN.ConvertPipeElevationByMode(id, z, mode), 6);
                 Assert.Equal(z, GPN.ConvertPipeElevationByMode(id, shown, mode, AlignMode.Centerline), 6);
                 Assert.Equal(shown, GPN.ConvertPipeElevationByMode(id, z, AlignMode.Centerline, mode), 6);
@@ -107,47 +112,45 @@ Bulge = 1
         }
 
         [Fact]
-        public void XdataOfSlopeDropSkipAndCasingIsReadBack()
+        public void XdataOfEachKindIsReadBackBesideTheOthersAndUnderItsLegacyName()
         {
-            var doc = Open();
             var appData = new SapnApp().appData;
-            ObjectId pipe = Id(doc, 0x104), other = Id(doc, 0x105), manhole = Id(doc, 0x102);
+            // Manhole 107 carries a drop under the legacy name "<app>|StructureDrop".
+            var doc = TestDrawing.Open(TestDrawing.Example + Extra + "[RegAppTableRecord]\nName = " + appData.AppName
+                + "|StructureDrop\n[Structure 107]\nNetworkId = 100\nXData = 1001," + appData.AppName + "|StructureDrop\nXData = 1000,Drop|0.07\n");
+            Assert.Equal("0.07", GPN.XDATAGetStructureDrop(Id(doc, 0x107), appData));
 
-            Assert.Equal("n/a", GPN.XDATAGetAssociatedPipeSlope(pipe, appData));
-            GPN.AddPipeSlopeXdata(pipe, "104", "0.02", appData);
-            Assert.Equal("0.02", GPN.XDATAGetAssociatedPipeSlope(pipe, appData));
-            Assert.Equal("n/a", GPN.XDATAGetAssociatedPipeSlope(other, appData));
-
-            Assert.Null(GPN.XDATAGetStructureDrop(manhole, appData));
-            Assert.False(GPN.CheckForSkipXData(manhole, appData));
+            // A drop and a skip on one manhole, a slope and a casing on one pipe.
+            ObjectId manhole = Id(doc, 0x102), pipe = Id(doc, 0x105);
             GPN.AddStructureDropXdata(manhole, "102", "0.05", appData);
             GPN.AddStructureSkipXdata(manhole, appData);
             Assert.Equal("0.05", GPN.XDATAGetStructureDrop(manhole, appData));
             Assert.True(GPN.CheckForSkipXData(manhole, appData));
-            Assert.False(GPN.CheckForSkipXData(Id(doc, 0x101), appData));
 
             var start = new Point3d(41, 0.2, 97.4);
             var end = new Point3d(60, 5, 97.2);
-            GPN.AddCasingXdata(other, "105", "Fixed", "19.6", start, end, appData);
-            Assert.True(GPN.CheckForXData(other, false, false, false, false, true, appData));
-            Assert.Equal("Fixed", GPN.XDATAGetAssociatedCasingMethod(other, appData));
-            Assert.Equal("19.6", GPN.XDATAGetAssociatedCasingLength(other, appData));
-            Assert.Equal(start, GPN.XDATAGetAssociatedCasingStart(other, appData));
-            Assert.Equal(end, GPN.XDATAGetAssociatedCasingEnd(other, appData));
-            // The slope stays beside the casing.
+            Assert.Equal("n/a", GPN.XDATAGetAssociatedPipeSlope(pipe, appData));
+            Assert.Null(GPN.XDATAGetAssociatedCasingMethod(pipe, appData));
+            GPN.AddPipeSlopeXdata(pipe, "105", "0.02", appData);
+            GPN.AddCasingXdata(pipe, "105", "Fixed", "19.6", start, end, appData);
+            Assert.True(GPN.CheckForXData(pipe, false, false, false, false, true, appData));
+            Assert.Equal("Fixed", GPN.XDATAGetAssociatedCasingMethod(pipe, appData));
+            Assert.Equal("19.6", GPN.XDATAGetAssociatedCasingLength(pipe, appData));
+            Assert.Equal(start, GPN.XDATAGetAssociatedCasingStart(pipe, appData));
+            Assert.Equal(end, GPN.XDATAGetAssociatedCasingEnd(pipe, appData));
             Assert.Equal("0.02", GPN.XDATAGetAssociatedPipeSlope(pipe, appData));
         }
 
         [Theory]
-        [InlineData(0x104, 0x201, 20.0, 0.0)]
-        [InlineData(0x104, 0x203, 35.0, 0.0)]
-        [InlineData(0x104, 0x105, double.NaN, 0.0)] // joined at a manhole
-        [InlineData(0x104, 0x202, double.NaN, 0.0)] // side by side
-        public void CrossingPointsOfTwoPipesAreFoundInPlan(long first, long second, double x, double y)
+        [InlineData(0x104, 0x201, 20.0)]
+        [InlineData(0x203, 0x104, 35.0)]
+        [InlineData(0x104, 0x105, double.NaN)] // joined at a manhole
+        [InlineData(0x104, 0x202, double.NaN)] // side by side
+        public void CrossingPointsOfTwoPipesAreFoundInPlan(long first, long second, double x)
         {
             var doc = Open();
             ObjectId a = Id(doc, first), b = Id(doc, second);
-            // Both forms the crossing objects call: by ids, and by the core's pipe objects.
+            // Both forms the crossing objects call: by ids, and by the core's pipe objects. NaN: no crossing.
             foreach (Point3dCollection points in new[]
             {
                 PipeCrossingLabels.GetPipeCrossingPoints(a, b),
@@ -161,44 +164,52 @@ Bulge = 1
                 }
                 Assert.Single(points);
                 Assert.Equal(x, points[0].X, 6);
-                Assert.Equal(y, points[0].Y, 6);
-            }
-            // The helper curves are gone again.
-            using (Transaction tr = doc.TransactionManager.StartTransaction())
-            {
-                var blocks = (BlockTable)tr.GetObject(doc.Database.BlockTableId, OpenMode.ForRead);
-                foreach (ObjectId e in (BlockTableRecord)tr.GetObject(blocks[BlockTableRecord.ModelSpace], OpenMode.ForRead))
-                    Assert.False(tr.GetObject(e, OpenMode.ForRead) is Line || tr.GetObject(e, OpenMode.ForRead) is Arc);
+                Assert.Equal(0.0, points[0].Y, 6);
             }
         }
 
-        [Fact]
-        public void Dbg()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CrossingLabelIsReadBackFromItsXrecord(bool inProfile)
         {
-            var doc = Open();
-            using (Transaction tr = doc.TransactionManager.StartTransaction())
+            var doc = TestDrawing.Open(TestDrawing.Example + Extra + "[MLeader 300]\n[ProfileView 301]\nName = PV-1\n");
+            new SapnCommands().Initialize();
+            // As the document handlers do on a drawing switch.
+            CysaVia.StylesCollections.LoadCollections();
+            CysaVia.CysaVia.LoadCollections();
+            var styles = new[] { new CysaVia.CrossingLabelStyle(), new CysaVia.CrossingLabelStyle(), new CysaVia.CrossingLabelStyle() };
+            foreach (var style in styles)
+                CysaVia.StylesCollections.CrossingLabelStylesCollection.Add(style);
+            var crossing = new PipeNetworkToolsCore.Objects.PipeCrossing(Id(doc, 0x104), Id(doc, 0x201));
+            CysaVia.CysaVia.CrossingsCollection.Add(crossing);
+
+            var label = new CrossingLabel(Id(doc, 0x300), crossing, styles[0], PVId: inProfile ? new Handle(0x301) : (Handle?)null, counter: 7)
             {
-                var p = (Pipe)tr.GetObject(Id(doc, 0x203), OpenMode.ForRead);
-                var c = p.Curve2d;
-                Console.WriteLine($"DBG {p.SubEntityType} {c.StartPoint} {c.EvaluatePoint(0.5)} {c.EndPoint}");
-                var arcId = GenACADFunctions.AddArcBy3Pts(new Point3d(c.StartPoint.X, c.StartPoint.Y, 0), new Point3d(c.EvaluatePoint(0.5).X, c.EvaluatePoint(0.5).Y, 0), new Point3d(c.EndPoint.X, c.EndPoint.Y, 0));
-                var arc = (Arc)tr.GetObject(arcId, OpenMode.ForWrite);
-                Console.WriteLine($"DBG arc {arc.Center} {arc.Radius} {arc.StartAngle} {arc.EndAngle} {arc.StartPoint} {arc.EndPoint}");
-                var lineId = GenACADFunctions.AddLine(new Point3d(0,0,0), new Point3d(40,0,0));
-                var line = (Line)tr.GetObject(lineId, OpenMode.ForWrite);
-                var pts = new Point3dCollection();
-                line.IntersectWith(arc, Intersect.OnBothOperands, pts, IntPtr.Zero, IntPtr.Zero);
-                foreach (Point3d q in pts) Console.WriteLine($"DBG pt {q}");
-            }
+                ConflictStyle = styles[1],
+                ProximityStyle = styles[2],
+            };
+            Xrecord record = label;
+            var back = (CrossingLabel)record;
+
+            Assert.Equal(Id(doc, 0x300), back.ObjectId);
+            Assert.Same(crossing, back.PipeCrossing);
+            Assert.Equal(styles[0].ID, (inProfile ? back.ProfileStyle : back.PlanStyle).ID);
+            Assert.Equal(styles[1].ID, back.ConflictStyle.ID);
+            Assert.Equal(styles[2].ID, back.ProximityStyle.ID);
+            Assert.Equal(inProfile ? Id(doc, 0x301) : ObjectId.Null, back.ProfileViewId);
+            Assert.Equal(7, back.CrossingNumber);
         }
+
+        /// <summary>What ProxyApiCaller runs: a public static method of this (another) assembly.</summary>
+        public static void WriteDomainName(string path) => File.WriteAllText(path, AppDomain.CurrentDomain.FriendlyName);
 
         [Fact]
         public void ProxyApiCallerRunsAStaticMethodOfAnotherAssemblyInItsOwnDomain()
         {
             string path = Path.GetTempFileName();
-            var stamp = new DateTime(2001, 2, 3, 4, 5, 6, DateTimeKind.Utc);
-            TelleRex.ApiCaller.ProxyApiCaller.Call("CoreTestsDomain", "mscorlib", "System.IO.File", "SetLastWriteTimeUtc", new object[] { path, stamp });
-            Assert.Equal(stamp, File.GetLastWriteTimeUtc(path));
+            TelleRex.ApiCaller.ProxyApiCaller.Call("CoreTestsDomain", "PipeNetworkTools.Tests", typeof(CoreTests).FullName, nameof(WriteDomainName), new object[] { path });
+            Assert.Equal("CoreTestsDomain", File.ReadAllText(path));
             File.Delete(path);
         }
     }

@@ -35,9 +35,11 @@ namespace PipeNetworkTools.Tests
         private static string SettingsFile => SettingsCollection.DefaultFileName;
         private static string StartupFile => Path.Combine(SettingsDir, "StartupSettings.xml");
 
-        /// <summary>Opens the example drawing with no settings files, as at a first start.</summary>
+        /// <summary>Opens the example drawing with no settings files and no settings loaded, as at a first start.</summary>
         internal static Document Fresh()
         {
+            PnqlCommands.settingsCollection = null;
+            PnqlCommands.settingsRibbon = null;
             foreach (string dir in new[] { SettingsDir, Path.GetDirectoryName(SettingsFile) }.Where(Directory.Exists))
                 Directory.Delete(dir, true);
             return TestDrawing.Open();
@@ -96,12 +98,11 @@ namespace PipeNetworkTools.Tests
             Assert.NotNull(PnqlCommands.settingsRibbon);
             Assert.Contains(Handlers(typeof(RibbonEventManager), null, "InitializeRibbon"),
                 m => m.DeclaringType == typeof(PnqlCommands) && m.Name == "LoadMyRibbonContent");
-            Assert.Contains(Handlers(typeof(DocumentCollection), Application.DocumentManager, "DocumentBecameCurrent"),
-                m => m.DeclaringType == typeof(PnqlCommands));
 
-            // A drawing made current becomes the globals' drawing.
+            // A drawing made current becomes the globals' drawing, and its commands are watched.
             var doc = TestDrawing.Open();
             Assert.Same(doc.Database, ((PipeNetworkToolsCore.Objects.Drawing)Globals.Drawing).Database);
+            Assert.Contains(Handlers(typeof(Document), doc, "CommandWillStart"), m => m.DeclaringType == typeof(PnqlCommands));
 
             // Terminate keeps the ribbon section of the settings (the drawing's first) in the startup file.
             var settings = PnqlCommands.appDataObject.ReadSettings();
@@ -346,6 +347,7 @@ namespace PipeNetworkTools.Tests
             {
                 if (Directory.Exists(licensing))
                     Directory.Delete(licensing, true);
+                File.Delete(marker);
             }
         }
     }

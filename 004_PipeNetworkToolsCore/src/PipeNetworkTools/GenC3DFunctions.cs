@@ -1026,7 +1026,7 @@ namespace PipeNetworkTools
                 try
                 {
                     // Appended entity must be fully-defined.
-                    Autodesk.AutoCAD.DatabaseServices.Arc obj = new Autodesk.AutoCAD.DatabaseServices.Arc(centerPt, arc.Radius, arc.StartAngle, arc.EndAngle);
+                    Autodesk.AutoCAD.DatabaseServices.Arc obj = new Autodesk.AutoCAD.DatabaseServices.Arc(centerPt, arc.Radius, arc.ReferenceVector.Angle + arc.StartAngle, arc.ReferenceVector.Angle + arc.EndAngle);
                     // The current layer, colour and linetype are applied before the arc is
                     // appended.
                     obj.SetDatabaseDefaults();

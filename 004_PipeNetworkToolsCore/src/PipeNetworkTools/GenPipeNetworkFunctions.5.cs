@@ -691,15 +691,14 @@ namespace PipeNetworkTools
 
         public static double GetPipeLowElevation(Pipe pipe, AlignMode alignmode)
         {
-            // On equal ends the start is used. The conversion is always given
-            // InnerDiameterOrWidth, even for non-circular pipes.
+            // On equal ends the start is used.
             if (pipe.StartPoint.Z <= pipe.EndPoint.Z)
             {
-                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, pipe.InnerDiameterOrWidth, pipe.WallThickness, alignmode, pipe.StartPoint.Z);
+                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, GetPipeHeight(pipe), pipe.WallThickness, alignmode, pipe.StartPoint.Z);
             }
             else
             {
-                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, pipe.InnerDiameterOrWidth, pipe.WallThickness, alignmode, pipe.EndPoint.Z);
+                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, GetPipeHeight(pipe), pipe.WallThickness, alignmode, pipe.EndPoint.Z);
             }
         }
 
@@ -709,11 +708,11 @@ namespace PipeNetworkTools
             // values come from the same point.
             if (pipe.StartPoint.Z >= pipe.EndPoint.Z)
             {
-                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, pipe.InnerDiameterOrWidth, pipe.WallThickness, alignmode, pipe.StartPoint.Z);
+                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, GetPipeHeight(pipe), pipe.WallThickness, alignmode, pipe.StartPoint.Z);
             }
             else
             {
-                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, pipe.InnerDiameterOrWidth, pipe.WallThickness, alignmode, pipe.EndPoint.Z);
+                return ConvertPipeCenterLineElevationToAlignMode(pipe.CrossSectionalShape, GetPipeHeight(pipe), pipe.WallThickness, alignmode, pipe.EndPoint.Z);
             }
         }
 

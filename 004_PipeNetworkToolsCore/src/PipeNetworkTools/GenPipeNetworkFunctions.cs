@@ -82,8 +82,9 @@ namespace PipeNetworkTools
         }
 
         /// <summary>
-        /// Returns one low elevation per connected pipe, in connection-index order, using the given
-        /// alignment mode. A structure with no connected pipes yields an empty list, not null.
+        /// Returns, per connected pipe, the elevation of its end in the structure, in connection-index
+        /// order, using the given alignment mode. A structure with no connected pipes yields an empty
+        /// list, not null.
         /// </summary>
         public static List<double> GetStructurePipeElevations(ObjectId structId, Settings.Enums.AlignMode alignmode)
         {
@@ -106,7 +107,7 @@ namespace PipeNetworkTools
                     {
                         ObjectId pipeID = str.get_ConnectedPipe(i);
                         Pipe pipe = pipeID.GetObject(OpenMode.ForRead) as Pipe;
-                        PipeElevs.Add(GetPipeLowElevation(pipe, alignmode));
+                        PipeElevs.Add(pipe.StartStructureId == structId ? GetPipeStartElevation(pipe, alignmode) : GetPipeEndElevation(pipe, alignmode));
                     }
                 }
             }

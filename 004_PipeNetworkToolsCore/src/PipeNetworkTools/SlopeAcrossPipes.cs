@@ -275,9 +275,9 @@ namespace PipeNetworkTools
                             // A preset keeps the sign of the entered slope and replaces its
                             // magnitude.
                             if (enteredSlope > 0)
-                                enteredSlope = Convert.ToDouble(slopeStrePartDef);
+                                desiredSlope = Convert.ToDouble(slopeStrePartDef);
                             else
-                                enteredSlope = -1 * Convert.ToDouble(slopeStrePartDef);
+                                desiredSlope = -1 * Convert.ToDouble(slopeStrePartDef);
                             doc.Editor.WriteMessage(Environment.NewLine + string.Format(MessageStrings.MessagePipeUpdatedToPresetSlopeValue, p.Name, Math.Round(desiredSlope * 100, 4)));
                         }
                         else
@@ -606,10 +606,10 @@ namespace PipeNetworkTools
                 {
                     slopeStrePartDef = GenPipeNetworkFunctions.GetPipeSlopeByCatalogSize(p.ObjectId, settingsCollection, appData, rootCatalogPath);
                 }
-                double desiredSlope = slopeValue;
+                double desiredSlope = enteredSlope;
                 if (GenMath.IsNumeric(slopeStrePartDef))
                 {
-                    if (slopeValue > 0)
+                    if (enteredSlope > 0)
                         desiredSlope = Convert.ToDouble(slopeStrePartDef);
                     else
                         desiredSlope = -1 * Convert.ToDouble(slopeStrePartDef);
@@ -617,7 +617,7 @@ namespace PipeNetworkTools
                 }
                 else
                 {
-                    desiredSlope = slopeValue;
+                    desiredSlope = enteredSlope;
                 }
 
                 if (Math.Abs(enteredSlope) != desiredSlope)
@@ -2146,7 +2146,7 @@ namespace PipeNetworkTools
                             valA = double.Parse(Formatting.LeadingDigits(Formatting.CorrectPrecision(valA * 100, globalSettings.Precision), globalSettings.LeadingZeros));
                             break;
                         case Settings.Enums.SlopeMode.Promille:
-                            valA = double.Parse(Formatting.LeadingDigits(Formatting.CorrectPrecision(valA, globalSettings.Precision), globalSettings.LeadingZeros));
+                            valA = double.Parse(Formatting.LeadingDigits(Formatting.CorrectPrecision(valA * 1000, globalSettings.Precision), globalSettings.LeadingZeros));
                             break;
                     }
 
@@ -2198,7 +2198,7 @@ namespace PipeNetworkTools
                                 valA = double.Parse(Formatting.LeadingDigits(Formatting.CorrectPrecision(valA * 100, globalSettings.Precision), globalSettings.LeadingZeros));
                                 break;
                             case Settings.Enums.SlopeMode.Promille:
-                                valA = double.Parse(Formatting.LeadingDigits(Formatting.CorrectPrecision(valA, globalSettings.Precision), globalSettings.LeadingZeros));
+                                valA = double.Parse(Formatting.LeadingDigits(Formatting.CorrectPrecision(valA * 1000, globalSettings.Precision), globalSettings.LeadingZeros));
                                 break;
                         }
 

@@ -80,7 +80,8 @@ namespace PipeNetworkToolsCore.Objects
             // The counter goes up even when the path ends up as a child, so run numbers can skip.
             _pipeRunCounter++;
 
-            PipeRun pipeRun = new PipeRun(_appData, _pipeRunCounter, length);
+            // AddPart sums the lengths of the run's pipes; the path length would count them twice.
+            PipeRun pipeRun = new PipeRun(_appData, _pipeRunCounter, 0);
             bool branched = false;
             //we have to check if the segment has partially been used already
             var testRun = new PipeRun(_appData, _pipeRunCounter, length);
