@@ -10,6 +10,7 @@ using MELMEVEX_PipeNetworkResources.Localization;
 using PipeNetworkTools.UI.ViewModels;
 using PipeNetworkToolsCore.Enums;
 using PipeNetworkToolsCore.Objects;
+using PipeNetworkToolsCore.PaletteSets;
 using Settings;
 using Settings.Enums;
 using Xunit;
@@ -335,6 +336,22 @@ EndStructureId = 102
 
             Assert.True(((SettingsGlobals)App.ReadSettings(false).GetSettingsByType(typeof(SettingsGlobals))).UIDwgInit);
             Assert.NotNull(GenSettingsFunctions.ReadSettingsFromDrawing(App.appData));
+        }
+
+        [Fact]
+        public void ExtendedSettingsManager_ShowsThePaletteBehindTheLicence()
+        {
+            Start();
+            if (PaletteSetPipeNetworkTools.PipeNetworkToolsPaletteSet != null)
+                PaletteSetPipeNetworkTools.PipeNetworkToolsPaletteSet.Visible = false;
+            SapnCommands.SAPExtendedSettingsManagerCommand();
+            Assert.False(PaletteSetPipeNetworkTools.PipeNetworkToolsPaletteSet?.Visible ?? false);
+
+            // Behind the licence check:
+            Assert.NotNull(App.ReadSettings(false));
+            PaletteSetPipeNetworkTools.ShowPNTPalette(App.SlopeCatalogPath);
+            PaletteSetPipeNetworkTools.ChangeSlopeAssignmentVisibility(true);
+            Assert.True(PaletteSetPipeNetworkTools.PipeNetworkToolsPaletteSet.Visible);
         }
 
         [Fact]
