@@ -336,7 +336,7 @@ namespace PipeNetworkTools.Tests
                 Assert.Contains(MessageStrings.MessageUnableToLocateExe, Output(launch));
 
                 Directory.CreateDirectory(Path.GetDirectoryName(exe));
-                File.WriteAllText(exe, "#!/bin/sh\necho started > '" + marker + "'\n");
+                File.WriteAllText(exe, "#!/bin/sh\necho started > '" + marker + "'\nsleep 5\n"); // a utility stays open
                 System.Diagnostics.Process.Start("chmod", "+x '" + exe + "'").WaitForExit();
                 Assert.DoesNotContain(MessageStrings.MessageUnableToLocateExe, Output(launch));
                 for (int i = 0; i < 50 && !File.Exists(marker); i++)
