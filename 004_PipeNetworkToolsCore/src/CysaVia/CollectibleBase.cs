@@ -39,7 +39,7 @@ namespace CysaVia
         /// <summary>
         /// A tick-based ID that is never handed out twice in a session, even within one tick.
         /// </summary>
-        protected static long NewId()
+        private static long NewId()
         {
             lock (typeof(CollectibleBase))
             {
@@ -90,14 +90,11 @@ namespace CysaVia
             }
         }
 
-        public virtual bool IsModified { get; private set; }
-
         public virtual event EventHandler<ICollectibleEventArgs> Modified;
 
         public virtual void OnModified()
         {
             Modified?.Invoke(this, new CollectibleEventArgs(_collectiblesParentKey));
-            IsModified = true;
         }
 
         /// <summary>A shallow copy with a new ID.</summary>
@@ -125,13 +122,7 @@ namespace CysaVia
                     rb.Add(new TypedValue(1000, attr.Key + "=" + Convert.ToString(value, CultureInfo.InvariantCulture)));
                 }
             }
-            IsModified = false;
             return new Xrecord { Data = rb };
-        }
-
-        public object ToXRecord(object parentDictionary)
-        {
-            return ToXRecord();
         }
 
         /// <summary>Crossing objects keep cached geometry; a plain collectible has none.</summary>

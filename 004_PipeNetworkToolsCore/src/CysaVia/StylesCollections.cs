@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using MELMEVEX_Resources.Interfaces.Collections;
-using MELMEVEX_Resources.Interfaces.Styles;
 
 namespace CysaVia
 {
@@ -40,27 +38,9 @@ namespace CysaVia
         {
         }
 
-        protected override List<ICollectible> ReadFromDrawing(string styleKey)
-        {
-            return styleKey == key
-                ? ReadFromDrawing().Where(s => s.GetType() == typeof(CrossingLabelStyle)).ToList()
-                : new List<ICollectible>();
-        }
-
         protected override ICollectible ConvertXrecordDataToCollectible(List<KeyValuePair<string, object>> data, KeyValuePair<string, Type> contentKeyPair)
         {
-            return contentKeyPair.Key == key ? new CrossingLabelStyle(data) : new CollectibleBase();
-        }
-
-        /// <summary>Adds a style held by its style interface (every style here is a collectible).</summary>
-        public void Add(ICrossingLabelStyle style)
-        {
-            Add(style as ICollectible);
-        }
-
-        public override ICollectible NewCollectible(string collectibleName = "")
-        {
-            return new CrossingLabelStyle { Name = collectibleName };
+            return new CrossingLabelStyle(data);
         }
     }
 }

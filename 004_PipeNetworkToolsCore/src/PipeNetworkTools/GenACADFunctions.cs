@@ -17,25 +17,13 @@ namespace PipeNetworkTools
     {
         #region Entities
 
-        /// <summary>
-        /// Appends an entity to the current space. It uses the running top transaction when there
-        /// is one, so the caller can open the new entity at once; otherwise a transaction of its own
-        /// is committed.
-        /// </summary>
+        /// <summary>Appends an entity, with the database's defaults, to the current space.</summary>
         private static ObjectId Append(Entity ent, Database db = null)
         {
             db ??= Acad.Active.Database;
-            Transaction top = db.TransactionManager.TopTransaction;
-            if (top != null)
-            {
-                return AppendIn(top, ent, db);
-            }
-            using (Transaction tr = db.TransactionManager.StartTransaction())
-            {
-                ObjectId id = AppendIn(tr, ent, db);
-                tr.Commit();
-                return id;
-            }
+            ent.SetDatabaseDefaults(db);
+            Acad.AddEntityToDrawing(Acad.CurrentSpace(db), ent);
+            return ent.ObjectId;
         }
 
         private static ObjectId AppendIn(Transaction tr, Entity ent, Database db)
@@ -192,7 +180,7 @@ namespace PipeNetworkTools
             {
                 return;
             }
-            Acad.UsingTransactionCommit(objId.Database, tr => tr.GetObject(objId, OpenMode.ForWrite).Erase());
+            Acad.RemoveFromDrawing(objId, objId.Database);
         }
 
         /// <summary>MText at the point with the given style, layer and height (0 keeps the default).</summary>

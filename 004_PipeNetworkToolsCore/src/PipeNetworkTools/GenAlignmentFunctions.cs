@@ -1,10 +1,9 @@
-using System;
 using System.Collections.Generic;
-using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.ApplicationServices;
 using MELMEVEX_PipeNetworkResources.Localization;
+using PipeNetworkToolsCore.Classes;
 using AcAp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Alignment = Autodesk.Civil.DatabaseServices.Alignment;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
@@ -23,23 +22,12 @@ namespace PipeNetworkTools
         /// </summary>
         public static List<string> GetListOfAlignmentsInDwg(bool includeSelect = false)
         {
-            var retLst = new List<string>();
-            Database db = AcAp.DocumentManager.MdiActiveDocument.Database;
-            using (Transaction tr = db.TransactionManager.StartOpenCloseTransaction())
-            {
-                foreach (ObjectId id in CivilApplication.ActiveDocument.GetAlignmentIds())
-                {
-                    if (tr.GetObject(id, OpenMode.ForRead) is Alignment align)
-                    {
-                        retLst.Add(align.Name);
-                    }
-                }
-            }
+            List<string> retLst = Civil3D.AlignmentNames();
             if (includeSelect)
             {
                 retLst.Add("_" + PromptStrings.PromptSelectAlignment);
+                retLst.Sort();
             }
-            retLst.Sort();
             return retLst;
         }
 
@@ -82,24 +70,9 @@ namespace PipeNetworkTools
         /// </summary>
         public static void GetAlignmentStationAtPoint(ObjectId alignId, Point3d point, ref double station, ref double offset)
         {
-            double st = double.NaN, off = double.NaN;
-            try
-            {
-                using (Transaction tr = alignId.Database.TransactionManager.StartOpenCloseTransaction())
-                {
-                    if (tr.GetObject(alignId, OpenMode.ForRead) is Alignment align)
-                    {
-                        align.StationOffset(point.X, point.Y, ref st, ref off);
-                    }
-                }
-            }
-            catch (Exception)
-            {
-                st = double.NaN;
-                off = double.NaN;
-            }
-            station = st;
-            offset = off;
+            var stationOffset = new PipeNetworkToolsCore.Objects.Alignment(alignId).StationOffsetAtPoint(new PipeNetworkToolsCore.Objects.Point(point));
+            station = stationOffset.Item1;
+            offset = stationOffset.Item2;
         }
 
         /// <summary>

@@ -9,12 +9,8 @@ namespace MELMEVEX_AppCoreResources.AdskVersionControl
     {
         public AdskVersionControl(SoftwareDefinition software)
         {
-            Software = software;
             CurrentVersionOpened = AdskVersion.Running();
         }
-
-        /// <summary>The product asking; may be null.</summary>
-        public SoftwareDefinition Software { get; }
 
         public AdskVersion CurrentVersionOpened { get; }
     }

@@ -1,19 +1,21 @@
+using System.Collections.Generic;
 using System.Windows.Forms;
+using static MELMEVEX_AppCoreResources.Core.MelmevexMessageBox;
 
 namespace MELMEVEX_AppCoreResources.Core
 {
-    /// <summary>Message boxes of the products (WinForms; standard output when there is no desktop).</summary>
+    /// <summary>Message boxes of the products with an OK button only (shown by MelmevexMessageBox).</summary>
     public static class UiUtility
     {
         /// <param name="owner">The calling window, if any; the box is shown modal either way.</param>
         public static DialogResult ShowMessageBoxError(string title, string message, string resolution = null, object owner = null)
         {
-            return Show(title, Compose(message, resolution), MessageBoxIcon.Error);
+            return Show(title, message, resolution, MelmevexMessageBoxImages.Error);
         }
 
         public static DialogResult ShowMessageBoxWarning(string title, string message)
         {
-            return Show(title, message, MessageBoxIcon.Warning);
+            return Show(title, message, null, MelmevexMessageBoxImages.Warning_Caution);
         }
 
         /// <summary>Tells the installed version and, if one is known, the newer version.</summary>
@@ -24,20 +26,14 @@ namespace MELMEVEX_AppCoreResources.Core
             {
                 text += "\nNew version: " + software.Updates.NewVersion;
             }
-            Show(software.LongTitle, text, MessageBoxIcon.Information);
+            Show(software.LongTitle, text, null, MelmevexMessageBoxImages.Information);
         }
 
-        private static string Compose(string message, string resolution) =>
-            string.IsNullOrEmpty(resolution) ? message : message + "\n\n" + resolution;
-
-        private static DialogResult Show(string title, string text, MessageBoxIcon icon)
+        private static DialogResult Show(string title, string message, string resolution, MelmevexMessageBoxImages image)
         {
-            if (!Desktop.IsInteractive)
-            {
-                Desktop.Write(title, text);
-                return DialogResult.OK;
-            }
-            return MessageBox.Show(text, title, MessageBoxButtons.OK, icon);
+            var ok = MelmevexMessageBoxResults.OK;
+            MelmevexMessageBox.Show(title, message, resolution, image, new List<MelmevexMessageBoxResults> { ok }, ok, ok);
+            return DialogResult.OK;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using FlexLicense;
@@ -10,7 +9,7 @@ namespace PipeNetworkTools.NetworkQuantityLabel
     /// The selected parts of one network and their quantities: pipes grouped by size and material
     /// (count, total length), other parts grouped by kind (count).
     /// </summary>
-    public class QuantifiedNetwork : INotifyPropertyChanged
+    public class QuantifiedNetwork : UI.ViewModels.ObservableObject
     {
         private readonly List<QuantifiedPart> parts = new List<QuantifiedPart>();
         private bool isIncluded = true;
@@ -18,15 +17,10 @@ namespace PipeNetworkTools.NetworkQuantityLabel
         public QuantifiedNetwork(ObjectId networkId, FlexAppData appData)
         {
             NetworkId = networkId;
-            AppData = appData;
             Name = GenPipeNetworkFunctions.GetNetworkName(networkId) ?? "";
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         public ObjectId NetworkId { get; }
-
-        public FlexAppData AppData { get; }
 
         public string Name { get; }
 
@@ -36,14 +30,7 @@ namespace PipeNetworkTools.NetworkQuantityLabel
         public bool IsIncluded
         {
             get => isIncluded;
-            set
-            {
-                if (isIncluded != value)
-                {
-                    isIncluded = value;
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsIncluded)));
-                }
-            }
+            set => Set(ref isIncluded, value);
         }
 
         public List<PipeQuantity> PipeQuantities => parts.Where(p => p.IsPipe)
@@ -64,7 +51,7 @@ namespace PipeNetworkTools.NetworkQuantityLabel
                 return;
             }
             parts.Add(part);
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Parts)));
+            OnPropertyChanged(nameof(Parts));
         }
     }
 

@@ -12,7 +12,6 @@ namespace PipeNetworkTools.NetworkQuantityLabel
     {
         public QuantifiedPart(FlexAppData appData, ObjectId partId)
         {
-            AppData = appData;
             PartId = partId;
             NetworkId = ObjectId.Null;
             if (partId.IsNull)
@@ -26,31 +25,27 @@ namespace PipeNetworkTools.NetworkQuantityLabel
                 {
                     case Pipe pipe:
                         IsPipe = true;
-                        Read(pipe.NetworkId, pipe.Name, pipe.PartSizeName, pipe.Material, pipe.Length2DCenterToCenter);
+                        Read(pipe.NetworkId, pipe.PartSizeName, pipe.Material, pipe.Length2DCenterToCenter);
                         break;
                     case PressurePipe pressurePipe:
                         IsPipe = true;
-                        Read(pressurePipe.NetworkId, pressurePipe.Name, pressurePipe.PartDescription, pressurePipe.Material, pressurePipe.Length2DCenterToCenter);
+                        Read(pressurePipe.NetworkId, pressurePipe.PartDescription, pressurePipe.Material, pressurePipe.Length2DCenterToCenter);
                         break;
                     case Part part:
-                        Read(part.NetworkId, part.Name, part.PartSizeName, "", 0);
+                        Read(part.NetworkId, part.PartSizeName, "", 0);
                         break;
                     case PressurePart pressurePart:
-                        Read(pressurePart.NetworkId, pressurePart.Name, pressurePart.PartDescription, "", 0);
+                        Read(pressurePart.NetworkId, pressurePart.PartDescription, "", 0);
                         break;
                 }
                 tr.Commit();
             }
         }
 
-        public FlexAppData AppData { get; }
-
         public ObjectId PartId { get; }
 
         /// <summary>The part's network, or ObjectId.Null when the id is no network part.</summary>
         public ObjectId NetworkId { get; private set; }
-
-        public string Name { get; private set; } = "";
 
         public bool IsPipe { get; private set; }
 
@@ -61,10 +56,9 @@ namespace PipeNetworkTools.NetworkQuantityLabel
 
         public double Length { get; private set; }
 
-        private void Read(ObjectId networkId, string name, string size, string material, double length)
+        private void Read(ObjectId networkId, string size, string material, double length)
         {
             NetworkId = networkId;
-            Name = name ?? "";
             Size = size ?? "";
             Material = material ?? "";
             Length = length;

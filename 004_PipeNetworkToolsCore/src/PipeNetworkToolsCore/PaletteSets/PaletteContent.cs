@@ -43,7 +43,7 @@ namespace PipeNetworkToolsCore.PaletteSets
         }
     }
 
-    /// <summary>Content of the support palette (WinForms): product, version and links that open in the browser.</summary>
+    /// <summary>Content of the support palette (WinForms): product, version and its links (those of the About box) that open in the browser.</summary>
     internal class PaletteContentSupport : UserControl
     {
         private readonly FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
@@ -62,17 +62,14 @@ namespace PipeNetworkToolsCore.PaletteSets
                 return;
             }
             panel.Controls.Add(new Label { Text = "Version " + software.CurrentVersion, AutoSize = true });
-            AddLink("Help desk", software.HelpDeskLink);
-            AddLink("Videos", software.VideoLink);
-            AddLink("Version history", software.VersionHistoryLink);
+            foreach (var pair in new VmAbout(software).Links)
+            {
+                AddLink(pair.Key, pair.Value);
+            }
         }
 
         private void AddLink(string caption, string url)
         {
-            if (string.IsNullOrWhiteSpace(url))
-            {
-                return;
-            }
             var link = new LinkLabel { Text = caption, AutoSize = true, Tag = url };
             link.LinkClicked += (s, e) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             panel.Controls.Add(link);

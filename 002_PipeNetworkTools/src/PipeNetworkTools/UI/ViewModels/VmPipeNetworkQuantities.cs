@@ -29,7 +29,6 @@ namespace PipeNetworkTools.UI.ViewModels
         public VmPipeNetworkQuantities(SettingsNetworkQuantityLbl settings, FlexAppData appData)
         {
             Settings = settings;
-            AppData = appData;
             Title = appData?.AppName ?? "";
             insertAsTable = settings.LabelOutputObject == TableOutput;
             insertAsMText = !insertAsTable;
@@ -42,8 +41,6 @@ namespace PipeNetworkTools.UI.ViewModels
         }
 
         public SettingsNetworkQuantityLbl Settings { get; }
-
-        public FlexAppData AppData { get; }
 
         public ObservableCollection<QuantifiedNetwork> QuantifiedNetworks { get; } = new ObservableCollection<QuantifiedNetwork>();
 
@@ -102,7 +99,7 @@ namespace PipeNetworkTools.UI.ViewModels
                     lines.Add(network.Name);
                     foreach (PipeQuantity pipe in network.PipeQuantities)
                     {
-                        lines.Add(string.Format(CultureInfo.CurrentCulture, "{0} x {1}, {2}", pipe.Count, string.Join(" ", new[] { pipe.Size, pipe.Material }.Where(t => t.Length > 0)), FormatLength(pipe.Length)));
+                        lines.Add(string.Format(CultureInfo.CurrentCulture, "{0} x {1}, {2}", pipe.Count, string.Join(" ", new[] { pipe.Size, pipe.Material }.Where(t => t.Length > 0)), Formatting.CorrectPrecision(pipe.Length, 2)));
                     }
                     foreach (StructureQuantity structure in network.StructureQuantities)
                     {
@@ -127,7 +124,7 @@ namespace PipeNetworkTools.UI.ViewModels
             {
                 foreach (PipeQuantity pipe in network.PipeQuantities)
                 {
-                    rows.Add(new[] { network.Name, pipe.Size, pipe.Material, pipe.Count.ToString(CultureInfo.CurrentCulture), FormatLength(pipe.Length) });
+                    rows.Add(new[] { network.Name, pipe.Size, pipe.Material, pipe.Count.ToString(CultureInfo.CurrentCulture), Formatting.CorrectPrecision(pipe.Length, 2) });
                 }
                 foreach (StructureQuantity structure in network.StructureQuantities)
                 {
@@ -151,11 +148,6 @@ namespace PipeNetworkTools.UI.ViewModels
             Settings.TableStyle = TableStyle;
             Settings.TableLayer = TableLayer;
             return base.Accept();
-        }
-
-        private static string FormatLength(double length)
-        {
-            return length.ToString("0.00", CultureInfo.CurrentCulture);
         }
 
         private void NetworksChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using SlopeMode = Settings.Enums.SlopeMode;
 
@@ -30,100 +28,59 @@ namespace PipeNetworkTools.UI.ViewModels
         }
     }
 
-    /// <summary>A pipe row: plan length, end elevations, applied slope and the structures at its ends.</summary>
+    /// <summary>A pipe row of a run (the dialog lists runs, not their parts, so only the part's identity is kept).</summary>
     public class PipeInfoDisplay : PartInfoDisplay
     {
         public PipeInfoDisplay(string handle, string name, double length2d, double elevStart, double elevEnd, double slope,
             StructureInfoDisplay startStructure, StructureInfoDisplay endStructure) : base(handle, name)
         {
-            Length2d = length2d;
-            ElevStart = elevStart;
-            ElevEnd = elevEnd;
-            Slope = slope;
-            StartStructure = startStructure;
-            EndStructure = endStructure;
         }
-
-        public double Length2d { get; }
-
-        public double ElevStart { get; }
-
-        public double ElevEnd { get; }
-
-        public double Slope { get; }
-
-        public StructureInfoDisplay StartStructure { get; }
-
-        public StructureInfoDisplay EndStructure { get; }
     }
 
     /// <summary>
-    /// One run of the pipe-runs dialog: its parts, length, slope (in the slope mode) and low and
+    /// One run of the pipe-runs dialog: its end parts, length, slope (in the slope mode) and low and
     /// high elevations, plus the values to apply, which start as the run's own and stay
     /// consistent when edited: a new slope moves the high elevation (the low end is held), a new
     /// elevation gives a new slope.
     /// </summary>
-    public class PipeRunDisplay : INotifyPropertyChanged
+    public class PipeRunDisplay : ObservableObject
     {
         private double applyLowElev;
         private double applyHighElev;
         private double applySlope;
-        private bool displayChildRuns;
 
         public PipeRunDisplay(bool isChildRun, SlopeMode slopeMode, int precision, int leadingZeros, ObjectIdCollection partIds,
             List<PartInfoDisplay> parts, int number, double length, double slope, double lowElevation, double highElevation,
             string startPartName, string endPartName, int structureCount, bool isStartPartStructure, bool isEndPartStructure)
         {
-            IsChildRun = isChildRun;
             SlopeMode = slopeMode;
             Precision = precision;
-            LeadingZeros = leadingZeros;
-            PartIds = partIds ?? new ObjectIdCollection();
-            Parts = parts ?? new List<PartInfoDisplay>();
             Number = number;
             Length = length;
-            Slope = slope;
             LowElevation = lowElevation;
             HighElevation = highElevation;
             StartPartName = startPartName;
             EndPartName = endPartName;
-            StructureCount = structureCount;
-            IsStartPartStructure = isStartPartStructure;
-            IsEndPartStructure = isEndPartStructure;
             applyLowElev = lowElevation;
             applyHighElev = highElevation;
             applySlope = slope;
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public bool IsChildRun { get; }
         public SlopeMode SlopeMode { get; }
         public int Precision { get; }
-        public int LeadingZeros { get; }
-        public ObjectIdCollection PartIds { get; }
-        public List<PartInfoDisplay> Parts { get; }
 
         /// <summary>The run's number, which is also the name of the run it came from.</summary>
         public int Number { get; }
         public string Text => Number.ToString();
         public double Length { get; }
-        public double Slope { get; }
         public double LowElevation { get; }
         public double HighElevation { get; }
         public string StartPartName { get; }
         public string EndPartName { get; }
-        public int StructureCount { get; }
-        public bool IsStartPartStructure { get; }
-        public bool IsEndPartStructure { get; }
 
         public List<PipeRunDisplay> ChildRuns { get; } = new List<PipeRunDisplay>();
 
-        public bool DisplayChildRuns
-        {
-            get => displayChildRuns;
-            set { displayChildRuns = value; OnPropertyChanged(); }
-        }
+        public bool DisplayChildRuns { get; set; }
 
         public double ApplyLowElev
         {
@@ -169,11 +126,6 @@ namespace PipeNetworkTools.UI.ViewModels
                 applySlope = Math.Round(GenMath.ConvertDecimalToSlope(Math.Abs(applyHighElev - applyLowElev) / Length, SlopeMode), Math.Max(0, Precision));
                 OnPropertyChanged(nameof(ApplySlope));
             }
-        }
-
-        private void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -8,7 +8,6 @@ namespace PipeNetworkTools.UI.ViewModels
     {
         public VmErrorList(ILog log)
         {
-            Log = log;
             Title = "Error log";
             if (log is IEnumerable entries)
             {
@@ -19,7 +18,5 @@ namespace PipeNetworkTools.UI.ViewModels
             }
             Prompt = ListItems.Count + " entries";
         }
-
-        public ILog Log { get; }
     }
 }

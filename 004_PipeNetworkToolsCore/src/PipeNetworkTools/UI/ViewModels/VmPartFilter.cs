@@ -18,7 +18,6 @@ namespace PipeNetworkTools.UI.ViewModels
 
         public VmPartFilter(ObjectIdCollection selectedParts, PartDescriptionMode partDescriptionMode)
         {
-            PartDescriptionMode = partDescriptionMode;
             Title = "Filter selection";
             foreach (ObjectId id in selectedParts ?? new ObjectIdCollection())
             {
@@ -37,8 +36,6 @@ namespace PipeNetworkTools.UI.ViewModels
                 Descriptions.Add(new PartFilterRow(description, pipes.Count(p => p.Value == description), structures.Count(p => p.Value == description)));
             }
         }
-
-        public PartDescriptionMode PartDescriptionMode { get; }
 
         public ObservableCollection<PartFilterRow> Descriptions { get; } = new ObservableCollection<PartFilterRow>();
 

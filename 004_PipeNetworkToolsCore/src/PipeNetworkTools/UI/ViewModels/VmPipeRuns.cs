@@ -17,8 +17,6 @@ namespace PipeNetworkTools.UI.ViewModels
             string highElevationHeader, string lowElevationHeader)
         {
             PipeRuns = pipeRuns ?? new List<PipeRunDisplay>();
-            AppData = appData;
-            SlopeMode = slopeMode;
             SlopeHeader = slopeHeader;
             HighElevationHeader = highElevationHeader;
             LowElevationHeader = lowElevationHeader;
@@ -26,10 +24,6 @@ namespace PipeNetworkTools.UI.ViewModels
         }
 
         public List<PipeRunDisplay> PipeRuns { get; }
-
-        public FlexAppData AppData { get; }
-
-        public SlopeMode SlopeMode { get; }
 
         public string SlopeHeader { get; }
 

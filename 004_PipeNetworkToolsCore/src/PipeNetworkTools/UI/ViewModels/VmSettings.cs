@@ -20,8 +20,6 @@ namespace PipeNetworkTools.UI.ViewModels
 
         public VmSettings(SettingsCollection settingsCollection, FlexAppData appData = null)
         {
-            SettingsCollection = settingsCollection;
-            AppData = appData;
             Title = (appData ?? MELMEVEX_PipeNetworkResources.Modules.Globals.AppData)?.AppName ?? settingsCollection?.Product ?? "";
             if (settingsCollection != null)
             {
@@ -31,10 +29,6 @@ namespace PipeNetworkTools.UI.ViewModels
                 }
             }
         }
-
-        public SettingsCollection SettingsCollection { get; }
-
-        public FlexAppData AppData { get; }
 
         /// <summary>The product's About data, offered from the dialog's menu.</summary>
         public MELMEVEX_AppCoreResources.Core.AppCommon AppCommon { get; set; }
@@ -82,7 +76,6 @@ namespace PipeNetworkTools.UI.ViewModels
     {
         public VmSettingsSection(SettingsBase section)
         {
-            Section = section;
             SettingsType = section.GetType();
             string name = SettingsType.Name.StartsWith("Settings") ? SettingsType.Name.Substring(8) : SettingsType.Name;
             Header = VmSettings.SplitWords(name);
@@ -95,8 +88,6 @@ namespace PipeNetworkTools.UI.ViewModels
                 }
             }
         }
-
-        public SettingsBase Section { get; }
 
         public Type SettingsType { get; }
 

@@ -5,7 +5,7 @@ using System.Windows.Data;
 namespace PipeNetworkTools.UI.Views
 {
     /// <summary>Templates and small controls the code-built views share.</summary>
-    internal static class ViewParts
+    public static class ViewParts
     {
         /// <summary>Image and text of a ListItem.</summary>
         internal static DataTemplate ImageTextTemplate()
@@ -44,7 +44,7 @@ namespace PipeNetworkTools.UI.Views
         }
 
         /// <summary>A label beside a text box bound two-way to path.</summary>
-        internal static DockPanel LabeledText(string label, string path)
+        public static DockPanel LabeledText(string label, string path)
         {
             var box = new TextBox { MinWidth = 90 };
             box.SetBinding(TextBox.TextProperty, new Binding(path) { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
