@@ -86,15 +86,12 @@ namespace Autodesk.Windows
         }
     }
 
-    public class RibbonCommandItem : RibbonItem
-    {
-        public object CommandParameter { get; set; }
-        public ICommand CommandHandler { get; set; }
-    }
-
-    public class RibbonButton : RibbonCommandItem
+    public class RibbonButton : RibbonItem
     {
         private object _orientation;
+
+        public object CommandParameter { get; set; }
+        public ICommand CommandHandler { get; set; }
 
         public System.Windows.Controls.Orientation Orientation
         {

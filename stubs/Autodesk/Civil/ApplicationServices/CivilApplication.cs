@@ -1,6 +1,4 @@
 // Stand-in for the Civil 3D .NET API (the CAD host cannot run here): the civil application and document.
-using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.Civil.DatabaseServices;
@@ -40,18 +38,11 @@ namespace Autodesk.Civil.ApplicationServices
 
         public static CivilDocument GetCivilDocument(Database db) => db == null ? null : docs.GetValue(db, d => new CivilDocument(d));
 
-        ObjectIdCollection Ids<T>(System.Func<T, bool> where = null) where T : Autodesk.AutoCAD.DatabaseServices.DBObject
-        {
-            var ids = new ObjectIdCollection();
-            foreach (var o in CivilDb.ObjectsOf<T>(Database))
-                if (where == null || where(o)) ids.Add(o.ObjectId);
-            return ids;
-        }
+        ObjectIdCollection Ids<T>() where T : Autodesk.AutoCAD.DatabaseServices.DBObject => CivilDb.ToIds(CivilDb.ObjectsOf<T>(Database));
 
         public ObjectIdCollection GetPipeNetworkIds() => Ids<Network>();
         public ObjectIdCollection GetPressurePipeNetworkIds() => Ids<PressurePipeNetwork>();
         public ObjectIdCollection GetAlignmentIds() => Ids<Alignment>();
-        public ObjectIdCollection GetSitelessAlignmentIds() => Ids<Alignment>(a => a.SiteId.IsNull);
         public ObjectIdCollection GetSurfaceIds() => Ids<Surface>();
         public ObjectIdCollection GetSiteIds() => Ids<Site>();
     }

@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.Civil.DatabaseServices
 {
-    public enum ProfileType { EG, FG, File, CorridorFeature, OffsetProfile, CurbReturnProfile }
+    public enum ProfileType { EG, FG }
 
     /// <summary>
     /// An alignment: its path in plan, stations from StartingStation. In the drawing file one
@@ -19,33 +19,19 @@ namespace Autodesk.Civil.DatabaseServices
     public class Alignment : Entity
     {
         [Saved("Vertex")] internal readonly List<Point3d> Path = new List<Point3d>();
-        public ObjectId SiteId { get; set; }
         public double StartingStation { get; set; }
         public double EndingStation => StartingStation + Length;
         public double Length { get { double l = 0; for (int i = 0; i + 1 < Path.Count; i++) l += SegLength(i); return l; } }
 
         double Bulge(int i) => i < Path.Count ? Path[i].Z : 0;
         Point2d V(int i) => new Point2d(Path[i].X, Path[i].Y);
-        double SegLength(int i)
-        {
-            double c = V(i).GetDistanceTo(V(i + 1)), b = Bulge(i);
-            if (b == 0) return c;
-            double ang = 4 * Math.Atan(Math.Abs(b));
-            return c / (2 * Math.Sin(ang / 2)) * ang;
-        }
+        double SegLength(int i) => CivilDb.BulgeLength(V(i).GetDistanceTo(V(i + 1)), Bulge(i));
 
         /// <summary>Arc of segment i: centre, radius, start angle and signed sweep (ccw positive).</summary>
         void Arc(int i, out Point2d c, out double r, out double a0, out double sweep)
         {
-            Point2d p = V(i), q = V(i + 1);
-            sweep = 4 * Math.Atan(Bulge(i));
-            double chord = p.GetDistanceTo(q);
-            r = chord / (2 * Math.Sin(Math.Abs(sweep) / 2));
-            var mid = new Point2d((p.X + q.X) / 2, (p.Y + q.Y) / 2);
-            var u = new Vector2d((q.X - p.X) / chord, (q.Y - p.Y) / chord);
-            double d = r * Math.Cos(Math.Abs(sweep) / 2) * Math.Sign(sweep);
-            c = new Point2d(mid.X - u.Y * d, mid.Y + u.X * d);
-            a0 = Math.Atan2(p.Y - c.Y, p.X - c.X);
+            var s = CivilDb.Bulged(new Point3d(Path[i].X, Path[i].Y, 0), new Point3d(Path[i + 1].X, Path[i + 1].Y, 0), Bulge(i));
+            c = new Point2d(s.C.X, s.C.Y); r = s.R; a0 = s.A0; sweep = s.Sweep;
         }
 
         /// <summary>Point and unit direction at a distance along segment i.</summary>
@@ -107,7 +93,7 @@ namespace Autodesk.Civil.DatabaseServices
         }
 
         internal override List<CurveSegment> Segments()
-            => Enumerable.Range(0, Math.Max(0, Path.Count - 1)).Select(i => CivilDb.Bulged(new Point3d(Path[i].X, Path[i].Y, 0), new Point3d(Path[i + 1].X, Path[i + 1].Y, 0), Path[i].Z)).ToList();
+            => Enumerable.Range(0, Math.Max(0, Path.Count - 1)).Select(i => CivilDb.Bulged(new Point3d(Path[i].X, Path[i].Y, 0), new Point3d(Path[i + 1].X, Path[i + 1].Y, 0), Bulge(i))).ToList();
 
         public void StationOffset(double x, double y, ref double station, ref double offset)
         {
@@ -238,7 +224,6 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId ProfileViewId { get; set; }
     }
 
-    public class PressurePartProfileViewPart : ProfileViewPart { }
     public class ProfileViewPressurePart : ProfileViewPart { }
 
     public class Site : Entity
@@ -248,8 +233,6 @@ namespace Autodesk.Civil.DatabaseServices
             if (CivilDb.ObjectsOf<Site>(doc.Database).Any(s => s.Name == name)) throw new ArgumentException("A site named " + name + " exists.");
             return CivilDb.Add(doc.Database, new Site { Name = name });
         }
-        public ObjectIdCollection GetAlignmentIds() => CivilDb.ToIds(CivilDb.ObjectsOf<Alignment>(Database).Where(a => a.SiteId == ObjectId));
-        public ObjectIdCollection GetFeatureLineIds() => CivilDb.ToIds(CivilDb.ObjectsOf<FeatureLine>(Database).Where(a => a.SiteId == ObjectId));
     }
 }
 
@@ -267,7 +250,6 @@ namespace Autodesk.Civil.DatabaseServices
     public class Section : Entity
     {
         [Saved("SectionPoint")] readonly List<SectionPoint> points = new List<SectionPoint>();
-        public double Station { get; set; }
         public List<SectionPoint> SectionPoints => points;
     }
 

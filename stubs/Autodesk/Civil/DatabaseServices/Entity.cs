@@ -22,7 +22,6 @@ namespace Autodesk.Civil.DatabaseServices
     public class DBObject : AcDb.DBObject
     {
         public string Name { get; set; } = "";
-        public string Description { get; set; } = "";
 
         protected internal override void WriteFields(DwgFiler f) { base.WriteFields(f); CivilFiler.Write(this, f); }
         protected internal override void ReadFields(DwgFiler f) { base.ReadFields(f); CivilFiler.Read(this, f); }
@@ -42,11 +41,7 @@ namespace Autodesk.Civil.DatabaseServices
                 AssertWriteEnabled();
                 // the style of that name in this kind of object's style collection
                 var st = ApplicationServices.CivilDocument.GetCivilDocument(Database).Styles;
-                Styles.StyleCollectionBase styles = this switch
-                {
-                    Surface _ => st.SurfaceStyles, FeatureLine _ => st.FeatureLineStyles, Alignment _ => st.AlignmentStyles,
-                    Profile _ => st.ProfileStyles, Pipe _ => st.PipeStyles, Structure _ => st.StructureStyles, _ => null,
-                };
+                Styles.StyleCollectionBase styles = this is FeatureLine ? st.FeatureLineStyles : null;
                 var style = styles != null && styles.Contains(value) ? CivilDb.Get<Styles.StyleBase>(styles[value])
                     : CivilDb.ObjectsOf<Styles.StyleBase>(Database).FirstOrDefault(s => s.Name == value);
                 StyleId = style?.ObjectId ?? throw new ArgumentException("No style named " + value + ".");
@@ -55,7 +50,6 @@ namespace Autodesk.Civil.DatabaseServices
         /// <summary>For a data reference, the drawing it comes from (empty for an object of this drawing).</summary>
         public string ReferenceSourceDrawing { get; set; } = "";
         public bool IsReferenceObject => ReferenceSourceDrawing.Length > 0;
-        public bool IsReferenceSubObject => false;
         public ReferenceInfo GetReferenceInfo()
             => IsReferenceObject ? new ReferenceInfo(ReferenceSourceDrawing) : throw new InvalidOperationException("The object is not a data reference.");
 
@@ -101,7 +95,7 @@ namespace Autodesk.Civil.DatabaseServices
             }
         }
 
-        static bool Simple(Type t) => t == typeof(string) || t == typeof(double) || t == typeof(int) || t == typeof(long) || t == typeof(bool)
+        static bool Simple(Type t) => t == typeof(string) || t == typeof(double) || t == typeof(int) || t == typeof(bool)
             || t.IsEnum || t == typeof(Point3d) || t == typeof(Point2d) || t == typeof(ObjectId) || t == typeof(string[]);
 
         static string Num(double d) => d.ToString("R", Inv);
@@ -128,7 +122,6 @@ namespace Autodesk.Civil.DatabaseServices
             if (t == typeof(string)) return s;
             if (t == typeof(double)) return DwgFiler.ParseDouble(s);
             if (t == typeof(int)) return int.Parse(s.Trim(), Inv);
-            if (t == typeof(long)) return long.Parse(s.Trim(), Inv);
             if (t == typeof(bool)) return bool.Parse(s.Trim());
             if (t.IsEnum) return Enum.Parse(t, s.Trim(), true);
             if (t == typeof(Point3d)) return DwgFiler.ParsePoint3d(s);
@@ -146,7 +139,6 @@ namespace Autodesk.Civil.DatabaseServices
             {
                 object v = fi.GetValue(o);
                 if (v is IList list && !(v is Array)) { foreach (object item in list) f.Write(name, Format(item, f)); }
-                else if (v is IEnumerable en && !(v is string) && !(v is string[])) { foreach (object item in en) f.Write(name, Format(item, f)); }
                 else f.Write(name, Format(v, f));
             }
         }
@@ -208,11 +200,17 @@ namespace Autodesk.Civil.DatabaseServices
         {
             if (bulge == 0) return CurveSegment.Line(a, b);
             double sweep = 4 * Math.Atan(bulge), chord = new Point2d(a.X, a.Y).GetDistanceTo(new Point2d(b.X, b.Y));
-            double r = chord / (2 * Math.Sin(Math.Abs(sweep) / 2)), d = r * Math.Cos(Math.Abs(sweep) / 2) * Math.Sign(sweep);
+            double r = BulgeRadius(chord, bulge), d = r * Math.Cos(Math.Abs(sweep) / 2) * Math.Sign(sweep);
             double ux = (b.X - a.X) / chord, uy = (b.Y - a.Y) / chord;
             var c = new Point3d((a.X + b.X) / 2 - uy * d, (a.Y + b.Y) / 2 + ux * d, a.Z);
             return CurveSegment.Arc(c, r, Math.Atan2(a.Y - c.Y, a.X - c.X), sweep, Vector3d.ZAxis);
         }
+
+        /// <summary>Radius of the arc a bulge makes of a chord (0 for none).</summary>
+        internal static double BulgeRadius(double chord, double bulge) => bulge == 0 ? 0 : chord / (2 * Math.Sin(2 * Math.Atan(Math.Abs(bulge))));
+
+        /// <summary>Length of a chord bent by a bulge (the chord itself for none).</summary>
+        internal static double BulgeLength(double chord, double bulge) => bulge == 0 ? chord : BulgeRadius(chord, bulge) * 4 * Math.Atan(Math.Abs(bulge));
 
         /// <summary>The four sides of a plan rectangle from a corner and its size.</summary>
         internal static List<CurveSegment> Box(Point3d corner, double width, double height)

@@ -12,9 +12,6 @@ namespace Autodesk.Civil.DatabaseServices
     public abstract class LabelBase : Entity
     {
         public ObjectId FeatureId { get; set; }
-        public Point3d DraggedOffset { get; set; }
-        public bool Dragged { get; set; }
-        public double Rotation { get; set; }
 
         internal static ObjectId Make(LabelBase label, ObjectId surfaceId, ObjectId styleId)
         {
@@ -43,11 +40,11 @@ namespace Autodesk.Civil.DatabaseServices
         public Point2d Location { get; set; }
         public ObjectId AnchorMarkerStyleId { get; set; }
         public double AnchorMarkerRotationAngle { get; set; }
-        public double RotationAngle { get => Rotation; set => Rotation = value; }
+        public double RotationAngle { get; set; }
         /// <summary>Where the label text sits (the location unless dragged).</summary>
-        public Point3d LabelLocation { get => Dragged ? DraggedOffset : At; set { Dragged = new Point2d(value.X, value.Y) != Location; DraggedOffset = value; } }
-        public double Elevation => CivilDb.Get<Surface>(FeatureId)?.FindElevationAtXY(Location.X, Location.Y) ?? 0;
-        Point3d At => new Point3d(Location.X, Location.Y, 0);
+        public Point3d LabelLocation { get => Dragged ? DraggedOffset : new Point3d(Location.X, Location.Y, 0); set { Dragged = new Point2d(value.X, value.Y) != Location; DraggedOffset = value; } }
+        Point3d DraggedOffset { get; set; }
+        bool Dragged { get; set; }
 
         public static ObjectId Create(ObjectId surfaceId, Point2d location, ObjectId styleId, ObjectId markerStyleId)
             => Make(new SurfaceElevationLabel { Location = location, AnchorMarkerStyleId = markerStyleId }, surfaceId, styleId);

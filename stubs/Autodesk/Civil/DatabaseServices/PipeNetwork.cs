@@ -10,18 +10,18 @@ using Autodesk.Civil.ApplicationServices;
 namespace Autodesk.Civil.DatabaseServices
 {
     public enum PartType { Unknown = 0, None = 1, Pipe = 2, Structure = 3, StructNull = 4, ConcreteBarrelRect = 5 }
-    public enum SweptShapeType { Circular, Box, Rectangular, Arch, Elliptical, Egg }
-    public enum BoundingShapeType { Cylinder, Box, Sphere, Undefined }
-    public enum PipeSubEntityType { Straight, Curved, Segmented, Flex }
+    public enum SweptShapeType { Circular, Box, Rectangular, Arch }
+    public enum BoundingShapeType { Cylinder, Box }
+    public enum PipeSubEntityType { Straight, Curved }
     public enum ConnectorPositionType { Start, End }
-    public enum FlowDirectionType { StartToEnd, EndToStart, Bidirectional, Downhill }
+    public enum FlowDirectionType { StartToEnd, EndToStart, Downhill }
     public enum StructureControlSumpType { ByDepth, ByElevation }
     public enum PartContextType
     {
         Undefined = 0,
-        FlowAnalysisManning = 1, PARTCONTEXT_PIPE_MANNINGS_N = 1,
-        FlowAnalysisHW = 2, PARTCONTEXT_PIPE_HAZEN_WILLIAMS_C = 2,
-        FlowAnalysisDW = 3, PARTCONTEXT_PIPE_DARCY_WEISBACH_E = 3,
+        FlowAnalysisManning = 1,
+        FlowAnalysisHW = 2,
+        FlowAnalysisDW = 3,
     }
 
     /// <summary>A gravity pipe network: pipes and structures name it as their network.</summary>
@@ -29,8 +29,6 @@ namespace Autodesk.Civil.DatabaseServices
     {
         public ObjectId PartsListId { get; set; }
         public string PartsListName => CivilDb.Get<DBObject>(PartsListId)?.Name ?? "";
-        public ObjectId ReferenceAlignmentId { get; set; }
-        public ObjectId ReferenceSurfaceId { get; set; }
 
         public static ObjectId Create(CivilDocument doc, ref string name)
         {
@@ -44,32 +42,6 @@ namespace Autodesk.Civil.DatabaseServices
         internal IEnumerable<T> Parts<T>() where T : Part => CivilDb.ObjectsOf<T>(Database).Where(p => p.NetworkId == ObjectId);
         public ObjectIdCollection GetPipeIds() => CivilDb.ToIds(Parts<Pipe>());
         public ObjectIdCollection GetStructureIds() => CivilDb.ToIds(Parts<Structure>());
-
-        public ObjectId AddLinePipe(ObjectId partFamilyId, ObjectId partSizeId, LineSegment3d line, ref ObjectId pipeId, bool applyRules)
-        {
-            var size = CivilDb.Get<Styles.PartSize>(partSizeId);
-            var pipe = new Pipe { NetworkId = ObjectId, PartFamilyId = partFamilyId, StartPoint = line.StartPoint, EndPoint = line.EndPoint };
-            size?.ApplyTo(pipe);
-            pipe.Name = NextName("Pipe");
-            pipeId = CivilDb.Add(Database, pipe);
-            return pipeId;
-        }
-
-        public ObjectId AddStructure(ObjectId partFamilyId, ObjectId partSizeId, Point3d location, double rotation, ref ObjectId structureId, bool applyRules)
-        {
-            var size = CivilDb.Get<Styles.PartSize>(partSizeId);
-            var s = new Structure { NetworkId = ObjectId, PartFamilyId = partFamilyId, Position = location, Rotation = rotation, RimElevation = location.Z, SumpElevation = location.Z };
-            size?.ApplyTo(s);
-            s.Name = NextName("Structure");
-            structureId = CivilDb.Add(Database, s);
-            return structureId;
-        }
-
-        string NextName(string kind)
-        {
-            var used = new HashSet<string>(Parts<Part>().Select(p => p.Name));
-            for (int i = 1; ; i++) if (!used.Contains(kind + " - (" + i + ")")) return kind + " - (" + i + ")";
-        }
 
         /// <summary>
         /// Shortest walk over the connections (pipe ends to structures) from one part to another,
@@ -137,7 +109,6 @@ namespace Autodesk.Civil.DatabaseServices
         public string PartFamilyName { get => CivilDb.Get<Styles.PartFamily>(PartFamilyId)?.Name ?? familyName; set => familyName = value; }
         public string PartSizeName { get; set; } = "";
         public PartType PartType { get; set; }
-        public string PartDescription { get => Description; set => Description = value; }
         public ObjectId RefSurfaceId { get; set; }
         public ObjectId RefAlignmentId { get; set; }
         public ObjectId RuleSetStyleId { get; set; }
@@ -167,14 +138,10 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId StartStructureId => startStructureId;
         public ObjectId EndStructureId => endStructureId;
         public double InnerHeight { get; set; }
-        public double InnerDiameter => InnerDiameterOrWidth;
         public double OuterDiameterOrWidth => InnerDiameterOrWidth + 2 * WallThickness;
-        public double OuterHeight => InnerHeight + 2 * WallThickness;
-        public double OuterDiameter => OuterDiameterOrWidth;
         public SweptShapeType CrossSectionalShape { get; set; }
         public double Bulge { get; set; }
         public PipeSubEntityType SubEntityType => Bulge == 0 ? PipeSubEntityType.Straight : PipeSubEntityType.Curved;
-        public bool IsCurve => Bulge != 0;
         public string Material { get; set; } = "";
         public double FlowRate { get; set; }
         public double JunctionLoss { get; set; }
@@ -183,23 +150,20 @@ namespace Autodesk.Civil.DatabaseServices
         public double HydraulicGradeLineDown { get; set; }
         public double EnergyGradeLineUp { get; set; }
         public double EnergyGradeLineDown { get; set; }
-        public FlowDirectionType FlowDirection { get; set; }
 
-        /// <summary>Plan angle of the chord from start to end, radians counter-clockwise from X.</summary>
         /// <summary>Number of structures the pipe's ends are connected to (0..2).</summary>
         public int ConnectedPartCount => (startStructureId.IsNull ? 0 : 1) + (endStructureId.IsNull ? 0 : 1);
+        /// <summary>Plan angle of the chord from start to end, radians counter-clockwise from X.</summary>
         public double Bearing => Math.Atan2(end.Y - start.Y, end.X - start.X);
         double Chord => Math.Sqrt((end.X - start.X) * (end.X - start.X) + (end.Y - start.Y) * (end.Y - start.Y));
-        public double Length2D => Bulge == 0 ? Chord : Chord * (4 * Math.Atan(Math.Abs(Bulge))) / (2 * Math.Sin(2 * Math.Atan(Math.Abs(Bulge))));
-        public double Length3D => Math.Sqrt(Length2D * Length2D + (end.Z - start.Z) * (end.Z - start.Z));
+        public double Length2D => CivilDb.BulgeLength(Chord, Bulge);
         public double Length2DToInsideEdge => Length2D;
-        public double Length3DToInsideEdge => Length3D;
+        public double Length3DToInsideEdge => Math.Sqrt(Length2D * Length2D + (end.Z - start.Z) * (end.Z - start.Z));
         /// <summary>Rise over 2D length, positive when the end is higher than the start.</summary>
         public double Slope => Length2D == 0 ? 0 : (end.Z - start.Z) / Length2D;
         public double StartElevation => start.Z;
         public double EndElevation => end.Z;
-        public double Radius => HorizontalRadius;
-        public double HorizontalRadius => Bulge == 0 ? 0 : Chord / (2 * Math.Sin(2 * Math.Atan(Math.Abs(Bulge))));
+        public double Radius => CivilDb.BulgeRadius(Chord, Bulge);
 
         /// <summary>2D length measured between the centres of the end structures (a free end counts itself).</summary>
         public double Length2DCenterToCenter
@@ -222,7 +186,6 @@ namespace Autodesk.Civil.DatabaseServices
             {
                 var a = new Point2d(start.X, start.Y); var b = new Point2d(end.X, end.Y);
                 if (Bulge == 0) return null;
-                double ang = 4 * Math.Atan(Bulge), r = HorizontalRadius;
                 var mid = new Point2d((a.X + b.X) / 2, (a.Y + b.Y) / 2);
                 double h = Chord / 2 * Bulge; // sagitta, positive to the right of a->b
                 var dir = new Vector2d((b.X - a.X) / Chord, (b.Y - a.Y) / Chord);
@@ -323,9 +286,7 @@ namespace Autodesk.Civil.DatabaseServices
     {
         internal readonly List<PartDataField> Fields;
         internal PartDataRecord(List<PartDataField> fields) { Fields = fields; }
-        public PartDataField[] GetAllDataFields() => Fields.ToArray();
         public PartDataField GetDataFieldBy(PartContextType context) => Fields.FirstOrDefault(f => f.Context == context);
-        public PartDataField GetDataFieldBy(string name) => Fields.FirstOrDefault(f => f.Name == name);
     }
 
     /// <summary>
@@ -335,7 +296,6 @@ namespace Autodesk.Civil.DatabaseServices
     public class PartDataField : ICivilItem
     {
         public string Name { get; set; } = "";
-        public string Description { get; set; } = "";
         public PartContextType Context { get; set; }
         public object Value { get; set; }
         public bool IsReadOnly { get; set; }
@@ -381,14 +341,6 @@ namespace Autodesk.Civil.DatabaseServices
         public bool IsValidValue(double value) => value >= Minimum && value <= Maximum;
     }
 
-    /// <summary>A parts list: the part families a network may use.</summary>
-    public class PartList : DBObject
-    {
-        [Saved("Family")] internal readonly List<ObjectId> FamilyIds = new List<ObjectId>();
-        public int PartFamilyCount => FamilyIds.Count;
-        public ObjectId this[int index] => FamilyIds[index];
-        public ObjectIdCollection GetPartFamilyIdsByDomain(DomainType domain) => CivilDb.ToIds(FamilyIds.Select(CivilDb.Get<Styles.PartFamily>).Where(f => f != null && f.Domain == domain));
-    }
-
-    public enum DomainType { Pipe, Structure }
+    /// <summary>A parts list (networks name theirs by id).</summary>
+    public class PartList : DBObject { }
 }

@@ -11,9 +11,6 @@ namespace Autodesk.Civil.DatabaseServices
         System.Collections.Generic.IEnumerable<T> Parts<T>() where T : PressurePart => CivilDb.ObjectsOf<T>(Database).Where(p => p.NetworkId == ObjectId);
         public ObjectIdCollection GetPipeIds() => CivilDb.ToIds(Parts<PressurePipe>());
         public ObjectIdCollection GetFittingIds() => CivilDb.ToIds(Parts<PressureFitting>());
-        public ObjectIdCollection GetAppurtenanceIds() => CivilDb.ToIds(Parts<PressureAppurtenance>());
-        public ObjectId ReferenceAlignmentId { get; set; }
-        public ObjectId ReferenceSurfaceId { get; set; }
     }
 
     public abstract class PressurePart : Entity
@@ -27,18 +24,20 @@ namespace Autodesk.Civil.DatabaseServices
         public string PartDescription { get => Description; set => Description = value; }
     }
 
-    /// <summary>A vertical bend span of a pressure pipe: parameters are fractions of the pipe's length.</summary>
+    /// <summary>
+    /// A vertical bend span of a pressure pipe, from the end of the one before; its end parameter is a fraction
+    /// of the pipe's length. In the drawing file "VerticalSegment = endParameter,startElevation,endElevation".
+    /// </summary>
     public class PipeVerticalSegment : ICivilItem
     {
-        public double StartParameter { get; set; }
         public double EndParameter { get; set; }
         public double StartElevation { get; set; }
         public double EndElevation { get; set; }
-        string ICivilItem.Format() => string.Join(",", new[] { StartParameter, EndParameter, StartElevation, EndElevation }.Select(DwgFiler.Format));
+        string ICivilItem.Format() => string.Join(",", new[] { EndParameter, StartElevation, EndElevation }.Select(DwgFiler.Format));
         void ICivilItem.Parse(string s, DwgFiler f)
         {
             var v = s.Split(',').Select(DwgFiler.ParseDouble).ToArray();
-            StartParameter = v[0]; EndParameter = v[1]; StartElevation = v[2]; EndElevation = v[3];
+            EndParameter = v[0]; StartElevation = v[1]; EndElevation = v[2];
         }
     }
 
@@ -54,8 +53,8 @@ namespace Autodesk.Civil.DatabaseServices
         public double Bulge { get; set; }
         public bool IsCurve => Bulge != 0;
         double Chord => new Point2d(StartPoint.X, StartPoint.Y).GetDistanceTo(new Point2d(EndPoint.X, EndPoint.Y));
-        public double HorizontalRadius => Bulge == 0 ? 0 : Chord / (2 * Math.Sin(2 * Math.Atan(Math.Abs(Bulge))));
-        public double Length2D => Bulge == 0 ? Chord : HorizontalRadius * 4 * Math.Atan(Math.Abs(Bulge));
+        public double HorizontalRadius => CivilDb.BulgeRadius(Chord, Bulge);
+        public double Length2D => CivilDb.BulgeLength(Chord, Bulge);
         public double Length2DCenterToCenter => Length2D;
         public double Length3DCenterToCenter => Length;
         public double Length => Math.Sqrt(Length2D * Length2D + Math.Pow(EndPoint.Z - StartPoint.Z, 2));
@@ -66,6 +65,5 @@ namespace Autodesk.Civil.DatabaseServices
         public PipeVerticalSegment[] GetVerticalSegments() => Segments.ToArray();
     }
 
-    public class PressureFitting : PressurePart { public Point3d Position { get; set; } }
-    public class PressureAppurtenance : PressurePart { public Point3d Position { get; set; } }
+    public class PressureFitting : PressurePart { }
 }

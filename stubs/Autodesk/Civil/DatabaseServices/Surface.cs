@@ -74,15 +74,6 @@ namespace Autodesk.Civil.DatabaseServices
             return Math.Atan2(n.Y, n.X);
         }
 
-        /// <summary>Grade (rise over run) of the triangle at (x,y).</summary>
-        public double FindSlopeAtXY(double x, double y)
-        {
-            int i = Locate(x, y, out _, out _, out _);
-            if (i < 0) throw new PointNotOnEntityException("The point is not on the surface.");
-            var n = Normal(i);
-            return n.Z == 0 ? double.PositiveInfinity : Math.Sqrt(n.X * n.X + n.Y * n.Y) / n.Z;
-        }
-
         IEnumerable<double> FaceAreas3d() => Enumerable.Range(0, Faces.Count).Select(i => Normal(i).Length / 2);
         IEnumerable<double> FaceGrades() => Enumerable.Range(0, Faces.Count).Select(i => { var n = Normal(i); return n.Z == 0 ? 0 : Math.Sqrt(n.X * n.X + n.Y * n.Y) / n.Z; });
 
@@ -103,7 +94,7 @@ namespace Autodesk.Civil.DatabaseServices
             var g = FaceGrades().ToList();
             return new TerrainSurfaceProperties
             {
-                SurfaceArea = FaceAreas3d().Sum(),
+                SurfaceArea3D = FaceAreas3d().Sum(),
                 SurfaceArea2D = Enumerable.Range(0, Faces.Count).Select(i => Math.Abs(Normal(i).Z) / 2).Sum(),
                 MinimumGradeOrSlope = g.Count == 0 ? 0 : g.Min(), MaximumGradeOrSlope = g.Count == 0 ? 0 : g.Max(), MeanGradeOrSlope = g.Count == 0 ? 0 : g.Average(),
             };
@@ -125,9 +116,8 @@ namespace Autodesk.Civil.DatabaseServices
 
     public class TerrainSurfaceProperties
     {
-        public double SurfaceArea { get; internal set; }
         public double SurfaceArea2D { get; internal set; }
-        public double SurfaceArea3D => SurfaceArea;
+        public double SurfaceArea3D { get; internal set; }
         public double MinimumGradeOrSlope { get; internal set; }
         public double MaximumGradeOrSlope { get; internal set; }
         public double MeanGradeOrSlope { get; internal set; }
@@ -195,14 +185,14 @@ namespace Autodesk.Civil.DatabaseServices
             return new TinSurfaceTriangle(this, i);
         }
 
-        /// <summary>Takes over the points and triangles of another surface (they replace the overlapped ones here).</summary>
+        /// <summary>Takes over the points and triangles of another surface; they come first, so where they overlap this surface they give its elevation.</summary>
         public void PasteSurface(ObjectId surfaceId)
         {
             var src = CivilDb.Get<Surface>(surfaceId);
             if (src == null) throw new ArgumentException("Not a surface.");
             int offset = Points.Count;
             Points.AddRange(src.Points);
-            foreach (var f in src.Faces) Faces.Add(new[] { f[0] + offset, f[1] + offset, f[2] + offset });
+            Faces.InsertRange(0, src.Faces.Select(f => new[] { f[0] + offset, f[1] + offset, f[2] + offset }));
         }
 
         public TinSurfaceProperties GetTinProperties()
@@ -231,8 +221,6 @@ namespace Autodesk.Civil.DatabaseServices
         public TinSurfaceVertex Vertex1 => new TinSurfaceVertex(surface.Points[a]);
         public TinSurfaceVertex Vertex2 => new TinSurfaceVertex(surface.Points[b]);
         public double Length => Vertex1.Location.DistanceTo(Vertex2.Location);
-        /// <summary>The triangle on this side of the edge.</summary>
-        public TinSurfaceTriangle Triangle1 => new TinSurfaceTriangle(surface, face);
         /// <summary>The neighbouring triangle sharing the edge, null on the hull.</summary>
         public TinSurfaceTriangle Triangle2
         {
@@ -257,8 +245,6 @@ namespace Autodesk.Civil.DatabaseServices
         public TinSurfaceEdge Edge2 => new TinSurfaceEdge(surface, face, F[1], F[2]);
         public TinSurfaceEdge Edge3 => new TinSurfaceEdge(surface, face, F[2], F[0]);
         public double Area => (Vertex2.Location - Vertex1.Location).CrossProduct(Vertex3.Location - Vertex1.Location).Length / 2;
-        public override bool Equals(object obj) => obj is TinSurfaceTriangle t && t.surface == surface && t.face == face;
-        public override int GetHashCode() => face;
     }
 
     public class GridSurface : Surface

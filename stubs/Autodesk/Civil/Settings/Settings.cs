@@ -32,7 +32,7 @@ namespace Autodesk.Civil.Settings
 {
     public enum DrawingUnitType { Meters, Feet, Metric = Meters, USSurvey = 2 }
     public enum ImperialToMetricConversionType { InternationalFoot = 0x20000000, UsSurveyFoot = 0x40000000 }
-    public enum SettingsObjectLayerType { Alignment, Profile, ProfileView, FeatureLine, Surface, Pipe, Structure, PipeNetwork, Site, SurfaceLegendTable }
+    public enum SettingsObjectLayerType { Profile, FeatureLine }
 
     /// <summary>The drawing's civil settings values, by key (e.g. "Elevation.Precision").</summary>
     public class CivilDrawingSettings : Autodesk.AutoCAD.DatabaseServices.DBObject
@@ -55,13 +55,6 @@ namespace Autodesk.Civil.Settings
         }
 
         internal static string Get(Database db, string key) => CivilDb.ObjectsOf<CivilDrawingSettings>(db).FirstOrDefault()?.Values.TryGetValue(key, out var v) == true ? v : null;
-
-        internal static void Set(Database db, string key, string value)
-        {
-            var s = CivilDb.ObjectsOf<CivilDrawingSettings>(db).FirstOrDefault();
-            if (s == null) CivilDb.Add(db, s = new CivilDrawingSettings());
-            s.Values[key] = value;
-        }
     }
 
     /// <summary>One setting value of the drawing, with its default.</summary>
@@ -78,7 +71,6 @@ namespace Autodesk.Civil.Settings
                 if (typeof(T).IsEnum) return (T)Enum.Parse(typeof(T), s, true);
                 return (T)Convert.ChangeType(s, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
-            set => CivilDrawingSettings.Set(db, key, Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 
@@ -174,16 +166,15 @@ namespace Autodesk.Civil.Settings
             units = new Property<DrawingUnitType>(db, "DrawingUnits", DrawingUnitType.Meters);
             imperialToMetric = new Property<ImperialToMetricConversionType>(db, "UnitZone.ImperialToMetricConversion", ImperialToMetricConversionType.InternationalFoot);
         }
-        public DrawingUnitType DrawingUnits { get => units.Value; set => units.Value = value; }
-        public ImperialToMetricConversionType ImperialToMetricConversion { get => imperialToMetric.Value; set => imperialToMetric.Value = value; }
+        public DrawingUnitType DrawingUnits => units.Value;
+        public ImperialToMetricConversionType ImperialToMetricConversion => imperialToMetric.Value;
     }
 
     public class SettingsObjectLayer
     {
         readonly Property<string> layer;
-        internal SettingsObjectLayer(Database db, SettingsObjectLayerType type) { ObjectType = type; layer = new Property<string>(db, "ObjectLayer." + type, "C-" + type.ToString().ToUpperInvariant()); }
-        public SettingsObjectLayerType ObjectType { get; }
-        public string LayerName { get => layer.Value; set => layer.Value = value; }
+        internal SettingsObjectLayer(Database db, SettingsObjectLayerType type) { layer = new Property<string>(db, "ObjectLayer." + type, "C-" + type.ToString().ToUpperInvariant()); }
+        public string LayerName => layer.Value;
     }
 
     public class SettingsObjectLayers
@@ -197,8 +188,8 @@ namespace Autodesk.Civil.Settings
     {
         readonly Property<string> right, left;
         internal SettingsAbbreviationGeneralText(Database db) { right = new Property<string>(db, "Abbreviations.Right", "R"); left = new Property<string>(db, "Abbreviations.Left", "L"); }
-        public string Right { get => right.Value; set => right.Value = value; }
-        public string Left { get => left.Value; set => left.Value = value; }
+        public string Right => right.Value;
+        public string Left => left.Value;
     }
 
     public class SettingsAbbreviation

@@ -32,13 +32,5 @@ namespace Autodesk.Civil.DatabaseServices.Styles
         public ObjectId ParentLabelStyleId { get; set; }
         public int ChildrenCount => Children.Count;
         public ObjectId this[int index] => Children[index];
-
-        public ObjectId AddChild(string name)
-        {
-            var child = new LabelStyle { Name = name, Collection = "", ParentLabelStyleId = ObjectId };
-            var id = CivilDb.Add(Database, child);
-            Children.Add(id);
-            return id;
-        }
     }
 }

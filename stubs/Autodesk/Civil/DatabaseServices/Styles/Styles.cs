@@ -13,19 +13,12 @@ namespace Autodesk.Civil.DatabaseServices.Styles
     {
         /// <summary>Key of the collection that holds the style (e.g. "SurfaceStyles").</summary>
         public string Collection { get; set; } = "";
-        public string CreatedBy { get; set; } = "";
-        public string LastEditedBy { get; set; } = "";
-        public bool IsUsed => false;
     }
 
     public class DisplayStyle
     {
         public bool Visible { get; set; } = true;
         public string Layer { get; set; } = "0";
-        public Autodesk.AutoCAD.Colors.Color Color { get; set; }
-        public string Linetype { get; set; } = "ByLayer";
-        public double LinetypeScale { get; set; } = 1;
-        public LineWeight Lineweight { get; set; } = LineWeight.ByLayer;
     }
 
     public class StyleCollectionBase : IEnumerable<ObjectId>, IEnumerable
@@ -38,27 +31,17 @@ namespace Autodesk.Civil.DatabaseServices.Styles
         List<StyleBase> Styles()
         {
             var list = CivilDb.ObjectsOf<StyleBase>(Db).Where(s => s.Collection == Key).ToList();
-            if (list.Count == 0 && Db != null) { list.Add((StyleBase)CivilDb.Get<StyleBase>(AddNew("Standard"))); }
+            if (list.Count == 0 && Db != null)
+            {
+                var s = Make(); s.Name = "Standard"; s.Collection = Key;
+                CivilDb.Add(Db, s);
+                list.Add(s);
+            }
             return list;
         }
 
-        ObjectId AddNew(string name)
-        {
-            var s = Make(); s.Name = name; s.Collection = Key;
-            return CivilDb.Add(Db, s);
-        }
-
-        public int Count => Styles().Count;
-        public ObjectId this[int index] => Styles()[index].ObjectId;
         public ObjectId this[string name] => Styles().FirstOrDefault(s => s.Name == name)?.ObjectId ?? throw new ArgumentException("No style named " + name + ".");
         public bool Contains(string name) => Styles().Any(s => s.Name == name);
-        public bool Contains(ObjectId id) => Styles().Any(s => s.ObjectId == id);
-        public ObjectId Add(string name)
-        {
-            if (Contains(name)) throw new ArgumentException("A style named " + name + " exists.");
-            return AddNew(name);
-        }
-        public void Remove(string name) { var s = Styles().FirstOrDefault(x => x.Name == name); if (s != null) { s.UpgradeOpen(); s.Erase(); } }
         public IEnumerator<ObjectId> GetEnumerator() => Styles().Select(s => s.ObjectId).ToList().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
