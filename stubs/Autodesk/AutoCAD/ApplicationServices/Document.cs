@@ -37,24 +37,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Document Document { get; }
     }
 
-    /// <summary>A lock on a document, released by Dispose.</summary>
+    /// <summary>A lock on a document, released by Dispose (one process and one document user here: nothing to exclude).</summary>
     public sealed class DocumentLock : IDisposable
     {
-        private Document _document;
+        internal DocumentLock() { }
 
-        internal DocumentLock(Document document)
-        {
-            _document = document;
-            _document.LockCount++;
-        }
-
-        public void Dispose()
-        {
-            if (_document == null)
-                return;
-            _document.LockCount--;
-            _document = null;
-        }
+        public void Dispose() { }
     }
 
     public sealed class Document
@@ -73,12 +61,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public TransactionManager TransactionManager => Database.TransactionManager;
         /// <summary>Per-document data that applications keep while the document is open.</summary>
         public Hashtable UserData { get; } = new Hashtable();
-        internal int LockCount { get; set; }
 
         public event CommandEventHandler CommandWillStart;
         public event CommandEventHandler CommandEnded;
 
-        public DocumentLock LockDocument() => new DocumentLock(this);
+        public DocumentLock LockDocument() => new DocumentLock();
 
         /// <summary>The host types the text on its command line once the current command ends; no command line reads it here, so it is written to standard output.</summary>
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) =>
@@ -99,7 +86,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         private readonly List<Document> _documents = new List<Document>();
         private Document _active;
-        private int _newCount;
 
         internal DocumentCollection() { }
 
@@ -148,15 +134,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Database db = new Database(false, false);
             db.ReadStubDrawing(fileName);
             return AddDocument(new Document(db, Path.GetFullPath(fileName)));
-        }
-
-        /// <summary>Creates a new drawing, from a drawing text file used as template when one is named, and makes it active.</summary>
-        public Document Add(string templateFileName)
-        {
-            Database db = new Database(string.IsNullOrEmpty(templateFileName), false);
-            if (!string.IsNullOrEmpty(templateFileName))
-                db.ReadStubDrawing(templateFileName);
-            return AddDocument(new Document(db, Path.GetFullPath("Drawing" + ++_newCount + ".dwg")));
         }
 
         private Document AddDocument(Document document)

@@ -294,13 +294,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return ParamStart(i) + t * ParamScale(i);
         }
 
-        public virtual double GetDistanceAtParameter(double value)
-        {
-            List<CurveSegment> segs = Segs();
-            Locate(value, segs, out int i, out double t);
-            return segs.Take(i).Sum(s => s.Length) + t * segs[i].Length;
-        }
-
         public virtual double GetParameterAtDistance(double dist)
         {
             List<CurveSegment> segs = Segs();
@@ -319,43 +312,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public virtual Point3d GetPointAtDist(double value) => GetPointAtParameter(GetParameterAtDistance(value));
 
-        public virtual double GetDistAtPoint(Point3d point) => GetDistanceAtParameter(GetParameterAtPoint(point));
-
         public virtual Point3d GetClosestPointTo(Point3d givenPoint, bool extend)
         {
             Nearest(givenPoint, extend, out int i, out double t, out Point3d p);
             return p;
-        }
-
-        /// <summary>The curve point nearest the line through the point along the direction (nearest in the view along it).</summary>
-        public virtual Point3d GetClosestPointTo(Point3d givenPoint, Vector3d direction, bool extend)
-        {
-            Vector3d dir = direction.GetNormal();
-            List<CurveSegment> segs = Segs();
-            Point3d best = segs[0].Start;
-            double bestD = double.MaxValue;
-            foreach (CurveSegment s in segs)
-            {
-                int n = s.IsArc ? 256 : 1;
-                for (int k = 0; k < n; k++)
-                {
-                    // nearest point of the piece to the sight line, refined by golden-section search
-                    double lo = (double)k / n, hi = (double)(k + 1) / n;
-                    Func<double, double> dist = t => { Vector3d v = s.At(t) - givenPoint; return (v - dir * v.DotProduct(dir)).Length; };
-                    for (int it = 0; it < 80; it++)
-                    {
-                        double m1 = hi - (hi - lo) * 0.618, m2 = lo + (hi - lo) * 0.618;
-                        if (dist(m1) < dist(m2)) hi = m2; else lo = m1;
-                    }
-                    double tt = (lo + hi) / 2, dd = dist(tt);
-                    if (dd < bestD)
-                    {
-                        bestD = dd;
-                        best = s.At(tt);
-                    }
-                }
-            }
-            return best;
         }
 
         private void Nearest(Point3d p, bool extend, out int index, out double t, out Point3d point)

@@ -13,17 +13,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum Poly3dType
     {
-        SimplePoly = 0,
-        QuadSplinePoly = 1,
-        CubicSplinePoly = 2
-    }
-
-    public enum Poly2dType
-    {
-        SimplePoly = 0,
-        FitCurvePoly = 1,
-        QuadSplinePoly = 2,
-        CubicSplinePoly = 3
+        SimplePoly = 0
     }
 
     public class Line : Curve
@@ -41,8 +31,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public override Point3d StartPoint { get => _start; set { AssertWriteEnabled(); _start = value; } }
         public override Point3d EndPoint { get => _end; set { AssertWriteEnabled(); _end = value; } }
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value.GetNormal(); } }
-        public Vector3d Delta => _end - _start;
         public double Length => _start.DistanceTo(_end);
 
         /// <summary>Angle of the line in its plane from the plane's x axis, in [0, 2 pi).</summary>
@@ -50,7 +38,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                Vector3d x = CurveSegment.OcsXAxis(_normal), y = _normal.CrossProduct(x), d = Delta;
+                Vector3d x = CurveSegment.OcsXAxis(_normal), y = _normal.CrossProduct(x), d = _end - _start;
                 double a = Math.Atan2(d.DotProduct(y), d.DotProduct(x));
                 return a < 0 ? a + 2 * Math.PI : a;
             }
@@ -61,14 +49,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override double ParamScale(int i) => Length;
         internal override bool CanExtend => true;
         public override bool Closed => false;
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            AssertWriteEnabled();
-            _start = _start.TransformBy(transform);
-            _end = _end.TransformBy(transform);
-            _normal = _normal.TransformBy(transform).GetNormal();
-        }
 
         protected internal override void WriteFields(DwgFiler f)
         {
@@ -137,24 +117,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override double ParamScale(int i) => TotalAngle;
         internal override bool CanExtend => true;
 
-        public override void TransformBy(Matrix3d transform)
-        {
-            AssertWriteEnabled();
-            Point3d s = StartPoint.TransformBy(transform), e = EndPoint.TransformBy(transform);
-            Point3d c = _center.TransformBy(transform);
-            Vector3d n = _normal.TransformBy(transform).GetNormal();
-            // a mirror turns the arc round: keep it counter-clockwise about the new normal
-            Vector3d xAxis = Vector3d.XAxis.TransformBy(transform), yAxis = Vector3d.YAxis.TransformBy(transform), zAxis = Vector3d.ZAxis.TransformBy(transform);
-            bool mirrored = xAxis.CrossProduct(yAxis).DotProduct(zAxis) < 0;
-            _radius = c.DistanceTo(s);
-            _center = c;
-            _normal = mirrored ? n.Negate() : n;
-            CurveSegment frame = CurveSegment.Arc(c, 1, 0, 1, _normal);
-            Func<Point3d, double> ang = p => Norm(Math.Atan2((p - c).DotProduct(frame.Y), (p - c).DotProduct(frame.X)));
-            _startAngle = mirrored ? ang(e) : ang(s);
-            _endAngle = mirrored ? ang(s) : ang(e);
-        }
-
         protected internal override void WriteFields(DwgFiler f)
         {
             base.WriteFields(f);
@@ -184,18 +146,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Circle() { }
 
-        public Circle(Point3d center, Vector3d normal, double radius)
-        {
-            _center = center;
-            _normal = normal.GetNormal();
-            _radius = radius;
-        }
-
         public Point3d Center { get => _center; set { AssertWriteEnabled(); _center = value; } }
-        public double Radius { get => _radius; set { AssertWriteEnabled(); _radius = value; } }
-        public double Diameter { get => 2 * _radius; set => Radius = value / 2; }
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value.GetNormal(); } }
-        public double Circumference => 2 * Math.PI * _radius;
+        public double Diameter { get => 2 * _radius; set { AssertWriteEnabled(); _radius = value / 2; } }
         public override bool Closed => true;
 
         internal override List<CurveSegment> Segments() =>
@@ -203,15 +155,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal override double ParamStart(int i) => 0;
         internal override double ParamScale(int i) => 2 * Math.PI;
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            AssertWriteEnabled();
-            Point3d p = GetPointAtParameter(0).TransformBy(transform);
-            _center = _center.TransformBy(transform);
-            _radius = _center.DistanceTo(p);
-            _normal = _normal.TransformBy(transform).GetNormal();
-        }
 
         protected internal override void WriteFields(DwgFiler f)
         {
@@ -236,7 +179,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private struct Vertex
         {
             public Point2d P;
-            public double Bulge, StartWidth, EndWidth;
+            public double Bulge;
         }
 
         private List<Vertex> _v = new List<Vertex>();
@@ -246,57 +189,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Polyline() { }
 
-        public Polyline(int vertices) { }
-
         public int NumberOfVertices => _v.Count;
         public override bool Closed { get => _closed; set { AssertWriteEnabled(); _closed = value; } }
         public double Elevation { get => _elevation; set { AssertWriteEnabled(); _elevation = value; } }
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value.GetNormal(); } }
-        public double Length => CurveLength;
-
-        public double ConstantWidth
-        {
-            get => _v.Count == 0 ? 0 : _v[0].StartWidth;
-            set
-            {
-                AssertWriteEnabled();
-                _v = _v.Select(x => new Vertex { P = x.P, Bulge = x.Bulge, StartWidth = value, EndWidth = value }).ToList();
-            }
-        }
 
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth)
         {
             AssertWriteEnabled();
-            _v.Insert(index, new Vertex { P = pt, Bulge = bulge, StartWidth = startWidth, EndWidth = endWidth });
+            _v.Insert(index, new Vertex { P = pt, Bulge = bulge });
         }
 
-        public void RemoveVertexAt(int index)
-        {
-            AssertWriteEnabled();
-            _v.RemoveAt(index);
-        }
-
-        public Point2d GetPoint2dAt(int index) => _v[index].P;
         public Point3d GetPoint3dAt(int index) => ToWorld(_v[index].P);
-        public double GetBulgeAt(int index) => _v[index].Bulge;
-        public double GetStartWidthAt(int index) => _v[index].StartWidth;
-        public double GetEndWidthAt(int index) => _v[index].EndWidth;
-
-        public void SetPointAt(int index, Point2d pt)
-        {
-            AssertWriteEnabled();
-            Vertex v = _v[index];
-            v.P = pt;
-            _v[index] = v;
-        }
-
-        public void SetBulgeAt(int index, double bulge)
-        {
-            AssertWriteEnabled();
-            Vertex v = _v[index];
-            v.Bulge = bulge;
-            _v[index] = v;
-        }
 
         private Point3d ToWorld(Point2d p)
         {
@@ -329,26 +232,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             for (int i = 0; i < (_closed ? n : n - 1) && n > 1; i++)
                 segs.Add(BulgeSegment(ToWorld(_v[i].P), ToWorld(_v[(i + 1) % n].P), _v[i].Bulge, _normal));
             return segs;
-        }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            AssertWriteEnabled();
-            Vector3d n = _normal.TransformBy(transform).GetNormal();
-            List<Point3d> pts = _v.Select(v => ToWorld(v.P).TransformBy(transform)).ToList();
-            Vector3d xAxis = Vector3d.XAxis.TransformBy(transform), yAxis = Vector3d.YAxis.TransformBy(transform), zAxis = Vector3d.ZAxis.TransformBy(transform);
-            bool mirrored = xAxis.CrossProduct(yAxis).DotProduct(zAxis) < 0;
-            _normal = n;
-            Vector3d x = CurveSegment.OcsXAxis(n), y = n.CrossProduct(x);
-            _elevation = pts.Count == 0 ? _elevation : (pts[0] - Point3d.Origin).DotProduct(n);
-            for (int i = 0; i < _v.Count; i++)
-            {
-                Vertex v = _v[i];
-                v.P = new Point2d((pts[i] - Point3d.Origin).DotProduct(x), (pts[i] - Point3d.Origin).DotProduct(y));
-                if (mirrored)
-                    v.Bulge = -v.Bulge;
-                _v[i] = v;
-            }
         }
 
         /// <summary>Offset to the right of the direction of travel for a positive distance (outwards for a counter-clockwise loop).</summary>
@@ -417,10 +300,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             f.Write("Elevation", _elevation);
             f.Write("Normal", _normal);
             foreach (Vertex v in _v)
-                f.Write("Vertex", string.Join(",", new[] { v.P.X, v.P.Y, v.Bulge, v.StartWidth, v.EndWidth }.Select(DwgFiler.Format)));
+                f.Write("Vertex", string.Join(",", new[] { v.P.X, v.P.Y, v.Bulge }.Select(DwgFiler.Format)));
         }
 
-        /// <summary>Vertex = x,y[,bulge[,startWidth,endWidth]]</summary>
+        /// <summary>Vertex = x,y[,bulge]</summary>
         protected internal override void ReadFields(DwgFiler f)
         {
             base.ReadFields(f);
@@ -430,7 +313,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _v = f.ReadAll("Vertex").Select(s =>
             {
                 double[] d = s.Split(',').Select(DwgFiler.ParseDouble).ToArray();
-                return new Vertex { P = new Point2d(d[0], d[1]), Bulge = d.Length > 2 ? d[2] : 0, StartWidth = d.Length > 3 ? d[3] : 0, EndWidth = d.Length > 4 ? d[4] : 0 };
+                return new Vertex { P = new Point2d(d[0], d[1]), Bulge = d.Length > 2 ? d[2] : 0 };
             }).ToList();
         }
     }
@@ -509,12 +392,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Polyline3d(Poly3dType type, Point3dCollection vertices, bool closed)
         {
-            PolyType = type;
             Closed = closed;
             _pending = vertices.Select(p => (DBObject)new PolylineVertex3d(p)).ToList();
         }
-
-        public Poly3dType PolyType { get; set; }
 
         public ObjectId AppendVertex(PolylineVertex3d vertexToAppend)
         {
@@ -529,13 +409,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             for (int i = 0; i < (Closed ? p.Count : p.Count - 1) && p.Count > 1; i++)
                 segs.Add(CurveSegment.Line(p[i], p[(i + 1) % p.Count]));
             return segs;
-        }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            AssertWriteEnabled();
-            foreach (PolylineVertex3d v in VertexObjects())
-                v._position = v._position.TransformBy(transform);
         }
 
         /// <summary>Vertex = x,y,z lines (drawing files only) become vertex objects.</summary>
@@ -589,7 +462,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Polyline2d() { }
 
         public double Elevation { get => _elevation; set { AssertWriteEnabled(); _elevation = value; } }
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value.GetNormal(); } }
 
         public ObjectId AppendVertex(Vertex2d vertexToAppend)
         {
@@ -637,7 +509,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Vertex2d : Vertex
     {
         internal Point3d _position;
-        internal double _bulge, _startWidth, _endWidth, _tangent;
+        internal double _bulge;
 
         public Vertex2d() { }
 
@@ -645,23 +517,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             _position = point;
             _bulge = bulge;
-            _startWidth = startWidth;
-            _endWidth = endWidth;
-            _tangent = tangent;
         }
-
-        public Point3d Position { get => _position; set { AssertWriteEnabled(); _position = value; } }
-        public double Bulge { get => _bulge; set { AssertWriteEnabled(); _bulge = value; } }
-        public double StartWidth { get => _startWidth; set { AssertWriteEnabled(); _startWidth = value; } }
-        public double EndWidth { get => _endWidth; set { AssertWriteEnabled(); _endWidth = value; } }
 
         protected internal override void WriteFields(DwgFiler f)
         {
             base.WriteFields(f);
             f.Write("Position", _position);
             f.Write("Bulge", _bulge);
-            f.Write("StartWidth", _startWidth);
-            f.Write("EndWidth", _endWidth);
         }
 
         protected internal override void ReadFields(DwgFiler f)
@@ -669,8 +531,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             base.ReadFields(f);
             _position = f.ReadPoint3d("Position", _position);
             _bulge = f.ReadDouble("Bulge", _bulge);
-            _startWidth = f.ReadDouble("StartWidth", _startWidth);
-            _endWidth = f.ReadDouble("EndWidth", _endWidth);
         }
     }
 }

@@ -30,11 +30,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private int Find(string key) =>
             _entries.FindIndex(e => string.Equals(e.Key, key, StringComparison.OrdinalIgnoreCase) && _db?.Lookup(e.Value) is DBObject o && !o.IsErased);
 
-        public int Count => Live().Count();
-
         public bool Contains(string searchKey) => Find(searchKey) >= 0;
-
-        public bool Contains(ObjectId id) => Live().Any(e => e.Value == id.Handle.Value);
 
         public ObjectId GetAt(string entryName)
         {
@@ -113,8 +109,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        protected internal override IEnumerable<ObjectId> OwnedIds() => Live().Select(e => new ObjectId(_db, e.Value));
-
         protected internal override void WriteFields(DwgFiler f)
         {
             base.WriteFields(f);
@@ -174,10 +168,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        public bool XlateReferences { get; set; } = true;
-
-        public DuplicateRecordCloning MergeStyle { get; set; } = DuplicateRecordCloning.Ignore;
-
         protected internal override void WriteFields(DwgFiler f)
         {
             base.WriteFields(f);
@@ -190,15 +180,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
             base.ReadFields(f);
             _data = f.ReadAll("Data").Select(f.ParseTypedValue).ToList();
         }
-    }
-
-    public enum DuplicateRecordCloning
-    {
-        NotApplicable = 0,
-        Ignore = 1,
-        Replace = 2,
-        XrefMangleName = 3,
-        MangleName = 4,
-        UnmangleName = 5
     }
 }

@@ -3,8 +3,8 @@
 //
 // Drawing text file (Database.ReadStubDrawing(path), also ReadDwgFile; Database.SaveAs(path, DwgVersion)):
 //     # comment                      (lines starting with # or ; and blank lines are skipped)
-//     [Database]                     HandSeed, NamedObjectsDictionary, Clayer, Textstyle, Tablestyle, MLeaderstyle,
-//     Insunits = Meters              Celtype (handles), Insunits (UnitsValue name), Cannoscale = name,paper,drawing
+//     [Database]                     HandSeed, NamedObjectsDictionary, Clayer, Textstyle, Tablestyle, MLeaderstyle
+//     Insunits = Meters              (handles), Insunits (UnitsValue name), Cannoscale = name,paper,drawing
 //     [Line 2A]                      [<type> <handle hex>]; the handle may be left out (a fresh one is given)
 //     Owner = 1F                     owner by handle; left out = model space for entities, the table for records
 //     Layer = PIPES
@@ -59,15 +59,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set => _ownerHandle = value.Handle.Value;
         }
         public bool IsErased => _erased;
-        public bool IsNewObject => _db == null;
         public bool IsWriteEnabled => _db == null || _openMode == OpenMode.ForWrite;
         public bool IsReadEnabled => _db == null || _openMode != null;
-        public bool IsModified { get; internal set; }
-        public bool IsDisposed { get; private set; }
         public ObjectId ExtensionDictionary => _db == null || _extDictHandle == 0 ? ObjectId.Null : new ObjectId(_db, _extDictHandle);
 
-        public event EventHandler Modified;
-        public event ObjectErasedEventHandler Erased;
         public event EventHandler Reappended;
         public event EventHandler Unappended;
 
@@ -78,10 +73,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (!IsWriteEnabled)
                 throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.NotOpenForWrite, "eNotOpenForWrite");
-            IsModified = true;
         }
-
-        internal void RaiseModified() => Modified?.Invoke(this, EventArgs.Empty);
 
         public void UpgradeOpen()
         {
@@ -106,20 +98,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return;
             AssertWriteEnabled();
             _erased = erasing;
-            Erased?.Invoke(this, new ObjectErasedEventArgs(this, erasing));
-            _db?.RaiseObjectErased(this, erasing);
-        }
-
-        public void CreateExtensionDictionary()
-        {
-            if (_extDictHandle != 0)
-                return;
-            if (_db == null)
-                throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.NotInDatabase, "eNoDatabase");
-            AssertWriteEnabled();
-            DBDictionary dict = new DBDictionary();
-            _db.AddObject(dict, _handle);
-            _extDictHandle = dict._handle;
         }
 
         /// <summary>All extended data, one group per application (1001 first), or null when there is none.</summary>
@@ -189,11 +167,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 yield return group;
         }
 
-        public override void Dispose()
-        {
-            if (_db == null)
-                IsDisposed = true;
-        }
+        public override void Dispose() { }
 
         /// <summary>Writes this object's own fields (see the file comment). Overrides call base first.</summary>
         protected internal virtual void WriteFields(DwgFiler f)
@@ -227,9 +201,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Default owner of this kind of object when a drawing file leaves Owner out.</summary>
         protected internal virtual ObjectId DefaultOwnerId(Database db) => ObjectId.Null;
 
-        /// <summary>Objects this one owns that go with it (block contents, dictionary entries).</summary>
-        protected internal virtual IEnumerable<ObjectId> OwnedIds() => Enumerable.Empty<ObjectId>();
-
         /// <summary>Copies this object (fields, extended data) into the owner's database under the owner; the map gets the id pair.</summary>
         public DBObject DeepClone(DBObject ownerObject, IdMapping idMap, bool isPrimary)
         {
@@ -238,7 +209,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 btr.Append(ent);
             else
                 ownerObject.Database.AddObject(copy, ownerObject._handle);
-            idMap.Add(new IdPair(ObjectId, copy.ObjectId, true, isPrimary, true));
+            idMap.Add(new IdPair(ObjectId, copy.ObjectId));
             return copy;
         }
 
@@ -258,31 +229,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public delegate void ObjectErasedEventHandler(object sender, ObjectErasedEventArgs e);
-
-    public class ObjectErasedEventArgs : EventArgs
-    {
-        public ObjectErasedEventArgs(DBObject obj, bool erased)
-        {
-            DBObject = obj;
-            Erased = erased;
-        }
-
-        public DBObject DBObject { get; }
-        public bool Erased { get; }
-    }
-
-    public delegate void ObjectEventHandler(object sender, ObjectEventArgs e);
-
-    public class ObjectEventArgs : EventArgs
-    {
-        public ObjectEventArgs(DBObject obj)
-        {
-            DBObject = obj;
-        }
-
-        public DBObject DBObject { get; }
-    }
+    /// <summary>What an erase handler gets (the core names it; nothing raises erase events here).</summary>
+    public class ObjectErasedEventArgs : EventArgs { }
 
     /// <summary>The type registry of the drawing file: class name to type, over every DBObject class of this assembly.</summary>
     public static class DBObjectTypes
@@ -349,7 +297,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (!id.IsNull)
                 _idDatabases[id.Handle.Value] = id.Database;
         }
-        public void Write(string name, Handle h) => Write(name, h.ToString());
         public void Write(string name, Enum value) => Write(name, value.ToString());
         public void Write(string name, TypedValue tv)
         {
@@ -373,7 +320,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public double ReadDouble(string name, double def = 0) => Has(name) ? ParseDouble(ReadString(name)) : def;
         public int ReadInt(string name, int def = 0) => Has(name) ? int.Parse(ReadString(name), Inv) : def;
-        public long ReadLong(string name, long def = 0) => Has(name) ? long.Parse(ReadString(name), Inv) : def;
         public bool ReadBool(string name, bool def = false) => Has(name) ? bool.Parse(ReadString(name)) : def;
         public Point3d ReadPoint3d(string name, Point3d def = default(Point3d)) => Has(name) ? ParsePoint3d(ReadString(name)) : def;
         public Point2d ReadPoint2d(string name, Point2d def = default(Point2d)) => Has(name) ? ParsePoint2d(ReadString(name)) : def;

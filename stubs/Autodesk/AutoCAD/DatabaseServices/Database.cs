@@ -12,9 +12,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum DwgVersion
     {
-        Current = 0,
-        Newest = 0,
-        MC0To0 = 0
+        Current = 0
     }
 
     public enum UnitsValue
@@ -46,26 +44,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
         USSurveyMile = 24
     }
 
-    public delegate void DatabaseIOEventHandler(object sender, DatabaseIOEventArgs e);
-
-    public class DatabaseIOEventArgs : EventArgs
-    {
-        public DatabaseIOEventArgs(string fileName)
-        {
-            FileName = fileName;
-        }
-
-        public string FileName { get; }
-    }
+    /// <summary>What a save handler gets (the plug-ins name it; nothing raises save events here).</summary>
+    public class DatabaseIOEventArgs : EventArgs { }
 
     public class Database : IDisposable
     {
         private readonly Dictionary<long, DBObject> _objects = new Dictionary<long, DBObject>();
         private long _nextHandle = 1;
         private long _blockTable, _layerTable, _textStyleTable, _regAppTable, _linetypeTable, _dimStyleTable, _nod;
-        private long _clayer, _textstyle, _tablestyle, _mleaderstyle, _celtype;
-
-        public Database() : this(true, true) { }
+        private long _clayer, _textstyle, _tablestyle, _mleaderstyle;
 
         public Database(bool buildDefaultDrawing, bool noDocument)
         {
@@ -79,15 +66,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public TransactionManager TransactionManager { get; }
         public string Filename { get; private set; } = "";
-        public bool UndoRecording { get; private set; } = true;
         public UnitsValue Insunits { get; set; } = UnitsValue.Meters;
-        public bool IsDisposed { get; private set; }
-
-        public event ObjectEventHandler ObjectAppended;
-        public event ObjectEventHandler ObjectModified;
-        public event ObjectErasedEventHandler ObjectErased;
-        public event DatabaseIOEventHandler BeginSave;
-        public event EventHandler SaveComplete;
 
         public ObjectId BlockTableId => Id(_blockTable);
         public ObjectId LayerTableId => Id(_layerTable);
@@ -98,14 +77,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId NamedObjectsDictionaryId => Id(_nod);
         public ObjectId TableStyleDictionaryId => NamedDictionary("ACAD_TABLESTYLE");
         public ObjectId MLeaderStyleDictionaryId => NamedDictionary("ACAD_MLEADERSTYLE");
-        public ObjectId GroupDictionaryId => NamedDictionary("ACAD_GROUP");
         public ObjectId CurrentSpaceId => ModelSpaceId;
         public ObjectId ModelSpaceId => ((BlockTable)Lookup(_blockTable)).Record(BlockTableRecord.ModelSpace);
         public ObjectId PaperSpaceId => ((BlockTable)Lookup(_blockTable)).Record(BlockTableRecord.PaperSpace);
-        public ObjectId ByLayerLinetype => ((SymbolTable)Lookup(_linetypeTable)).Record("ByLayer");
-        public ObjectId ByBlockLinetype => ((SymbolTable)Lookup(_linetypeTable)).Record("ByBlock");
-        public ObjectId ContinuousLinetype => ((SymbolTable)Lookup(_linetypeTable)).Record("Continuous");
-        public ObjectId LayerZero => ((SymbolTable)Lookup(_layerTable)).Record("0");
 
         /// <summary>The current annotation scale (CANNOSCALE); drawings here are at 1:1 unless the file says otherwise.</summary>
         public AnnotationScale Cannoscale { get; set; } = new AnnotationScale { Name = "1:1", PaperUnits = 1, DrawingUnits = 1 };
@@ -114,7 +88,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId Textstyle { get => Id(_textstyle); set => _textstyle = value.Handle.Value; }
         public ObjectId Tablestyle { get => Id(_tablestyle); set => _tablestyle = value.Handle.Value; }
         public ObjectId MLeaderstyle { get => Id(_mleaderstyle); set => _mleaderstyle = value.Handle.Value; }
-        public ObjectId Celtype { get => Id(_celtype); set => _celtype = value.Handle.Value; }
 
         private ObjectId Id(long h) => h == 0 ? ObjectId.Null : new ObjectId(this, h);
 
@@ -140,7 +113,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             TransactionManager.ObjectAdded(obj);
             obj.BindXData();
             obj.OnAdded();
-            ObjectAppended?.Invoke(this, new ObjectEventArgs(obj));
         }
 
         internal void RemoveObject(DBObject obj)
@@ -149,10 +121,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             obj._erased = true;
             obj._openMode = null;
         }
-
-        internal void RaiseObjectErased(DBObject obj, bool erased) => ObjectErased?.Invoke(this, new ObjectErasedEventArgs(obj, erased));
-
-        internal void RaiseObjectModified(DBObject obj) => ObjectModified?.Invoke(this, new ObjectEventArgs(obj));
 
         public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
         {
@@ -167,7 +135,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return !id.IsNull;
         }
 
-        public void DisableUndoRecording(bool disable) => UndoRecording = !disable;
+        /// <summary>There is no undo here.</summary>
+        public void DisableUndoRecording(bool disable) { }
 
         /// <summary>Copies the objects (their fields and extended data) into the owner; the map pairs source and copy ids.</summary>
         public void DeepCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, bool deferTranslation)
@@ -225,15 +194,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 _tablestyle = tableStyle.Handle.Value;
             if (Lookup(_mleaderstyle) == null)
                 _mleaderstyle = mleaderStyle.Handle.Value;
-            if (Lookup(_celtype) == null)
-                _celtype = ByLayerLinetype.Handle.Value;
         }
 
         /// <summary>DWG cannot be read here: reads the drawing text file of this stand-in (DBObject.cs) instead.</summary>
         public void ReadDwgFile(string fileName, FileShare shareOption, bool allowCPConversion, string password) => ReadStubDrawing(fileName);
 
         /// <summary>The graph of this drawing and its external references; no references are attached here, so only the host node.</summary>
-        public XrefGraph GetHostDwgXrefGraph(bool includeGhosts) => new XrefGraph(new XrefGraphNode(this, Path.GetFileNameWithoutExtension(Filename)));
+        public XrefGraph GetHostDwgXrefGraph(bool includeGhosts) => new XrefGraph(new XrefGraphNode(this));
 
         /// <summary>Reads a drawing text file (format: DBObject.cs) into this database, replacing its contents.</summary>
         public void ReadStubDrawing(string fileName)
@@ -327,7 +294,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _textstyle = h.Has("Textstyle") ? DwgFiler.ParseHandle(h.ReadString("Textstyle")) : 0;
             _tablestyle = h.Has("Tablestyle") ? DwgFiler.ParseHandle(h.ReadString("Tablestyle")) : 0;
             _mleaderstyle = h.Has("MLeaderstyle") ? DwgFiler.ParseHandle(h.ReadString("MLeaderstyle")) : 0;
-            _celtype = h.Has("Celtype") ? DwgFiler.ParseHandle(h.ReadString("Celtype")) : 0;
             Insunits = h.ReadEnum("Insunits", Insunits);
             if (h.Has("Cannoscale"))
             {
@@ -339,7 +305,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>Writes the drawing text file (format: DBObject.cs); erased objects are left out.</summary>
         public void SaveAs(string fileName, DwgVersion version)
         {
-            BeginSave?.Invoke(this, new DatabaseIOEventArgs(fileName));
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("# drawing text file of the CAD host stand-in (see stubs/Autodesk/AutoCAD/DatabaseServices/DBObject.cs)");
             sb.AppendLine("[Database]");
@@ -349,7 +314,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             sb.AppendLine("Textstyle = " + new Handle(_textstyle));
             sb.AppendLine("Tablestyle = " + new Handle(_tablestyle));
             sb.AppendLine("MLeaderstyle = " + new Handle(_mleaderstyle));
-            sb.AppendLine("Celtype = " + new Handle(_celtype));
             sb.AppendLine("Insunits = " + Insunits);
             sb.AppendLine("Cannoscale = " + Cannoscale.Name + "," + DwgFiler.Format(Cannoscale.PaperUnits) + "," + DwgFiler.Format(Cannoscale.DrawingUnits));
             foreach (DBObject obj in _objects.Values.Where(o => !o.IsErased).OrderBy(o => o._handle))
@@ -363,13 +327,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             File.WriteAllText(fileName, sb.ToString(), new UTF8Encoding(false));
             Filename = Path.GetFullPath(fileName);
-            SaveComplete?.Invoke(this, new DatabaseIOEventArgs(fileName));
         }
 
-        public void Dispose()
-        {
-            IsDisposed = true;
-        }
+        public void Dispose() { }
     }
 
     /// <summary>Name = paper units : drawing units; Scale = paper / drawing.</summary>
@@ -392,14 +352,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class XrefGraphNode : GraphNode
     {
-        internal XrefGraphNode(Database db, string name)
+        internal XrefGraphNode(Database db)
         {
             Database = db;
-            Name = name;
         }
 
         public Database Database { get; }
-        public string Name { get; }
     }
 
     public class XrefGraph
@@ -418,20 +376,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class IdPair
     {
-        public IdPair(ObjectId key, ObjectId value, bool isCloned, bool isPrimary, bool isOwnerXlated)
+        public IdPair(ObjectId key, ObjectId value)
         {
             Key = key;
             Value = value;
-            IsCloned = isCloned;
-            IsPrimary = isPrimary;
-            IsOwnerXlated = isOwnerXlated;
         }
 
         public ObjectId Key { get; }
         public ObjectId Value { get; }
-        public bool IsCloned { get; }
-        public bool IsPrimary { get; }
-        public bool IsOwnerXlated { get; }
     }
 
     public class IdMapping : IEnumerable<IdPair>, IDisposable
@@ -440,7 +392,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Add(IdPair pair) => _pairs.Add(pair);
         public IdPair this[ObjectId key] => _pairs.First(p => p.Key == key);
-        public bool Contains(ObjectId key) => _pairs.Any(p => p.Key == key);
         public IEnumerator<IdPair> GetEnumerator() => _pairs.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => _pairs.GetEnumerator();
         public void Dispose() { }

@@ -91,12 +91,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public abstract class Entity : DBObject
     {
         private string _layer = "0";
-        private string _linetype = "ByLayer";
         private Color _color = Color.FromColorIndex(ColorMethod.ByLayer, 256);
-        private LineWeight _lineWeight = LineWeight.ByLayer;
-        private double _linetypeScale = 1;
         private bool _visible = true;
-        private Transparency? _transparency;
 
         public string Layer
         {
@@ -115,23 +111,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set => Layer = ((SymbolTableRecord)value.Target).Name;
         }
 
-        public string Linetype
-        {
-            get => _linetype;
-            set
-            {
-                AssertWriteEnabled();
-                CheckRecord(LookupDatabase?.LinetypeTableId, value);
-                _linetype = value;
-            }
-        }
-
-        public ObjectId LinetypeId
-        {
-            get => _db == null ? ObjectId.Null : ((SymbolTable)_db.LinetypeTableId.Target).Record(_linetype);
-            set => Linetype = ((SymbolTableRecord)value.Target).Name;
-        }
-
         public Color Color
         {
             get => _color;
@@ -139,32 +118,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 AssertWriteEnabled();
                 _color = value;
-            }
-        }
-
-        public int ColorIndex
-        {
-            get => _color.ColorIndex;
-            set => Color = Color.FromColorIndex(ColorMethod.ByAci, (short)value);
-        }
-
-        public LineWeight LineWeight
-        {
-            get => _lineWeight;
-            set
-            {
-                AssertWriteEnabled();
-                _lineWeight = value;
-            }
-        }
-
-        public double LinetypeScale
-        {
-            get => _linetypeScale;
-            set
-            {
-                AssertWriteEnabled();
-                _linetypeScale = value;
             }
         }
 
@@ -178,26 +131,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public Transparency Transparency
-        {
-            get => _transparency ?? new Transparency(255);
-            set
-            {
-                AssertWriteEnabled();
-                _transparency = value;
-            }
-        }
+        /// <summary>There is no screen here.</summary>
+        public void Highlight() { }
 
-        public ObjectId BlockId => OwnerId;
+        public void Unhighlight() { }
 
-        /// <summary>Highlighted on screen (there is no screen here; the state is kept).</summary>
-        public bool IsHighlighted { get; private set; }
-
-        public void Highlight() => IsHighlighted = true;
-
-        public void Unhighlight() => IsHighlighted = false;
-
-        /// <summary>Takes layer, colour, linetype and line weight from the working database's current settings.</summary>
+        /// <summary>Takes layer and colour from the working database's current settings.</summary>
         public void SetDatabaseDefaults() => SetDatabaseDefaults(_db ?? HostApplicationServices.WorkingDatabase);
 
         public void SetDatabaseDefaults(Database db)
@@ -206,25 +145,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return;
             AssertWriteEnabled();
             _layer = ((SymbolTableRecord)db.Clayer.Target)?.Name ?? "0";
-            _linetype = ((SymbolTableRecord)db.Celtype.Target)?.Name ?? "ByLayer";
             _color = Color.FromColorIndex(ColorMethod.ByLayer, 256);
-            _lineWeight = LineWeight.ByLayer;
             OnSetDatabaseDefaults(db);
         }
 
         /// <summary>Class-specific defaults from the database (text style, table style, ...).</summary>
         internal virtual void OnSetDatabaseDefaults(Database db) { }
 
-        /// <summary>Takes over layer, linetype, colour, line weight, scale and visibility of another entity.</summary>
+        /// <summary>Takes over layer, colour and visibility of another entity.</summary>
         internal void CopyEntityFields(Entity e)
         {
             _layer = e._layer;
-            _linetype = e._linetype;
             _color = e._color;
-            _lineWeight = e._lineWeight;
-            _linetypeScale = e._linetypeScale;
             _visible = e._visible;
-            _transparency = e._transparency;
         }
 
         /// <summary>The database names are looked up in: the object's, else the working database (as the host does).</summary>
@@ -276,16 +209,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public virtual void TransformBy(Matrix3d transform) =>
-            throw new NotSupportedException(GetType().Name + " cannot be transformed here");
-
-        public virtual Entity GetTransformedCopy(Matrix3d transform)
-        {
-            Entity copy = (Entity)Clone();
-            copy.TransformBy(transform);
-            return copy;
-        }
-
         public void IntersectWith(Entity entityPointer, Intersect intersectType, Point3dCollection points, IntPtr thisGraphicSystemMarker, IntPtr otherGraphicSystemMarker) =>
             IntersectWith(entityPointer, intersectType, points, 0L, 0L);
 
@@ -305,25 +228,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             base.WriteFields(f);
             f.Write("Layer", _layer);
-            f.Write("Linetype", _linetype);
             f.Write("Color", ColorText(_color));
-            f.Write("LineWeight", _lineWeight);
-            f.Write("LinetypeScale", _linetypeScale);
             f.Write("Visible", _visible);
-            if (_transparency != null)
-                f.Write("Transparency", (long)_transparency.Value.Alpha);
         }
 
         protected internal override void ReadFields(DwgFiler f)
         {
             base.ReadFields(f);
             _layer = f.ReadString("Layer", _layer);
-            _linetype = f.ReadString("Linetype", _linetype);
             _color = f.Has("Color") ? ParseColor(f.ReadString("Color")) : _color;
-            _lineWeight = f.ReadEnum("LineWeight", _lineWeight);
-            _linetypeScale = f.ReadDouble("LinetypeScale", _linetypeScale);
             _visible = f.ReadBool("Visible", _visible);
-            _transparency = f.Has("Transparency") ? new Transparency((byte)f.ReadInt("Transparency")) : (Transparency?)null;
         }
 
         protected internal override ObjectId DefaultOwnerId(Database db) => db.ModelSpaceId;

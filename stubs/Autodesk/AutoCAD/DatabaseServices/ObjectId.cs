@@ -1,7 +1,6 @@
 // Stand-in for the AutoCAD .NET API (the CAD host cannot run here): object ids, handles and id collections.
 // An ObjectId is the pair (database, handle); the object itself lives in Database's store.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Autodesk.AutoCAD.Runtime;
@@ -11,8 +10,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum OpenMode
     {
         ForRead = 0,
-        ForWrite = 1,
-        ForNotify = 2
+        ForWrite = 1
     }
 
     public struct Handle : IEquatable<Handle>, IComparable<Handle>
@@ -24,8 +22,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public long Value { get; }
 
-        public bool IsNull => Value == 0;
-
         public int CompareTo(Handle other) => Value.CompareTo(other.Value);
         public bool Equals(Handle other) => Value == other.Value;
         public override bool Equals(object obj) => obj is Handle h && h.Value == Value;
@@ -36,7 +32,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public static bool operator ==(Handle a, Handle b) => a.Value == b.Value;
         public static bool operator !=(Handle a, Handle b) => a.Value != b.Value;
-        public static explicit operator long(Handle h) => h.Value;
     }
 
     public struct ObjectId : IEquatable<ObjectId>, IComparable<ObjectId>
@@ -59,13 +54,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsErased => !IsNull && (Target == null || Target.IsErased);
 
-        public bool IsEffectivelyErased => IsErased;
-
         public Handle Handle => new Handle(IsNull ? 0 : _handle);
 
         public Database Database => _db;
-
-        public Database OriginalDatabase => _db;
 
         internal DBObject Target => IsNull ? null : _db.Lookup(_handle);
 
@@ -96,84 +87,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static bool operator !=(ObjectId a, ObjectId b) => !a.Equals(b);
     }
 
-    public class ObjectIdCollection : IList<ObjectId>, IList, IDisposable
+    /// <summary>A plain list of ids; Add gives the new item's index, as the host's does.</summary>
+    public class ObjectIdCollection : List<ObjectId>, IDisposable
     {
-        private readonly List<ObjectId> _items = new List<ObjectId>();
-
         public ObjectIdCollection() { }
 
-        public ObjectIdCollection(ObjectId[] ids)
+        public ObjectIdCollection(ObjectId[] ids) : base(ids) { }
+
+        public new int Add(ObjectId value)
         {
-            _items.AddRange(ids);
+            base.Add(value);
+            return Count - 1;
         }
 
-        public ObjectId this[int index] { get => _items[index]; set => _items[index] = value; }
-        object IList.this[int index] { get => _items[index]; set => _items[index] = (ObjectId)value; }
-        public int Count => _items.Count;
-        public bool IsReadOnly => false;
-        bool IList.IsFixedSize => false;
-        bool ICollection.IsSynchronized => false;
-        object ICollection.SyncRoot => _items;
-
-        public int Add(ObjectId value)
-        {
-            _items.Add(value);
-            return _items.Count - 1;
-        }
-
-        void ICollection<ObjectId>.Add(ObjectId item) => _items.Add(item);
-        int IList.Add(object value) => Add((ObjectId)value);
-        public void Clear() => _items.Clear();
-        public bool Contains(ObjectId value) => _items.Contains(value);
-        bool IList.Contains(object value) => value is ObjectId id && _items.Contains(id);
-        public void CopyTo(ObjectId[] array, int index) => _items.CopyTo(array, index);
-        void ICollection.CopyTo(Array array, int index) => ((ICollection)_items).CopyTo(array, index);
-        public int IndexOf(ObjectId value) => _items.IndexOf(value);
-        int IList.IndexOf(object value) => value is ObjectId id ? _items.IndexOf(id) : -1;
-        public void Insert(int index, ObjectId value) => _items.Insert(index, value);
-        void IList.Insert(int index, object value) => _items.Insert(index, (ObjectId)value);
-        public bool Remove(ObjectId value) => _items.Remove(value);
-        void IList.Remove(object value) => _items.Remove((ObjectId)value);
-        public void RemoveAt(int index) => _items.RemoveAt(index);
-        public IEnumerator<ObjectId> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
         public void Dispose() { }
     }
 
-    public class DBObjectCollection : IList<DBObject>, IList, IDisposable
+    /// <summary>A plain list of objects; Add gives the new item's index, as the host's does.</summary>
+    public class DBObjectCollection : List<DBObject>, IDisposable
     {
-        private readonly List<DBObject> _items = new List<DBObject>();
-
-        public DBObject this[int index] { get => _items[index]; set => _items[index] = value; }
-        object IList.this[int index] { get => _items[index]; set => _items[index] = (DBObject)value; }
-        public int Count => _items.Count;
-        public bool IsReadOnly => false;
-        bool IList.IsFixedSize => false;
-        bool ICollection.IsSynchronized => false;
-        object ICollection.SyncRoot => _items;
-
-        public int Add(DBObject value)
+        public new int Add(DBObject value)
         {
-            _items.Add(value);
-            return _items.Count - 1;
+            base.Add(value);
+            return Count - 1;
         }
 
-        void ICollection<DBObject>.Add(DBObject item) => _items.Add(item);
-        int IList.Add(object value) => Add((DBObject)value);
-        public void Clear() => _items.Clear();
-        public bool Contains(DBObject value) => _items.Contains(value);
-        bool IList.Contains(object value) => _items.Contains(value as DBObject);
-        public void CopyTo(DBObject[] array, int index) => _items.CopyTo(array, index);
-        void ICollection.CopyTo(Array array, int index) => ((ICollection)_items).CopyTo(array, index);
-        public int IndexOf(DBObject value) => _items.IndexOf(value);
-        int IList.IndexOf(object value) => _items.IndexOf(value as DBObject);
-        public void Insert(int index, DBObject value) => _items.Insert(index, value);
-        void IList.Insert(int index, object value) => _items.Insert(index, (DBObject)value);
-        public bool Remove(DBObject value) => _items.Remove(value);
-        void IList.Remove(object value) => _items.Remove(value as DBObject);
-        public void RemoveAt(int index) => _items.RemoveAt(index);
-        public IEnumerator<DBObject> GetEnumerator() => _items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => _items.GetEnumerator();
         public void Dispose() { }
     }
 }

@@ -9,43 +9,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum DxfCode
     {
-        Invalid = -9999,
         Operator = -4,
-        FirstEntityId = -1,
         Start = 0,
         Text = 1,
-        XRefPath = 1,
-        ShapeName = 2,
-        BlockName = 2,
-        SymbolTableName = 2,
-        Handle = 5,
-        LinetypeName = 6,
-        TextStyleName = 7,
         LayerName = 8,
-        XCoordinate = 10,
-        YCoordinate = 20,
-        ZCoordinate = 30,
-        Real = 40,
-        Int16 = 70,
-        Int32 = 90,
-        Subclass = 100,
-        Color = 62,
         ExtendedDataAsciiString = 1000,
         ExtendedDataRegAppName = 1001,
-        ExtendedDataControlString = 1002,
-        ExtendedDataLayerName = 1003,
-        ExtendedDataBinaryChunk = 1004,
-        ExtendedDataHandle = 1005,
         ExtendedDataXCoordinate = 1010,
-        ExtendedDataWorldXCoordinate = 1011,
-        ExtendedDataWorldXDisp = 1012,
-        ExtendedDataWorldXDir = 1013,
-        ExtendedData3DPoint = 1010,
-        ExtendedDataReal = 1040,
-        ExtendedDataDist = 1041,
-        ExtendedDataScale = 1042,
-        ExtendedDataInteger16 = 1070,
-        ExtendedDataInteger32 = 1071
+        ExtendedData3DPoint = 1010
     }
 
     internal enum TypeKind { Text, Point, Double, Short, Int, Long, Bool, Id, Handle }
@@ -57,8 +28,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             TypeCode = (short)typeCode;
             Value = value;
         }
-
-        public TypedValue(int typeCode) : this(typeCode, null) { }
 
         public short TypeCode { get; }
         public object Value { get; }
@@ -89,8 +58,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override bool Equals(object obj) => obj is TypedValue tv && Equals(tv);
         public override int GetHashCode() => TypeCode ^ (Value?.GetHashCode() ?? 0);
         public override string ToString() => "(" + TypeCode + "," + Value + ")";
-        public static bool operator ==(TypedValue a, TypedValue b) => a.Equals(b);
-        public static bool operator !=(TypedValue a, TypedValue b) => !a.Equals(b);
     }
 
     public sealed class ResultBuffer : IEnumerable<TypedValue>, IDisposable
@@ -105,7 +72,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public void Add(TypedValue value) => _values.Add(value);
-        public void Add(object value) => _values.Add((TypedValue)value);
         public TypedValue[] AsArray() => _values.ToArray();
         public ResultBufferEnumerator GetEnumerator() => new ResultBufferEnumerator(_values);
         IEnumerator<TypedValue> IEnumerable<TypedValue>.GetEnumerator() => _values.GetEnumerator();

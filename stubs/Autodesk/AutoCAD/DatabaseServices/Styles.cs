@@ -8,7 +8,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     [Flags]
     public enum RowType
     {
-        UnknownRow = 0,
         DataRow = 1,
         TitleRow = 2,
         HeaderRow = 4
@@ -37,14 +36,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             ObjectId id = rowType.HasFlag(RowType.TitleRow) ? _titleStyle : rowType.HasFlag(RowType.HeaderRow) ? _headerStyle : _dataStyle;
             return !id.IsNull || _db == null ? id : ((SymbolTable)_db.TextStyleTableId.Target).Record("Standard");
-        }
-
-        public void SetTextHeight(double height, int rowTypes)
-        {
-            AssertWriteEnabled();
-            if ((rowTypes & (int)RowType.TitleRow) != 0) _titleHeight = height;
-            if ((rowTypes & (int)RowType.HeaderRow) != 0) _headerHeight = height;
-            if ((rowTypes & (int)RowType.DataRow) != 0) _dataHeight = height;
         }
 
         internal static RowType RowOf(string cellStyle) =>

@@ -29,8 +29,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool Has(string key) => !Record(key).IsNull;
 
-        public bool Has(ObjectId id) => Records().Any(r => r.ObjectId == id && !r.IsErased);
-
         public ObjectId this[string key]
         {
             get
@@ -93,8 +91,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 _name = value;
             }
         }
-
-        public bool IsDependent => _name.Contains("|");
 
         protected internal override void WriteFields(DwgFiler f)
         {
@@ -167,26 +163,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         /// <summary>Ids of the entities in this block that are not erased.</summary>
-        public IEnumerator<ObjectId> GetEnumerator() => Ids(false).GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() =>
+            _entities.Select(h => _db.Lookup(h)).Where(o => o != null && o._ownerHandle == _handle && !o.IsErased).Select(o => o.ObjectId).ToList().GetEnumerator();
 
-        internal List<ObjectId> Ids(bool includingErased) =>
-            _entities.Select(h => _db.Lookup(h)).Where(o => o != null && o._ownerHandle == _handle && (includingErased || !o.IsErased)).Select(o => o.ObjectId).ToList();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        public BlockTableRecordEnumerable IncludingErased => new BlockTableRecordEnumerable(this);
-    }
-
-    public sealed class BlockTableRecordEnumerable : IEnumerable<ObjectId>
-    {
-        private readonly BlockTableRecord _btr;
-
-        internal BlockTableRecordEnumerable(BlockTableRecord btr)
-        {
-            _btr = btr;
-        }
-
-        public IEnumerator<ObjectId> GetEnumerator() => _btr.Ids(true).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
@@ -252,54 +231,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class TextStyleTableRecord : SymbolTableRecord
     {
-        private string _fileName = "txt";
-        private double _textSize, _xScale = 1, _obliquingAngle;
-
         internal override Type TableType => typeof(TextStyleTable);
-
-        public string FileName { get => _fileName; set { AssertWriteEnabled(); _fileName = value; } }
-        public double TextSize { get => _textSize; set { AssertWriteEnabled(); _textSize = value; } }
-        public double XScale { get => _xScale; set { AssertWriteEnabled(); _xScale = value; } }
-        public double ObliquingAngle { get => _obliquingAngle; set { AssertWriteEnabled(); _obliquingAngle = value; } }
-
-        protected internal override void WriteFields(DwgFiler f)
-        {
-            base.WriteFields(f);
-            f.Write("FileName", _fileName);
-            f.Write("TextSize", _textSize);
-            f.Write("XScale", _xScale);
-            f.Write("ObliquingAngle", _obliquingAngle);
-        }
-
-        protected internal override void ReadFields(DwgFiler f)
-        {
-            base.ReadFields(f);
-            _fileName = f.ReadString("FileName", _fileName);
-            _textSize = f.ReadDouble("TextSize", _textSize);
-            _xScale = f.ReadDouble("XScale", _xScale);
-            _obliquingAngle = f.ReadDouble("ObliquingAngle", _obliquingAngle);
-        }
     }
 
     public class LinetypeTableRecord : SymbolTableRecord
     {
-        private string _comments = "";
-
         internal override Type TableType => typeof(LinetypeTable);
-
-        public string Comments { get => _comments; set { AssertWriteEnabled(); _comments = value; } }
-
-        protected internal override void WriteFields(DwgFiler f)
-        {
-            base.WriteFields(f);
-            f.Write("Comments", _comments);
-        }
-
-        protected internal override void ReadFields(DwgFiler f)
-        {
-            base.ReadFields(f);
-            _comments = f.ReadString("Comments", _comments);
-        }
     }
 
     public class RegAppTableRecord : SymbolTableRecord

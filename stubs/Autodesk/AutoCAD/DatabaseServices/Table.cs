@@ -290,8 +290,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _cell = cell;
         }
 
-        public int Count => 1;
-
         public CellContent this[int index] => index == 0 ? new CellContent(_cell) : throw new ArgumentOutOfRangeException(nameof(index));
     }
 
@@ -305,7 +303,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public string TextString { get => _cell.TextString; set => _cell.TextString = value; }
-        public double? TextHeight { get => _cell.TextHeight; set => _cell.TextHeight = value; }
     }
 
     public class RowsCollection
@@ -331,16 +328,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             _table = table;
             _index = index;
-        }
-
-        public double Height
-        {
-            get => _table._heights[_index];
-            set
-            {
-                _table.AssertWriteEnabled();
-                _table._heights[_index] = value;
-            }
         }
 
         /// <summary>The cell style of the row (Title, Header, Data).</summary>
@@ -396,18 +383,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private Point3d _position;
         private double _rotation;
 
-        public BlockReference() { }
-
         public Point3d Position { get => _position; set { AssertWriteEnabled(); _position = value; } }
         public double Rotation { get => _rotation; set { AssertWriteEnabled(); _rotation = value; } }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            AssertWriteEnabled();
-            Vector3d dir = new Vector3d(Math.Cos(_rotation), Math.Sin(_rotation), 0).TransformBy(transform);
-            _position = _position.TransformBy(transform);
-            _rotation = Math.Atan2(dir.Y, dir.X);
-        }
 
         protected internal override void WriteFields(DwgFiler f)
         {

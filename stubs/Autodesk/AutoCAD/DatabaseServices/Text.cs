@@ -56,7 +56,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         private double _textHeight = DefaultHeight, _rotation, _width, _height;
         private ObjectId _textStyle;
         private AttachmentPoint _attachment = AttachmentPoint.TopLeft;
-        private Vector3d _normal = Vector3d.ZAxis;
 
         public string Contents { get => _contents; set { AssertWriteEnabled(); _contents = value ?? ""; } }
         public Point3d Location { get => _location; set { AssertWriteEnabled(); _location = value; } }
@@ -64,8 +63,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Height { get => _height; set { AssertWriteEnabled(); _height = value; } }
         public double Rotation { get => _rotation; set { AssertWriteEnabled(); _rotation = value; } }
         public double Width { get => _width; set { AssertWriteEnabled(); _width = value; } }
-        public AttachmentPoint Attachment { get => _attachment; set { AssertWriteEnabled(); _attachment = value; } }
-        public Vector3d Normal { get => _normal; set { AssertWriteEnabled(); _normal = value.GetNormal(); } }
 
         public ObjectId TextStyleId
         {
@@ -78,9 +75,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public string TextStyleName => (TextStyleId.Target as SymbolTableRecord)?.Name ?? "";
-
-        /// <summary>The text without formatting codes, lines split at \P and new lines.</summary>
-        public string Text => string.Join("\n", Lines());
 
         internal static string[] PlainLines(string contents)
         {
@@ -127,16 +121,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public override void TransformBy(Matrix3d transform)
-        {
-            AssertWriteEnabled();
-            Vector3d dir = new Vector3d(Math.Cos(_rotation), Math.Sin(_rotation), 0).TransformBy(transform);
-            Vector3d up = new Vector3d(0, _textHeight, 0).TransformBy(transform);
-            _location = _location.TransformBy(transform);
-            _rotation = Math.Atan2(dir.Y, dir.X);
-            _textHeight = up.Length;
-        }
-
         protected internal override void WriteFields(DwgFiler f)
         {
             base.WriteFields(f);
@@ -147,7 +131,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             f.Write("Width", _width);
             f.Write("Height", _height);
             f.Write("Attachment", _attachment);
-            f.Write("Normal", _normal);
             f.Write("TextStyle", _textStyle);
         }
 
@@ -161,7 +144,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _width = f.ReadDouble("Width", _width);
             _height = f.ReadDouble("Height", _height);
             _attachment = f.ReadEnum("Attachment", _attachment);
-            _normal = f.ReadVector3d("Normal", _normal);
             _textStyle = f.Has("TextStyle") ? f.ReadObjectId("TextStyle") : _textStyle;
         }
 
@@ -180,7 +162,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string TextString { get => _text; set { AssertWriteEnabled(); _text = value ?? ""; } }
         public Point3d Position { get => _position; set { AssertWriteEnabled(); _position = value; } }
         public double Height { get => _height; set { AssertWriteEnabled(); _height = value; } }
-        public double Rotation { get => _rotation; set { AssertWriteEnabled(); _rotation = value; } }
 
         public override Extents3d GeometricExtents
         {
@@ -250,17 +231,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public AnnotativeStates Annotative { get => _annotative; set { AssertWriteEnabled(); _annotative = value; } }
         public bool EnableAnnotationScale { get => _enableAnnotationScale; set { AssertWriteEnabled(); _enableAnnotationScale = value; } }
 
-        public Point3d TextLocation
-        {
-            get => _mtext?.Location ?? Point3d.Origin;
-            set
-            {
-                AssertWriteEnabled();
-                if (_mtext != null)
-                    _mtext.Location = value;
-            }
-        }
-
         /// <summary>A copy of the content (the host hands out a copy too); setting takes a copy.</summary>
         public MText MText
         {
@@ -324,10 +294,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Line(leaderLineIndex).Vertices.Add(point);
         }
 
-        public Point3d GetFirstVertex(int leaderLineIndex) => Line(leaderLineIndex).Vertices.First();
-
-        public Point3d GetLastVertex(int leaderLineIndex) => Line(leaderLineIndex).Vertices.Last();
-
         public void SetDogleg(int leaderIndex, Vector3d vector)
         {
             AssertWriteEnabled();
@@ -337,8 +303,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         public ArrayList GetLeaderIndexes() => new ArrayList(_leaders.Keys.ToList());
-
-        public ArrayList GetLeaderLineIndexes(int leaderIndex) => new ArrayList(_lines.Where(l => l.Leader == leaderIndex).Select(l => l.Index).ToList());
 
         public void RemoveLeader(int leaderIndex)
         {

@@ -23,8 +23,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Transaction TopTransaction => _stack.Count == 0 ? null : _stack[_stack.Count - 1];
 
-        public int NumberOfActiveTransactions => _stack.Count;
-
         public Transaction StartTransaction()
         {
             Transaction tr = new Transaction(this, TopTransaction);
@@ -39,22 +37,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Active.Add(tr);
             return tr;
         }
-
-        public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
-
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) =>
-            Top().GetObject(id, mode, openErased, forceOpenOnLockedLayer);
-
-        public void AddNewlyCreatedDBObject(DBObject obj, bool add) => Top().AddNewlyCreatedDBObject(obj, add);
-
-        public void QueueForGraphicsFlush() { }
-
-        public void FlushGraphics() { }
-
-        private Transaction Top() => TopTransaction
-            ?? throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.NoActiveTransactions, "eNoActiveTransactions");
 
         internal Database Database => _db;
 
@@ -96,10 +78,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _tm = tm;
             _outer = outer;
         }
-
-        public TransactionManager TransactionManager => _tm;
-
-        public bool IsDisposed { get; private set; }
 
         internal bool Holds(DBObject obj) => _opened.Contains(obj);
 
@@ -167,12 +145,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 outer._added.UnionWith(_added);
                 outer._opened.UnionWith(_opened);
             }
-            foreach (DBObject obj in _opened)
-                if (obj.IsModified)
-                {
-                    obj.RaiseModified();
-                    obj._db?.RaiseObjectModified(obj);
-                }
             Close();
         }
 
@@ -197,10 +169,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             _tm.End(this);
             foreach (DBObject obj in _opened)
                 if (!_tm.Active.Any(t => t.Holds(obj)))
-                {
                     obj._openMode = null;
-                    obj.IsModified = false;
-                }
         }
 
         private void CheckActive()
@@ -213,7 +182,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (!_ended)
                 Abort();
-            IsDisposed = true;
         }
     }
 

@@ -43,7 +43,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public Document Document { get; }
 
-        public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
+        public Matrix3d CurrentUserCoordinateSystem => Matrix3d.Identity;
 
         /// <summary>Raised with the point of each pick or point answer (the host raises it as the cursor moves).</summary>
         public event PointMonitorEventHandler PointMonitor;
@@ -207,7 +207,7 @@ namespace Autodesk.AutoCAD.EditorInput
                     Complain(options.RejectMessage ?? "*Invalid selection*");
                     continue;
                 }
-                if (!options.AllowObjectOnLockedLayer && OnLockedLayer(ent))
+                if (!options.AllowObjectOnLockedLayer && ent.IsOnLockedLayer())
                 {
                     Complain("Entity is on a locked layer.");
                     continue;
@@ -246,7 +246,7 @@ namespace Autodesk.AutoCAD.EditorInput
                     if (ent == null)
                         continue;
                     found++;
-                    if ((filter != null && !filter.Matches(ent)) || (options.RejectObjectsOnLockedLayers && OnLockedLayer(ent)))
+                    if ((filter != null && !filter.Matches(ent)) || (options.RejectObjectsOnLockedLayers && ent.IsOnLockedLayer()))
                         continue;
                     if (options.AllowDuplicates || !ids.Contains(ent.ObjectId))
                         ids.Add(ent.ObjectId);
@@ -389,8 +389,6 @@ namespace Autodesk.AutoCAD.EditorInput
             point = new Point3d(v[0], v[1], v[2]);
             return true;
         }
-
-        private static bool OnLockedLayer(Entity ent) => ent.LayerId.Target is LayerTableRecord layer && layer.IsLocked;
 
         private void RaisePointMonitor(Point3d point) => PointMonitor?.Invoke(this, new PointMonitorEventArgs(new InputPointContext(point)));
 

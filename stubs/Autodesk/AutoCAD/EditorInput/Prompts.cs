@@ -20,21 +20,17 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public sealed class Keyword
     {
-        internal Keyword(string globalName, string localName, string displayName)
+        internal Keyword(string globalName)
         {
             GlobalName = globalName;
-            LocalName = localName;
-            DisplayName = displayName;
         }
 
+        /// <summary>Keywords are added by one name here (KeywordCollection.Add), which is also the local and display name.</summary>
         public string GlobalName { get; }
-        public string LocalName { get; }
-        public string DisplayName { get; }
+        public string LocalName => GlobalName;
+        public string DisplayName => GlobalName;
 
-        internal bool Names(string text) =>
-            string.Equals(text, GlobalName, StringComparison.OrdinalIgnoreCase) ||
-            string.Equals(text, LocalName, StringComparison.OrdinalIgnoreCase) ||
-            string.Equals(text, DisplayName, StringComparison.OrdinalIgnoreCase);
+        internal bool Names(string text) => string.Equals(text, GlobalName, StringComparison.OrdinalIgnoreCase);
     }
 
     public sealed class KeywordCollection : IEnumerable
@@ -46,7 +42,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public Keyword this[int index] => _keywords[index];
 
-        public void Add(string globalName) => _keywords.Add(new Keyword(globalName, globalName, globalName));
+        public void Add(string globalName) => _keywords.Add(new Keyword(globalName));
 
         /// <summary>The keyword Enter gives; it must name one of the keywords (global, local or display name).</summary>
         public string Default

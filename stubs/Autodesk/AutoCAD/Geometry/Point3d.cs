@@ -28,9 +28,7 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Point3d TransformBy(Matrix3d m) => m.Apply(this);
 
-        public bool IsEqualTo(Point3d p) => IsEqualTo(p, Tolerance.Global);
-
-        public bool IsEqualTo(Point3d p, Tolerance tol) => DistanceTo(p) <= tol.EqualPoint;
+        public bool IsEqualTo(Point3d p) => DistanceTo(p) <= Tolerance.Global.EqualPoint;
 
         public static Point3d operator +(Point3d p, Vector3d v) => p.Add(v);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);

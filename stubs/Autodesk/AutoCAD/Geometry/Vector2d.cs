@@ -41,16 +41,8 @@ namespace Autodesk.AutoCAD.Geometry
             return new Vector2d(X * c - Y * s, X * s + Y * c);
         }
 
-        public bool IsEqualTo(Vector2d v) => (this - v).Length <= Tolerance.Global.EqualVector;
-
-        public static Vector2d operator +(Vector2d a, Vector2d b) => new Vector2d(a.X + b.X, a.Y + b.Y);
-        public static Vector2d operator -(Vector2d a, Vector2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
-        public static Vector2d operator -(Vector2d a) => new Vector2d(-a.X, -a.Y);
-        public static Vector2d operator *(double s, Vector2d v) => new Vector2d(v.X * s, v.Y * s);
         public static Vector2d operator *(Vector2d v, double s) => new Vector2d(v.X * s, v.Y * s);
         public static Vector2d operator /(Vector2d v, double s) => new Vector2d(v.X / s, v.Y / s);
-        public static bool operator ==(Vector2d a, Vector2d b) => a.IsEqualTo(b);
-        public static bool operator !=(Vector2d a, Vector2d b) => !a.IsEqualTo(b);
 
         public bool Equals(Vector2d other) => X == other.X && Y == other.Y;
         public override bool Equals(object obj) => obj is Vector2d v && Equals(v);

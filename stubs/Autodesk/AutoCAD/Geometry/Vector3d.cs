@@ -35,18 +35,10 @@ namespace Autodesk.AutoCAD.Geometry
 
         public Vector3d Negate() => new Vector3d(-X, -Y, -Z);
 
-        public Vector3d TransformBy(Matrix3d m) => m.Apply(this);
-
-        public bool IsEqualTo(Vector3d v) => (this - v).Length <= Tolerance.Global.EqualVector;
-
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-        public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => a.Negate();
-        public static Vector3d operator *(double s, Vector3d v) => new Vector3d(v.X * s, v.Y * s, v.Z * s);
         public static Vector3d operator *(Vector3d v, double s) => new Vector3d(v.X * s, v.Y * s, v.Z * s);
         public static Vector3d operator /(Vector3d v, double s) => new Vector3d(v.X / s, v.Y / s, v.Z / s);
-        public static bool operator ==(Vector3d a, Vector3d b) => a.IsEqualTo(b);
-        public static bool operator !=(Vector3d a, Vector3d b) => !a.IsEqualTo(b);
 
         public bool Equals(Vector3d other) => X == other.X && Y == other.Y && Z == other.Z;
         public override bool Equals(object obj) => obj is Vector3d v && Equals(v);

@@ -24,8 +24,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
 
         public static TransientManager CurrentTransientManager { get; } = new TransientManager();
 
-        internal IReadOnlyList<Drawable> Transients => shown;
-
         public bool AddTransient(Drawable drawable, TransientDrawingMode mode, int subDrawingMode, IntegerCollection viewportNumbers)
         {
             if (drawable == null || shown.Contains(drawable))

@@ -70,17 +70,10 @@ namespace Autodesk.AutoCAD.Runtime
         KeyNotFound
     }
 
-    /// <summary>The host's exception: an error status and a message (by default "e" + the status name).</summary>
+    /// <summary>The host's exception: an error status and a message.</summary>
     public class Exception : System.Exception
     {
-        public Exception(ErrorStatus errorStatus) : this(errorStatus, "e" + errorStatus) { }
-
-        public Exception(ErrorStatus errorStatus, string message) : base(message)
-        {
-            ErrorStatus = errorStatus;
-        }
-
-        public ErrorStatus ErrorStatus { get; }
+        public Exception(ErrorStatus errorStatus, string message) : base(message) { }
     }
 
     public abstract class RXObject

@@ -14,21 +14,9 @@ namespace Autodesk.AutoCAD.Windows
         public IntPtr Handle => IntPtr.Zero;
     }
 
-    public sealed class Palette
-    {
-        internal Palette(string name, System.Windows.Forms.Control content)
-        {
-            Name = name;
-            Content = content;
-        }
-
-        public string Name { get; }
-        internal System.Windows.Forms.Control Content { get; }
-    }
-
     public class PaletteSet : IDisposable
     {
-        private readonly List<Palette> _palettes = new List<Palette>();
+        private readonly List<System.Windows.Forms.Control> _palettes = new List<System.Windows.Forms.Control>();
         private bool _visible;
 
         public PaletteSet(string name, Guid toolId)
@@ -50,17 +38,13 @@ namespace Autodesk.AutoCAD.Windows
             }
         }
 
-        public Palette Add(string name, System.Windows.Forms.Control control)
-        {
-            Palette p = new Palette(name, control);
-            _palettes.Add(p);
-            return p;
-        }
+        /// <summary>Adds a palette (its name is the host's tab text; there are no tabs here).</summary>
+        public void Add(string name, System.Windows.Forms.Control control) => _palettes.Add(control);
 
         public void Dispose()
         {
-            foreach (Palette p in _palettes)
-                p.Content?.Dispose();
+            foreach (System.Windows.Forms.Control c in _palettes)
+                c?.Dispose();
             _palettes.Clear();
         }
     }
