@@ -98,6 +98,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         internal DBObject Lookup(long handle) => _objects.TryGetValue(handle, out DBObject o) ? o : null;
+        internal IEnumerable<DBObject> AllObjects => _objects.Values;
 
         internal bool IsRegApp(string name) => ((SymbolTable)Lookup(_regAppTable)).Has(name);
 

@@ -168,8 +168,6 @@ namespace Autodesk.Civil.DatabaseServices
 
     internal static class CivilDb
     {
-        static readonly FieldInfo objectsField = typeof(Database).GetField("_objects", BindingFlags.Instance | BindingFlags.NonPublic);
-
         /// <summary>The object behind an id without opening it (the stand-in's own reads); null when it is none of T.</summary>
         internal static T Get<T>(ObjectId id) where T : AcDb.DBObject => id.IsNull ? null : id.Target as T;
 
@@ -177,8 +175,7 @@ namespace Autodesk.Civil.DatabaseServices
         internal static IEnumerable<T> ObjectsOf<T>(Database db) where T : AcDb.DBObject
         {
             if (db == null) return Enumerable.Empty<T>();
-            var all = (IDictionary<long, AcDb.DBObject>)objectsField.GetValue(db);
-            return all.Values.OfType<T>().Where(o => !o.IsErased).OrderBy(o => o.Handle.Value).ToList();
+            return db.AllObjects.OfType<T>().Where(o => !o.IsErased).OrderBy(o => o.Handle.Value).ToList();
         }
 
         /// <summary>Adds a new object to a database (entities into model space) and returns its id; the top transaction owns it.</summary>
