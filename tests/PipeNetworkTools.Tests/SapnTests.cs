@@ -32,7 +32,7 @@ namespace PipeNetworkTools.Tests
     {
         private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
-        // The example drawing plus manhole MH-4 draining through pipe P-3 into MH-2: a branch.
+        // The example drawing plus manhole MH-4 on pipe P-3, drawn from MH-2 up to MH-4: a branch.
         private static string Branched => TestDrawing.Example + @"
 [Structure 107]
 Name = MH-4
@@ -46,10 +46,10 @@ NetworkId = 100
 InnerDiameterOrWidth = 0.3
 InnerHeight = 0.3
 WallThickness = 0.03
-StartPoint = 40,30,97.95
-EndPoint = 40,0,97.65
-StartStructureId = 107
-EndStructureId = 102
+StartPoint = 40,0,97.65
+EndPoint = 40,30,97.95
+StartStructureId = 102
+EndStructureId = 107
 ";
 
         // The drawing opened as the host opens it, then the plug-in loaded (its Initialize).
@@ -274,31 +274,48 @@ EndStructureId = 102
                 Assert.Equal(97.8, main.HighElevation, 6);       // invert out of MH-1
                 Assert.Equal(97.8, branch.HighElevation, 6);     // invert out of MH-4
 
-                // the dialog's rows as SelectApplyFromLowPoint builds them; the user raises the high ends by 0.5
+                // the dialog's rows as SelectApplyFromLowPoint builds them; the user raises the high ends by 0.3
                 var rows = runs.BranchedPipeRuns.Select(pr =>
                 {
-                    var row = Row(false, pr);
-                    row.ChildRuns.AddRange(pr.ChildRuns.Select(c => Row(true, c)));
+                    var row = Row(false, pr, globals);
+                    row.ChildRuns.AddRange(pr.ChildRuns.Select(c => Row(true, c, globals)));
                     return row;
                 }).ToList();
                 foreach (PipeRunDisplay row in rows.SelectMany(r => new[] { r }.Concat(r.ChildRuns)))
-                    row.ApplyHighElev = row.HighElevation + 0.5;
+                    row.ApplyHighElev = row.HighElevation + 0.3;
                 var vm = new VmPipeRuns(rows, App.appData, section.SlopeMode, "", "", "");
                 Assert.True(vm.Accept());
+                // its copy-back loop, then ProcessElevations
+                foreach (PipeRunDisplay prds in rows)
+                    foreach (PipeRun tmp in runs.PipeRuns.Where(r => r.Name.ToString() == prds.Text))
+                    {
+                        tmp.LowElevation = prds.ApplyLowElev;
+                        tmp.HighElevation = prds.ApplyHighElev;
+                        tmp.ApplySlope = prds.ApplySlope;
+                    }
                 typeof(ApplySystemSlopeFromPart).GetMethod("ProcessElevations", Hidden).Invoke(runs, new object[] { vm });
                 tr.Commit();
-
-                Assert.Equal(81.231056, rows[0].Length, 6);   // P-1 and P-2
-                double slope = (rows[0].ApplyHighElev - rows[0].ApplyLowElev) / rows[0].Length;
-                Assert.Equal(slope, Math.Abs(Get<Pipe>(doc, "104").Slope), 6);
-                Assert.Equal(slope, Math.Abs(Get<Pipe>(doc, "105").Slope), 6);
             }
+
+            // main run MH-3 <- P-2 <- MH-2 <- P-1 <- MH-1, both pipes drawn toward the low point
+            Pipe p1 = Get<Pipe>(doc, "104"), p2 = Get<Pipe>(doc, "105"), p3 = Get<Pipe>(doc, "106");
+            Assert.Equal(96.89, Invert(p2, false), 6);    // the accepted low end at MH-3
+            Assert.Equal(98.1, Invert(p1, true), 6);      // the accepted high end at MH-1
+            Assert.Equal(Invert(p2, true), Invert(p1, false), 6);
+            Assert.True(p1.Slope < 0 && p2.Slope < 0);
+            // branch MH-2 -> P-3 -> MH-4, drawn away from the low point
+            Assert.Equal(97.5, Invert(p3, true), 6);
+            Assert.Equal(98.1, Invert(p3, false), 6);
+            Assert.True(p3.Slope > 0);
         }
 
-        private static PipeRunDisplay Row(bool child, PipeRun pr) =>
-            new PipeRunDisplay(child, SlopeMode.Percent, 3, 0, null, null, pr.Name, pr.TotalLength2d,
-                Math.Abs(pr.HighElevation - pr.LowElevation) / pr.TotalLength2d * 100, pr.LowElevation, pr.HighElevation,
+        private static PipeRunDisplay Row(bool child, PipeRun pr, SettingsGlobals g)
+        {
+            Func<double, double> shown = v => double.Parse(Formatting.LeadingDigits(Formatting.CorrectPrecision(v, g.Precision), g.LeadingZeros));
+            return new PipeRunDisplay(child, SlopeMode.Percent, g.Precision, g.LeadingZeros, null, null, pr.Name, shown(pr.TotalLength2d),
+                shown(Math.Abs(pr.HighElevation - pr.LowElevation) / pr.TotalLength2d * 100), shown(pr.LowElevation), shown(pr.HighElevation),
                 pr.StartPartName, pr.EndPartName, 0, pr.IsStartPartStructure, pr.IsEndPartStructure);
+        }
 
         [Fact]
         public void InitializeAndTerminate_WriteTheStartupSettingsAndRegisterTheDocumentHandlers()

@@ -476,19 +476,22 @@ namespace PipeNetworkToolsCore.Objects
         }
 
         /// <summary>
-        /// Spreads the rise from ApplyLowElev to ApplyHighElev over each chosen run as one even
-        /// slope.
+        /// Spreads the rise from ApplyLowElev to ApplyHighElev over each chosen run and branch as
+        /// one even slope, walking each from its low end.
         /// </summary>
         internal void ProcessElevations(PipeNetworkTools.UI.ViewModels.VmPipeRuns vm)
         {
             ObjectIdCollection appliedPipes = new ObjectIdCollection();
+            // The dialog's elevations are in the align mode of the settings; the pipes take centreline.
+            var alignMode = _sapSettings.AlignModeUseGlobals == true ? _globalSettings.AlignPipesMode : _sapSettings.ElevationMode;
+            var allRuns = PipeRuns.Concat(PipeRuns.SelectMany(x => x.ChildRuns)).ToList();
             foreach(var id in vm.PipeRunObjectIds)
             {
-                // Runs are matched by number to the names of the runs in PipeRuns; numbers with no
-                // matching run are skipped.
-                if(PipeRuns.Any(x=>x.Name == id.Number))
+                // Runs and their branches are matched by number to the names of the runs in
+                // PipeRuns and their ChildRuns; numbers with no matching run are skipped.
+                if(allRuns.Any(x=>x.Name == id.Number))
                 {
-                    var pipeRun = PipeRuns.FirstOrDefault(x=>x.Name==id.Number);
+                    var pipeRun = allRuns.FirstOrDefault(x=>x.Name==id.Number);
                     if(pipeRun != null)
                     {
                         List<PipeInfo> pipes = new List<PipeInfo>();
@@ -510,13 +513,37 @@ namespace PipeNetworkToolsCore.Objects
                         // becomes infinite or NaN.
                         double appliedSlope = (id.ApplyHighElev - id.ApplyLowElev) / sumOfUnAppliedLength;
 
-                        //now set every pipe of the run to the calculated slope
+                        // The row's low end is the structure before its first pipe (the low part of
+                        // a run, the junction of a branch), or the lower end of a low pipe.
+                        var lowPart = pipeRun.GetParts().TakeWhile(x => x.GetType() != typeof(PipeInfo)).LastOrDefault();
+                        var firstPipe = pipeRun.GetPipes()[0].Id.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Pipe;
+                        Point3d low = lowPart != null ? (lowPart.Id.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Structure).Position
+                            : firstPipe.StartPoint.Z <= firstPipe.EndPoint.Z ? firstPipe.StartPoint : firstPipe.EndPoint;
+                        Point2d lowPoint = new Point2d(low.X, low.Y);
+                        double EndElevation = PipeNetworkTools.GenPipeNetworkFunctions.CalculatePipeInputElevation(firstPipe, id.ApplyLowElev, alignMode);
+
+                        //now set every pipe of the run to the calculated slope, rising away from the low end
                         foreach (var item in pipeRun.GetPipes())
                         {
                             var pipe1 = item.Id.GetObject(OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Pipe;
-                            // Every pipe in the run is set again, including ones set by an earlier
-                            // run, and each one keeps its own start elevation.
-                            pipe1.SetSlopeHoldStart((appliedSlope));
+                            Point2d pt1 = new Point2d(pipe1.StartPoint.X, pipe1.StartPoint.Y);
+                            Point2d pt2 = new Point2d(pipe1.EndPoint.X, pipe1.EndPoint.Y);
+                            // The end that faces the low point is held at the elevation where the
+                            // last pipe ended; EndElevation carries the far end into the next pipe.
+                            if (lowPoint.GetDistanceTo(pt1) <= lowPoint.GetDistanceTo(pt2))
+                            {
+                                pipe1.StartPoint = new Point3d(pt1.X, pt1.Y, EndElevation);
+                                pipe1.SetSlopeHoldStart(appliedSlope);
+                                EndElevation = pipe1.EndPoint.Z;
+                                lowPoint = pt2;
+                            }
+                            else //going backwards from pipe
+                            {
+                                pipe1.EndPoint = new Point3d(pt2.X, pt2.Y, EndElevation);
+                                pipe1.SetSlopeHoldEnd(-appliedSlope);
+                                EndElevation = pipe1.StartPoint.Z;
+                                lowPoint = pt1;
+                            }
                             appliedPipes.Add(item.Id);
                         }
                     }
