@@ -234,6 +234,27 @@ namespace PipeNetworkTools.Tests
         }
 
         [Fact]
+        public void SelectionAlongAnAlignmentTakesTheDefaultBandWhenTheSettingsHoldNoSection()
+        {
+            // The selection helper in Alignment mode, behind its dialog: the drawing has alignment
+            // "Road" 5 south of P-1, from MH-1 to MH-2.
+            PnqlCommands.settingsCollection = null;
+            Document doc = TestDrawing.Open(TestDrawing.Example + "\n[Alignment 300]\nName = Road\nVertex = 0,-5,0\nVertex = 40,-5,0\n");
+            var currentSettings = Section<SettingsAlignmentSelectionPrompts>(new PnqlApp().ReadSettings(false));
+            Assert.Null(currentSettings);
+            var vm = new PipeNetworkTools.UI.ViewModels.VmSelectPartsAlongAlignments(ref currentSettings);
+            vm.Alignments.Add(new PipeNetworkTools.UI.ViewModels.ListItem { Text = "Road", IsSelected = true });
+            vm.PipeNetworks.Add(new PipeNetworkTools.UI.ViewModels.ListItem { Text = "Storm Network", IsSelected = true });
+            Assert.True(vm.Accept());
+
+            var parts = GenPipeNetworkFunctions.CollectAllPipesAndStructuresAlongAlignment(currentSettings);
+            using (var tr = doc.TransactionManager.StartTransaction())
+                // within 10 of the alignment and not past its end: P-1 and P-2 (from MH-2), MH-1, MH-2; not MH-3
+                Assert.Equal(new[] { "MH-1", "MH-2", "P-1", "P-2" },
+                    parts.Cast<ObjectId>().Select(id => ((Autodesk.Civil.DatabaseServices.Part)tr.GetObject(id, OpenMode.ForRead)).Name).OrderBy(n => n));
+        }
+
+        [Fact]
         public void HelpStopsAtTheLicenceBeforeLookingForTheHelpFile()
         {
             Fresh();

@@ -22,6 +22,8 @@ namespace PipeNetworkTools.UI.ViewModels
 
         public VmSelectPartsAlongAlignments(ref SettingsAlignmentSelectionPrompts settings)
         {
+            // A command whose settings hold no section gets the defaults, handed back to the caller.
+            settings = settings ?? new SettingsAlignmentSelectionPrompts();
             Settings = settings;
             Title = "Select parts along alignments";
             offsetLeft = settings.OffsetLeft;
