@@ -372,6 +372,23 @@ EndStructureId = 107
         }
 
         [Fact]
+        public void SlopeCatalog_GivesTheSlopeOfAListedSizeFromTheSettingsFolder()
+        {
+            // P-1 (300 mm round) and a 450 mm pipe that the catalog does not list
+            Document doc = Start(TestDrawing.Example + "\n[Pipe 106]\nNetworkId = 100\nInnerDiameterOrWidth = 0.45\nStartPoint = 0,30,98\nEndPoint = 30,30,97.7\n");
+            SettingsCollection collection = MultipleSettings();
+            ((SettingsPipeSlopeSingleMultiple)collection.GetSettingsByType(typeof(SettingsPipeSlopeSingleMultiple))).UseCatalog = true;
+            string catalog = Path.Combine(App.appData.AppPath, "SlopeCatalog.xml");
+            Directory.CreateDirectory(App.appData.AppPath);
+            File.WriteAllText(catalog, "<SlopeCatalogSettings><SlopeCatalogList><PipeStandardData><Unit>Metric</Unit><PipeShape>Round</PipeShape>" +
+                "<PipeHeight>0.3</PipeHeight><PipeSlope>0.004</PipeSlope></PipeStandardData></SlopeCatalogList></SlopeCatalogSettings>");
+
+            Assert.Equal("0.004", GPN.GetPipeSlopeByCatalogSize(Id(doc, "104"), collection, App.appData, App.SlopeCatalogPath));
+            Assert.Equal("n/a", GPN.GetPipeSlopeByCatalogSize(Id(doc, "106"), collection, App.appData, App.SlopeCatalogPath));
+            File.Delete(catalog);
+        }
+
+        [Fact]
         public void ToggleUpdateIdentifier_WritesTheUpdateStateOfTheStartupSettings()
         {
             Start();

@@ -89,6 +89,7 @@ namespace PipeNetworkTools
             // This replaces the registry path logged in BuildFlexAppData, so every later relative
             // settings file name resolves under DefaultSettings.
             appData.AppPath = defaultDirectory;
+            SlopeCatalogPath = defaultDirectory;
         }
 
         /// <summary>
