@@ -226,8 +226,8 @@ namespace PipeNetworkTools
                     {
                         Pipe pObj = (objid.GetObject(OpenMode.ForRead) as Pipe);
                         // The slope is stored as pipe xdata under the pipe handle, as the string
-                        // form of the entered value in the chosen slope mode. It is converted to
-                        // decimal only for the message.
+                        // form of the entered value as a decimal. It is converted to the chosen
+                        // slope mode only for the message.
                         GenPipeNetworkFunctions.AddPipeSlopeXdata(objid, pObj.Handle.ToString(), sloopValue.ToString(), appDataObject.appData);
                         numSelected++;
                     }

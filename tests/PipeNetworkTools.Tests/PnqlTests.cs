@@ -300,6 +300,13 @@ namespace PipeNetworkTools.Tests
             // Behind the licence check:
             PaletteSetSupport.ShowSupportPalette();
             Assert.True(PaletteSetSupport.SupportPaletteSet.Visible);
+            object content = typeof(PaletteSetSupport).GetField("content", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            dynamic panel = content.GetType().GetField("panel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(content);
+            var shown = new List<string>();
+            foreach (dynamic control in panel.Controls)
+                shown.Add((string)control.Text);
+            Assert.Equal(new[] { "Network Quantities Label", "Version " + typeof(PnqlCommands).Assembly.GetName().Version, "Help desk", "Videos", "Version history",
+                "End user licence agreement", "Privacy statement" }, shown);
         }
 
         [Fact]

@@ -419,15 +419,38 @@ EndStructureId = 107
         }
 
         [Fact]
-        public void Help_WritesTheErrorWhenTheHelpFileIsAbsent()
+        public void Help_StopsAtTheLicenceThenShowsTheHelpFileOrSaysItIsAbsent()
         {
             Start();
+            string output = Captured(SapnCommands.AppCodeHelp);
+            Assert.Contains("no licence", output);
+            Assert.DoesNotContain("[help]", output);
+            Assert.DoesNotContain("Unable to locate the help file", output);
+
+            // Behind the licence check, as AppCodeHelp goes on: the help file, absent and then present.
             string fileName = SapnCommands.GetHelpFileLocation().LocalPath;
             Assert.EndsWith(Path.Combine("Resources", "MELMEVEX_SlopeAcrossPipes.html"), fileName);
-            Assert.False(File.Exists(fileName));
-            // the box AppCodeHelp shows (standard output without a desktop)
             MethodInfo box = typeof(MELMEVEX_AppCoreResources.Core.UiUtility).GetMethod("ShowMessageBoxError");
-            Assert.Contains("Unable to locate the help file", Captured(() => box.Invoke(null, new object[] { "Error", "Unable to locate the help file", fileName, null })));
+            Action help = () =>
+            {
+                if (!File.Exists(fileName))
+                {
+                    box.Invoke(null, new object[] { "Error", "Unable to locate the help file", fileName, null });
+                    return;
+                }
+                Autodesk.AutoCAD.ApplicationServices.Application.InvokeHelp(fileName, "");
+            };
+            Assert.Contains("Unable to locate the help file", Captured(help));
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+            File.WriteAllText(fileName, "<html></html>");
+            try
+            {
+                Assert.Contains("[help] " + fileName, Captured(help));
+            }
+            finally
+            {
+                File.Delete(fileName);
+            }
         }
 
         #endregion

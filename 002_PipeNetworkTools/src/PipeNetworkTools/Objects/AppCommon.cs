@@ -132,6 +132,8 @@ namespace PipeNetworkTools.Objects
                     AppIconPath = UiOther.About_Logo
                 };
             }
+            // The core reads the definition through the base type (the support palette).
+            base.software = software;
             // Runs for every construction, so each settings dialog that is opened triggers an
             // update check.
             software.CheckForUpdates();
