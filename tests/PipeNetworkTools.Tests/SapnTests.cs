@@ -262,6 +262,8 @@ EndStructureId = 107
 
             using (Transaction tr = doc.TransactionManager.StartTransaction())
             {
+                Pipe big = (Pipe)Id(doc, "105").GetObject(OpenMode.ForWrite);
+                big.InnerDiameterOrWidth = big.InnerHeight = 0.45;   // P-2 is 450 mm, P-1 and P-3 300 mm
                 var runs = new ApplySystemSlopeFromPart(App.appData, collection, section, globals, (LowPartSystemMode)0);
                 typeof(ApplySystemSlopeFromPart).GetMethod("ObtainPipeRuns", Hidden).Invoke(runs, new object[] { Id(doc, "103"), false, false, null });
 
@@ -270,7 +272,7 @@ EndStructureId = 107
                 Assert.Equal("MH-3", main.StartPartName);
                 Assert.Equal("MH-1", main.EndPartName);
                 Assert.Equal("MH-4", branch.EndPartName);
-                Assert.Equal(96.887689, main.LowElevation, 6);   // lowest invert into MH-3
+                Assert.Equal(96.812689, main.LowElevation, 6);   // lowest invert into MH-3
                 Assert.Equal(97.8, main.HighElevation, 6);       // invert out of MH-1
                 Assert.Equal(97.8, branch.HighElevation, 6);     // invert out of MH-4
 
@@ -299,9 +301,9 @@ EndStructureId = 107
 
             // main run MH-3 <- P-2 <- MH-2 <- P-1 <- MH-1, both pipes drawn toward the low point
             Pipe p1 = Get<Pipe>(doc, "104"), p2 = Get<Pipe>(doc, "105"), p3 = Get<Pipe>(doc, "106");
-            Assert.Equal(96.89, Invert(p2, false), 6);    // the accepted low end at MH-3
+            Assert.Equal(96.81, Invert(p2, false), 6);    // the accepted low end at MH-3
             Assert.Equal(98.1, Invert(p1, true), 6);      // the accepted high end at MH-1
-            Assert.Equal(Invert(p2, true), Invert(p1, false), 6);
+            Assert.Equal(Invert(p2, true), Invert(p1, false), 6);   // inverts meet at MH-2 whatever the sizes
             Assert.True(p1.Slope < 0 && p2.Slope < 0);
             // branch MH-2 -> P-3 -> MH-4, drawn away from the low point
             Assert.Equal(97.5, Invert(p3, true), 6);

@@ -520,7 +520,7 @@ namespace PipeNetworkToolsCore.Objects
                         Point3d low = lowPart != null ? (lowPart.Id.GetObject(OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.Structure).Position
                             : firstPipe.StartPoint.Z <= firstPipe.EndPoint.Z ? firstPipe.StartPoint : firstPipe.EndPoint;
                         Point2d lowPoint = new Point2d(low.X, low.Y);
-                        double EndElevation = PipeNetworkTools.GenPipeNetworkFunctions.CalculatePipeInputElevation(firstPipe, id.ApplyLowElev, alignMode);
+                        double EndElevation = id.ApplyLowElev;
 
                         //now set every pipe of the run to the calculated slope, rising away from the low end
                         foreach (var item in pipeRun.GetPipes())
@@ -529,19 +529,20 @@ namespace PipeNetworkToolsCore.Objects
                             Point2d pt1 = new Point2d(pipe1.StartPoint.X, pipe1.StartPoint.Y);
                             Point2d pt2 = new Point2d(pipe1.EndPoint.X, pipe1.EndPoint.Y);
                             // The end that faces the low point is held at the elevation where the
-                            // last pipe ended; EndElevation carries the far end into the next pipe.
+                            // last pipe ended; EndElevation carries the far end, in the align mode,
+                            // into the next pipe.
                             if (lowPoint.GetDistanceTo(pt1) <= lowPoint.GetDistanceTo(pt2))
                             {
-                                pipe1.StartPoint = new Point3d(pt1.X, pt1.Y, EndElevation);
+                                pipe1.StartPoint = new Point3d(pt1.X, pt1.Y, PipeNetworkTools.GenPipeNetworkFunctions.CalculatePipeInputElevation(pipe1, EndElevation, alignMode));
                                 pipe1.SetSlopeHoldStart(appliedSlope);
-                                EndElevation = pipe1.EndPoint.Z;
+                                EndElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeEndElevation(pipe1, alignMode);
                                 lowPoint = pt2;
                             }
                             else //going backwards from pipe
                             {
-                                pipe1.EndPoint = new Point3d(pt2.X, pt2.Y, EndElevation);
+                                pipe1.EndPoint = new Point3d(pt2.X, pt2.Y, PipeNetworkTools.GenPipeNetworkFunctions.CalculatePipeInputElevation(pipe1, EndElevation, alignMode));
                                 pipe1.SetSlopeHoldEnd(-appliedSlope);
-                                EndElevation = pipe1.StartPoint.Z;
+                                EndElevation = PipeNetworkTools.GenPipeNetworkFunctions.GetPipeStartElevation(pipe1, alignMode);
                                 lowPoint = pt1;
                             }
                             appliedPipes.Add(item.Id);
