@@ -184,6 +184,7 @@ namespace PipeNetworkToolsCore.Objects
                     }
                     tr.Commit();
                 }
+                doc.Database.DisableUndoRecording(false);
             }
             catch (Exception)
             {
@@ -249,11 +250,11 @@ namespace PipeNetworkToolsCore.Objects
 
             var db = doc.Database;
 
-            // Crossings[0] throws when the list is empty or null, and that throw is not caught
-            // here, so saving needs at least one label. The first value of that label's result
-            // buffer is taken as the registered application name, since XData may only use names
-            // present in the RegApp table.
-            AddRegApp(Crossings[0].AsResultBuffer.AsArray()[0].Value.ToString());
+            // The application name is registered only when there is at least one label. The first
+            // value of that label's result buffer is taken as the registered application name,
+            // since XData may only use names present in the RegApp table.
+            if (Crossings != null && Crossings.Count > 0)
+                AddRegApp(Crossings[0].AsResultBuffer.AsArray()[0].Value.ToString());
             ObjectId dicId = CreateLabelDataExtensionDictionary();
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -262,16 +263,15 @@ namespace PipeNetworkToolsCore.Objects
                 {
                     // Remove all
                     var extDict = tr.GetObject(xrec.ExtensionDictionary, OpenMode.ForWrite) as DBDictionary;
-                    var dictEnumerator = extDict.GetEnumerator();
+                    var dictEnumerator = extDict.Cast<DBDictionaryEntry>().ToList().GetEnumerator();
                     while (dictEnumerator.MoveNext())
                     {
                         var entry = dictEnumerator.Current;
                         var record = tr.GetObject(entry.Value, OpenMode.ForWrite) as Xrecord;
                         try
                         {
-                            // The record is taken out of the dictionary and erased while the same
-                            // dictionary is being enumerated; each failure is swallowed, so some
-                            // entries may outlive this pass.
+                            // The record is taken out of the dictionary and erased; each failure
+                            // is swallowed, so some entries may outlive this pass.
                             extDict.Remove(record.ObjectId);
                             record.Erase();
                         }
