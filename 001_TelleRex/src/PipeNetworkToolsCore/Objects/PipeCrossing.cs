@@ -38,6 +38,8 @@ namespace PipeNetworkToolsCore.Objects
         private IPoint? _cachedCrossingLocation;
 
         private bool _isUpdating;
+        private static long _lastIssuedId;
+        private static readonly object _idLock = new object();
 
         #endregion
 
@@ -347,9 +349,9 @@ namespace PipeNetworkToolsCore.Objects
             CrossingLabels = new ObservableCollection<IPipeCrossingLabel>();
             CrossingLabels.CollectionChanged += CrossingLabels_CollectionChanged;
 
-            // The ID comes from clock ticks, and it is the only thing Equals compares. Two
-            // crossings built within the same tick would share an ID.
-            ID = DateTime.Now.Ticks;
+            // The ID comes from clock ticks, and it is the only thing Equals compares. Each new
+            // ID is kept above the last one issued, so crossings built within one tick differ.
+            ID = NextId();
 
             InvalidateCrossingCache();
             _isUpdating = false;
@@ -368,7 +370,7 @@ namespace PipeNetworkToolsCore.Objects
             // The crossing type is fixed here from the two object classes and is not recomputed
             // later, except by the data-list constructor after loading.
             DetermineCrossingType();
-            ID = DateTime.Now.Ticks;
+            ID = NextId();
 
             InvalidateCrossingCache();
             _isUpdating = false;
@@ -387,7 +389,7 @@ namespace PipeNetworkToolsCore.Objects
             _entId1 = ((MelmevexEntity)entity1).ObjectId;
             _entId2 = ((MelmevexEntity)entity2).ObjectId;
             DetermineCrossingType();
-            ID = DateTime.Now.Ticks;
+            ID = NextId();
 
             InvalidateCrossingCache();
             _isUpdating = false;
@@ -680,6 +682,16 @@ namespace PipeNetworkToolsCore.Objects
         }
 
         #endregion
+
+        private static long NextId()
+        {
+            lock (_idLock)
+            {
+                long ticks = DateTime.Now.Ticks;
+                _lastIssuedId = ticks > _lastIssuedId ? ticks : _lastIssuedId + 1;
+                return _lastIssuedId;
+            }
+        }
 
         private void DetermineCrossingType()
         {
@@ -1068,13 +1080,14 @@ namespace PipeNetworkToolsCore.Objects
                                 var profStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == profStyleId) as CrossingLabelStyle;
                                 var confStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == confStyleId) as CrossingLabelStyle;
                                 var proxStyle = StylesCollections.CrossingLabelStylesCollection.FirstOrDefault(x => x.ID == proxStyleId) as CrossingLabelStyle;
-                                // The label is built with this crossing but is never added to
-                                // CrossingLabels here. A style ID of 0 matches no style unless a
+                                // The label is built with this crossing and added to its
+                                // CrossingLabels. A style ID of 0 matches no style unless a
                                 // style has ID 0.
                                 var label = new CrossingLabel(objId, crossing,
                                     planStyle ?? profStyle, surfaceHandle, alignHandle, pviewHandle, number);
                                 label.ConflictStyle = confStyle;
                                 label.ProximityStyle = proxStyle;
+                                crossing.CrossingLabels.Add(label);
                             }
                         }
                     }
