@@ -169,6 +169,20 @@ namespace PipeNetworkTools.Tests
             Assert.NotNull(System.Xml.Linq.XDocument.Load(SettingsFile).Root.Attribute("Version"));
         }
 
+        [Fact]
+        public void ReadSettingsFindsABareFileNameInTheSettingsFolderAndKeepsIt()
+        {
+            Fresh();
+            var app = new PnqlApp();
+            string xml = "<SettingsCollection Version=\"1\"><SettingsNetworkQuantityLbl><Keyword>file</Keyword></SettingsNetworkQuantityLbl></SettingsCollection>";
+            string path = Path.Combine(app.appData.AppPath, "Custom.xml");
+            Directory.CreateDirectory(app.appData.AppPath);
+            File.WriteAllText(path, xml);
+
+            Assert.Equal("file", Section<SettingsNetworkQuantityLbl>(app.ReadSettings(true, "Custom.xml")).Keyword);
+            Assert.Equal(xml, File.ReadAllText(path));
+        }
+
         [Theory]
         [InlineData("MText")]
         [InlineData("Table")]

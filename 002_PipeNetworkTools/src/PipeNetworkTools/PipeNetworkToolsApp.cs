@@ -104,10 +104,9 @@ namespace PipeNetworkTools
                 settingsCollection.FileName = filename;
             }
 
-            // A bare file name is rooted in appData.AppPath only when File.Exists finds it
-            // relative to the current working directory. An empty filename makes File.Exists
-            // false, so GetDirectoryName is never reached with an empty value.
-            if ((File.Exists(filename)) && (Path.GetDirectoryName(filename).Length == 0))
+            // A bare file name is rooted in appData.AppPath. An empty filename is skipped, so
+            // GetDirectoryName is never reached with an empty value.
+            if ((!string.IsNullOrEmpty(filename)) && (Path.GetDirectoryName(filename).Length == 0))
             {
                 settingsCollection.FileName = Path.Combine(appData.AppPath, filename);
             }
