@@ -329,8 +329,13 @@ namespace PipeNetworkTools.Tests
             Fresh();
             var plugin = new PnqlCommands();
             plugin.Initialize();
+            var ribbon = new Autodesk.Windows.RibbonControl();
+            // The host's ribbon is ready; the handlers' panels need WPF, which Mono lacks.
+            try { RibbonEventManager.RaiseInitializeRibbon(ribbon); }
+            catch (AggregateException) { }
             RibbonTests.CreateTab(plugin);
             var tab = RibbonTests.Tab;
+            Assert.Contains(tab, ribbon.Tabs);
 
             plugin.RibCommand();
             Assert.False(tab.IsVisible);

@@ -927,6 +927,7 @@ public class PipeNetworkToolsCommands : IExtensionApplication
         melmevexRibbonTab.Id = GetRibbonTabId();
         melmevexRibbonTab.Name = GetRibbonTabName();
         melmevexRibbonTab.Title = GetRibbonTabTitle();
+        ComponentManager.Ribbon?.Tabs.Add(melmevexRibbonTab);
     }
 
     /// <summary>
