@@ -214,7 +214,7 @@ namespace PipeNetworkTools
                                 layer = GenFeatureLines.GetDrawingFeatureLineLayer();
                                 style = GenFeatureLines.GetDrawingFeatureLineStyle();
                             }
-                            fLId2 = DrawPipeExcavationLines(objectIdColl[i], mode, elevAtb4Inv, elevAtafterInv, layer, style, site, as3dplines,
+                            fLId2 = DrawPipeExcavationLines(elemId, mode, elevAtb4Inv, elevAtafterInv, layer, style, site, as3dplines,
                                     trimLinesAtStructure);
                             if (fLId2 != ObjectId.Null)
                             {
@@ -286,7 +286,7 @@ namespace PipeNetworkTools
                     var ment = elemId.GetObject(OpenMode.ForRead) as Entity;
                     if (ment.GetType() == typeof(Autodesk.Civil.DatabaseServices.Structure))
                     {
-                        DrawStructExcavationLines(objectIdColl[i]);
+                        DrawStructExcavationLines(elemId);
                     }
                     else if (ment.GetType() == typeof(Autodesk.Civil.DatabaseServices.Pipe))
                     {
@@ -297,7 +297,7 @@ namespace PipeNetworkTools
                         var invElAft = 0.0;
                         var sMode = controlMode(settingsFlFromPipes.ElevationMode, false);
 
-                        fLId = DrawPipeExcavationLines(objectIdColl[i], sMode, 
+                        fLId = DrawPipeExcavationLines(elemId, sMode, 
                             invElB4, invElAft,
                             settingsFlFromPipes.ObjectLayer, settingsFlFromPipes.ObjectStyle, settingsFlFromPipes.ObjectSite, 
                             settingsFlFromPipes.CreateAs3DPoly, true);
@@ -511,7 +511,7 @@ namespace PipeNetworkTools
                     {
                         strucWallInnerHalf = selStruct.InnerLength / 2;
                         strucAnotherHalf = selStruct.InnerDiameterOrWidth / 2;
-                        strucWidOffset = strucWallInnerHalf + strucWallThick + ExcavationSurface.structDiaWidOffset;
+                        strucWidOffset = strucAnotherHalf + strucWallThick + ExcavationSurface.structDiaWidOffset;
                         strucLenOffset = strucWallInnerHalf + strucWallThick + ExcavationSurface.structLenOffset;
                     }
                     else
@@ -546,13 +546,13 @@ namespace PipeNetworkTools
                 // angle alone.
                 var pt1 = GenACADFunctions.PolarPoints3D(GenACADFunctions
                         .PolarPoints3D(selStruct.Location, (Math.PI * 2) + angleToUse, strucWidOffset), 
-                    (Math.PI / 2) + angleToUse, strucWidOffset);
+                    (Math.PI / 2) + angleToUse, strucLenOffset);
                 var pt2 = GenACADFunctions.PolarPoints3D(GenACADFunctions
                         .PolarPoints3D(selStruct.Location, (Math.PI / 2) + angleToUse, strucLenOffset),
                     Math.PI + angleToUse, strucWidOffset);
                 var pt3 = GenACADFunctions.PolarPoints3D(GenACADFunctions
                         .PolarPoints3D(selStruct.Location, Math.PI + angleToUse, strucWidOffset),
-                    (Math.PI * 1.5) + angleToUse, strucWidOffset);
+                    (Math.PI * 1.5) + angleToUse, strucLenOffset);
                 var pt4 = GenACADFunctions.PolarPoints3D(GenACADFunctions
                         .PolarPoints3D(selStruct.Location, (Math.PI * 1.5) + angleToUse, strucLenOffset),
                     (Math.PI * 2) + angleToUse, strucWidOffset);
@@ -798,9 +798,10 @@ namespace PipeNetworkTools
         }
 
         /// <summary>
-        /// Returns the smallest absolute difference between cyclically adjacent connected-pipe
-        /// bearings, not a bearing itself. For example, bearings 0.2, 1.0 and 3.0 give differences
-        /// 0.8, 2.0 and 2.8, so the result is 0.8. With no pipes or a single pipe, the result is 0.
+        /// Returns the bearing of the first pipe in the cyclically adjacent connected-pipe pair
+        /// whose bearings differ least. For example, bearings 0.2, 1.0 and 3.0 give differences
+        /// 0.8, 2.0 and 2.8, so the result is 0.2. With no pipes the result is 0; with a single
+        /// pipe it is that pipe's bearing.
         /// </summary>
         public static double selectBestStructureAngle(Autodesk.Civil.DatabaseServices.Structure structure)
         {
@@ -835,12 +836,12 @@ namespace PipeNetworkTools
                 {
                     // ReSharper disable once PossibleMultipleEnumeration
                     if (Math.Abs(listOfAngles[i] - listOfAngles[i + 1]) == listOfAngleVals.Min())
-                        resultingAngle = Math.Abs(listOfAngles[i] - listOfAngles[i + 1]);
+                        resultingAngle = listOfAngles[i];
                 }
                 else
                 {
                     if (Math.Abs(listOfAngles[i] - listOfAngles[0]) == listOfAngleVals.Min())
-                        resultingAngle = Math.Abs(listOfAngles[i] - listOfAngles[0]);
+                        resultingAngle = listOfAngles[i];
                 }
                 
             }
@@ -865,10 +866,10 @@ namespace PipeNetworkTools
             
             if (structWidth > 0)
             {
-                // Atan gives a result only in (-π/2, π/2). A pipe with no north-south extent
-                // divides by zero and yields ±π/2.
-                var bearingOfPipe = Math.Atan((pipe.EndPoint.X - pipe.StartPoint.X) /
-                                              (pipe.StartPoint.Y - pipe.EndPoint.Y));
+                // Atan2 keeps the quadrant of the direction from start to end, measured from +Y
+                // as GenMath.PolarPoint takes it.
+                var bearingOfPipe = Math.Atan2(pipe.StartPoint.X - pipe.EndPoint.X,
+                                              pipe.EndPoint.Y - pipe.StartPoint.Y);
                 var ptSpec = GenMath.PolarPoint(ptCalc, bearingOfPipe + dirAdj, structWidth);
                 // The elevation moves towards the other end. For example, start 20.0, width 0.6
                 // and slope 0.02 give 20.012 when rising or 19.988 when falling.
@@ -890,8 +891,8 @@ namespace PipeNetworkTools
             if (checkElev)
                 return pipe.StartPoint;
 
-            var bearingOfPipeDef = Math.Atan((pipe.EndPoint.X - pipe.StartPoint.X) /
-                                          (pipe.StartPoint.Y - pipe.EndPoint.Y));
+            var bearingOfPipeDef = Math.Atan2(pipe.StartPoint.X - pipe.EndPoint.X,
+                                           pipe.EndPoint.Y - pipe.StartPoint.Y);
             // With no structure, the point is still stepped 0.01 inward, which keeps it just off
             // the pipe end.
             var ptSpecDef = GenMath.PolarPoint(ptCalc, bearingOfPipeDef + dirAdj, 0.01);
@@ -1031,8 +1032,8 @@ namespace PipeNetworkTools
 
             if (structWidth > 0)
             {
-                var bearingOfPipe = Math.Atan((pipe.StartPoint.X - pipe.EndPoint.X) /
-                                              (pipe.EndPoint.Y - pipe.StartPoint.Y));
+                var bearingOfPipe = Math.Atan2(pipe.StartPoint.X - pipe.EndPoint.X,
+                                               pipe.EndPoint.Y - pipe.StartPoint.Y);
                 var ptSpec = GenMath.PolarPoint(ptCalc, bearingOfPipe + dirAdj, structWidth);
                 // The end elevation moves towards the start elevation by width times |slope|.
                 if (nonSelElevation < selElevation)
@@ -1051,8 +1052,8 @@ namespace PipeNetworkTools
             if (checkElev)
                 return pipe.EndPoint;
 
-            var bearingOfPipeDef = Math.Atan((pipe.StartPoint.X - pipe.EndPoint.X) /
-                                          (pipe.EndPoint.Y - pipe.StartPoint.Y));
+            var bearingOfPipeDef = Math.Atan2(pipe.StartPoint.X - pipe.EndPoint.X,
+                                           pipe.EndPoint.Y - pipe.StartPoint.Y);
             var ptSpecDef = GenMath.PolarPoint(ptCalc, bearingOfPipeDef + dirAdj, 0.01);
             if (nonSelElevation < selElevation)
                 actualElev = nonSelElevation + 0.01 * Math.Abs(pipe.Slope);

@@ -146,9 +146,10 @@ namespace PipeNetworkTools
 
         #region Geometry
 
+        /// <summary>The point at a distance from a base point, the angle measured counter-clockwise from +Y.</summary>
         public static Point2d PolarPoint(Point2d basePoint, double angle, double distance)
         {
-            return new Point2d(basePoint.X + distance * Math.Cos(angle), basePoint.Y + distance * Math.Sin(angle));
+            return new Point2d(basePoint.X - distance * Math.Sin(angle), basePoint.Y + distance * Math.Cos(angle));
         }
 
         public static double AreaOfTriangle(Point2d p1, Point2d p2, Point2d p3)
