@@ -892,6 +892,13 @@ namespace PipeNetworkTools
                 SelectionSet acSSet = acSSPrompt.Value;
                 using (Transaction tr = dwg.TransactionManager.StartTransaction())
                 {
+                    ObjectId planPartId = profPartId;
+                    Autodesk.Civil.DatabaseServices.ProfileViewPart pVPart = tr.GetObject(profPartId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.ProfileViewPart;
+                    if (pVPart != null)
+                    {
+                        bool outError = true;
+                        planPartId = GenPipeNetworkFunctions.GetPlanViewPartFromProfilePart(pVPart, ref outError);
+                    }
                     foreach (ObjectId Id in new ObjectIdCollection(acSSet.GetObjectIds()))
                     {
                         Autodesk.AutoCAD.DatabaseServices.Entity ent = tr.GetObject(Id, OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.Entity;
@@ -912,9 +919,9 @@ namespace PipeNetworkTools
                                 foreach (Autodesk.Civil.DatabaseServices.PipeOverride po in profileView.PipeOverrides)
                                 {
                                     // The pipe is matched through the view's pipe overrides. The
-                                    // ObjectId that is compared here is the one passed in as
+                                    // ObjectId that is compared here is the plan view part of
                                     // profPartId.
-                                    if (po.PipeId == profPartId)
+                                    if (po.PipeId == planPartId)
                                     {
                                         profileViewId = Id;
                                         break;
