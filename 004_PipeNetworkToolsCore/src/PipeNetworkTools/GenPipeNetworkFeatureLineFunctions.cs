@@ -371,7 +371,7 @@ namespace PipeNetworkTools
             double width = GenPipeNetworkFunctions.GetPipeStartStructureWidth(doc, pipe.ObjectId);
             // For a pipe from (0,0) to (0,10), this gives 0. PolarPoint then steps toward +Y,
             // which is into the pipe. A dirAdj of 0 keeps that direction for the start.
-            double ANG = Math.Atan((pipe.EndPoint.X - pipe.StartPoint.X)/(pipe.StartPoint.Y - pipe.EndPoint.Y));
+            double ANG = Math.Atan2(pipe.StartPoint.X - pipe.EndPoint.X, pipe.EndPoint.Y - pipe.StartPoint.Y);
             Point2d newStrtpt = PolarPoint(strtpt, ANG + dirAdj, width);
             double strtele = 0;
             // The elevation rises when the end is higher and falls otherwise, following the pipe
@@ -397,7 +397,7 @@ namespace PipeNetworkTools
             double startElev = GetPipeStartElev(mode, pipe).Z;
             double endElev = GetPipeEndElev(mode, pipe).Z;
             double width = GenPipeNetworkFunctions.GetPipeEndStructureWidth(doc, pipe.ObjectId);
-            double ANG = Math.Atan((pipe.StartPoint.X - pipe.EndPoint.X) / (pipe.EndPoint.Y - pipe.StartPoint.Y));
+            double ANG = Math.Atan2(pipe.StartPoint.X - pipe.EndPoint.X, pipe.EndPoint.Y - pipe.StartPoint.Y);
             Point2d newendpt = PolarPoint(endpt, ANG + dirAdj, width);
             double stpt = 0;
             // Moves the elevation toward the start elevation by width times the absolute slope, so
