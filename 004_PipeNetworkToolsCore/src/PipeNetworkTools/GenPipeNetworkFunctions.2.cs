@@ -293,7 +293,7 @@ namespace PipeNetworkTools
                             {
                                 ((Autodesk.Civil.DatabaseServices.Structure)selEnt).RefSurfaceId = ObjectId.Null;
                             }
-                            else if (selEnt.GetType() == typeof(Autodesk.Civil.DatabaseServices.PressurePart))
+                            else if (selEnt is Autodesk.Civil.DatabaseServices.PressurePart)
                             {
                                 ((Autodesk.Civil.DatabaseServices.PressurePart)selEnt).ReferenceSurfaceId = ObjectId.Null;
                             }
@@ -314,7 +314,7 @@ namespace PipeNetworkTools
                             {
                                 ((Autodesk.Civil.DatabaseServices.Structure)selEnt).RefAlignmentId = ObjectId.Null;
                             }
-                            else if (selEnt.GetType() == typeof(Autodesk.Civil.DatabaseServices.PressurePart))
+                            else if (selEnt is Autodesk.Civil.DatabaseServices.PressurePart)
                             {
                                 ((Autodesk.Civil.DatabaseServices.PressurePart)selEnt).ReferenceAlignmentId = ObjectId.Null;
                             }
@@ -342,7 +342,7 @@ namespace PipeNetworkTools
                             {
                                 ((Autodesk.Civil.DatabaseServices.Structure)selEnt).RefSurfaceId = refObjId;
                             }
-                            else if (selEnt.GetType() == typeof(Autodesk.Civil.DatabaseServices.PressurePart))
+                            else if (selEnt is Autodesk.Civil.DatabaseServices.PressurePart)
                             {
                                 ((Autodesk.Civil.DatabaseServices.PressurePart)selEnt).ReferenceSurfaceId = refObjId;
                             }
@@ -362,7 +362,7 @@ namespace PipeNetworkTools
                             {
                                 ((Autodesk.Civil.DatabaseServices.Structure)selEnt).RefAlignmentId = refObjId;
                             }
-                            else if (selEnt.GetType() == typeof(Autodesk.Civil.DatabaseServices.PressurePart))
+                            else if (selEnt is Autodesk.Civil.DatabaseServices.PressurePart)
                             {
                                 ((Autodesk.Civil.DatabaseServices.PressurePart)selEnt).ReferenceAlignmentId = refObjId;
                             }
