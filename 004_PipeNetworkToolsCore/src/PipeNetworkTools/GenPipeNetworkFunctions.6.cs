@@ -660,7 +660,7 @@ namespace PipeNetworkTools
             double value = 0.0;
             using (OpenCloseTransaction tr = doc.TransactionManager.StartOpenCloseTransaction())
             {
-                Pipe structure = pipeId.GetObject(OpenMode.ForRead) as Pipe;
+                Pipe structure = tr.GetObject(pipeId, OpenMode.ForRead) as Pipe;
                 switch (pipeLengthType)
                 {
                     case Settings.Enums.PipeLengthType.CenterToCenter2D:
@@ -694,7 +694,7 @@ namespace PipeNetworkTools
 
             using (OpenCloseTransaction tr = doc.TransactionManager.StartOpenCloseTransaction())
             {
-                Structure structure = pipeId.GetObject(OpenMode.ForRead) as Structure;
+                Structure structure = tr.GetObject(pipeId, OpenMode.ForRead) as Structure;
                 if (structureDepthMeasureLocation == ListStrings.MeasureStructureToBottom)
                 {
                     try
