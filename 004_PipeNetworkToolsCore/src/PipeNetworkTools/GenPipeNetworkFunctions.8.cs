@@ -61,7 +61,8 @@ namespace PipeNetworkTools
                                 {
                                     // Both the table and the record must be open for write before
                                     // the rename; the record is read-only until now.
-                                    appTable.UpgradeOpen();
+                                    if (!appTable.IsWriteEnabled)
+                                        appTable.UpgradeOpen();
                                     appRec.UpgradeOpen();
 
                                     // Every '|' in the name is replaced, not only the first.
@@ -765,7 +766,7 @@ namespace PipeNetworkTools
 
             using (Transaction t = db.TransactionManager.StartTransaction())
             {
-                var entity = objId.GetObject(OpenMode.ForWrite) as Entity;
+                var entity = objId.GetObject(OpenMode.ForRead) as Entity;
 
                 using (ResultBuffer rb = entity.GetXDataForApplication("Pipe Network Tools"))
                 {
