@@ -770,7 +770,7 @@ namespace PipeNetworkTools
         public static void SetServiceConnectionElevation(ObjectId mainPipeId, ObjectId servicePipeId, AlignMode elevationMode, double connectionElevationAdjustment)
         {
 
-            // The service pipe is opened for read first to check its type, and reopened for write
+            // The service pipe is opened for read first to check its type, and upgraded to write
             // further down inside the same transaction.
             using (Transaction myTrans = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartOpenCloseTransaction())
             {
@@ -793,7 +793,8 @@ namespace PipeNetworkTools
                 {
                     // The service pipe must be a Pipe; any other type skips the whole update but
                     // still commits an unchanged transaction.
-                    Pipe servicePipe = myTrans.GetObject(servicePipeId, OpenMode.ForWrite) as Pipe;
+                    ent.UpgradeOpen();
+                    Pipe servicePipe = ent as Pipe;
 
                     //drop structure id's of service pipes to be recalced as well upon service pipe changed
                     if (servicePipe.StartStructureId != ObjectId.Null) { idsToBeRecalced.Add(servicePipe.StartStructureId); }
