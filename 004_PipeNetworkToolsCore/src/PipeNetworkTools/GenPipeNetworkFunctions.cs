@@ -354,6 +354,7 @@ namespace PipeNetworkTools
                     Entity ent = endPart.GetObject(OpenMode.ForRead) as Entity;
                     bool ProfilePart = false;
                     endPart = GetPlanViewPartFromProfilePart(ent, ref ProfilePart);
+                    if (endPart == ObjectId.Null) continue;
 
                     endOK = false;
                     ObjectId startNetwork = ObjectId.Null;
