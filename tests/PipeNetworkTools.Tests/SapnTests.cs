@@ -211,10 +211,12 @@ EndStructureId = 107
             SlopeMode mode = section.SlopeModeUseGlobals == true ? globals.SlopeMode : section.SlopeMode;
 
             // PipeSlopeWithProfileBySlope past PromptPipe (which names WPF types): P-1 picked near its start
-            TestDrawing.Answer("98.4", "-5");
+            // (first the Pipe keyword, which takes the picked pipe's nearer end; Escape at the adjustment adds nothing)
+            TestDrawing.Answer("Pipe", "h:104@1,0", "*Cancel*", "98.4", "-5");
             using (Transaction tr = doc.TransactionManager.StartTransaction())
             {
                 var p = (Pipe)tr.GetObject(Id(doc, "104"), OpenMode.ForRead);
+                Assert.Equal(GPN.GetPipeStartElevation(p, align), GenSelectionPrompts.PromptForElevation(doc, "start", 0, align), 6);
                 double elev = GenSelectionPrompts.PromptForElevation(doc, "start", GPN.GetPipeStartElevation(p, align), align);
                 elev = GPN.CalculatePipeInputElevation(p, elev, align);
                 var typed = doc.Editor.GetDouble(new Autodesk.AutoCAD.EditorInput.PromptDoubleOptions(PromptStrings.PromptEnterSlope));

@@ -515,9 +515,8 @@ namespace PipeNetworkTools {
             PromptEntityOptions addOptions = new PromptEntityOptions(promptHelperData.prmptStrg);
             PromptEntityOptions remOptions = new PromptEntityOptions(promptHelperData.prmptStrg);
             string promptString = promptHelperData.prmptStrg;
-            // This array is sized from keyWords.Count before the null check that follows, so
-            // keyWords must be set by the caller here.
-            string[] addKeyWords = new string[promptHelperData.keyWords.Count];
+            // This array is sized from keyWords.Count, or left empty when no keywords are given.
+            string[] addKeyWords = new string[promptHelperData.keyWords != null ? promptHelperData.keyWords.Count : 0];
 
             if (promptHelperData.keyWords != null) {
                 for (int i = 0; i < promptHelperData.keyWords.Count; i++) {
@@ -1157,6 +1156,9 @@ namespace PipeNetworkTools {
                 // Set the pipe end elevation to original plus an elevation adjustment
                 var initElev = eA;
                 var elevAdjust = PromptForElevationAdjustment(doc, Environment.NewLine + PromptStrings.PromptConnectionPipeElevAdjustment + ": ");
+                if (elevAdjust == -999999999.0 || elevAdjust == -888888888.0) {
+                    elevAdjust = 0.0;
+                }
                 ret = initElev + elevAdjust; //new slope + adjust to pipe
                 #endregion
             }
@@ -1612,9 +1614,9 @@ namespace PipeNetworkTools {
         public static ObjectIdCollection SelectionObjectsByType(string Type) {
             var acadDoc = Application.DocumentManager.MdiActiveDocument;
             var ret = new ObjectIdCollection();
-            var aTypes = new TypedValue[2];
-            // Slot 0 is never set, so the filter's first entry keeps the default TypedValue.
-            aTypes.SetValue(new TypedValue((int)DxfCode.Start, Type), 1);
+            var aTypes = new TypedValue[1];
+            // The filter holds a single entry for the requested type.
+            aTypes.SetValue(new TypedValue((int)DxfCode.Start, Type), 0);
             var selFilter = new SelectionFilter(aTypes);
             var selRes = acadDoc.Editor.SelectAll(selFilter);
             if (selRes.Status == PromptStatus.OK) {
