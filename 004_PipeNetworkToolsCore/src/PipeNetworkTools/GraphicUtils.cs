@@ -42,13 +42,14 @@ namespace PipeNetworkTools
 
             if (_markers != null)
             {
-                // The collection is not cleared, so a second call would erase and dispose the same
+                // The collection is cleared, so a second call does not erase and dispose the same
                 // objects again; the Draw methods replace it right after.
                 foreach (DBObject acDBObj in _markers)
                 {
                     tm.EraseTransient(acDBObj, icol);
                     acDBObj.Dispose();
                 }
+                _markers.Clear();
             }
         }
 
@@ -67,6 +68,7 @@ namespace PipeNetworkTools
                     tm.EraseTransient(acDBObj, icol);
                     acDBObj.Dispose();
                 }
+                _circleMarks.Clear();
             }
         }
 
@@ -146,9 +148,8 @@ namespace PipeNetworkTools
         /// <param name="FromPnt">The center point of the circle.</param>
         public static void DrawNewCircleMarker(Autodesk.AutoCAD.ApplicationServices.Document myDwg, Point3d FromPnt)
         {
-            // This clears the cross marks and not the previous circle marks, so an existing circle
-            // stays drawn while _circleMarks is replaced.
-            ClearCrossMarks();  //remove previous, if any
+            // This clears the previous circle marks before _circleMarks is replaced.
+            ClearCircleMarks();  //remove previous, if any
             _circleMarks = new DBObjectCollection();
             // Start a transaction
             using (Transaction tr = myDwg.Database.TransactionManager.StartTransaction())
@@ -175,8 +176,8 @@ namespace PipeNetworkTools
         /// <param name="PtColl">The collection of (3d) points where the markers will be drawn.</param>
         public static void DrawNewMultiCircleMarker(Autodesk.AutoCAD.ApplicationServices.Document myDwg, Point3dCollection PtColl)
         {
-            // _circleMarks is replaced without clearing the old transients first, so circles from
-            // earlier calls remain on screen.
+            // The old transients are cleared before _circleMarks is replaced.
+            ClearCircleMarks();  //remove previous, if any
             _circleMarks = new DBObjectCollection();
             // Start a transaction
             using (Transaction tr = myDwg.Database.TransactionManager.StartTransaction())
