@@ -49,6 +49,11 @@ InnerDiameterOrWidth = 0.2
 StartPoint = 30,-5,99
 EndPoint = 30,5,99
 Bulge = 1
+[Pipe 204]
+NetworkId = 200
+InnerDiameterOrWidth = 0.2
+StartPoint = 26,-10,99
+EndPoint = 26,10,99
 ";
 
         private static Document Open() => TestDrawing.Open(TestDrawing.Example + Extra);
@@ -146,6 +151,8 @@ Bulge = 1
         [InlineData(0x203, 0x104, 35.0)]
         [InlineData(0x104, 0x105, double.NaN)] // joined at a manhole
         [InlineData(0x104, 0x202, double.NaN)] // side by side
+        [InlineData(0x204, 0x203, double.NaN)] // crosses the arc's circle, not the arc
+        [InlineData(0x203, 0x204, double.NaN)]
         public void CrossingPointsOfTwoPipesAreFoundInPlan(long first, long second, double x)
         {
             var doc = Open();

@@ -211,13 +211,13 @@ namespace PipeNetworkTools
                     {
                         Line line1 = intPl1.GetObject(OpenMode.ForWrite) as Line;
                         Arc line2 = intPl2.GetObject(OpenMode.ForWrite) as Arc;
-                        line1.IntersectWith(line2, Intersect.ExtendArgument, intersectionPoints, (IntPtr)0, (IntPtr)0);
+                        line1.IntersectWith(line2, Intersect.OnBothOperands, intersectionPoints, (IntPtr)0, (IntPtr)0);
                         if (HasPointWithinEndPointTolerance(intersectionPoints, line1, endpointTolerance) || HasPointWithinEndPointTolerance(intersectionPoints, line2, endpointTolerance))
                         { intersectionPoints.Clear(); }
-                        // The extend mode used above can return points off the real arc.
+                        // Points are found on both operands above, without extension.
                         // GetPointsOnCurve keeps only those lying on the arc. The list is replaced
                         // only when exactly one such point remains and it is not the origin.
-                        // Otherwise the extended candidates stay as they are.
+                        // Otherwise the candidates stay as they are.
                         Point3dCollection goodPtColl = GenACADFunctions.GetPointsOnCurve(intersectionPoints, line2);
                         if (goodPtColl.Count == 1)
                         {
@@ -235,9 +235,7 @@ namespace PipeNetworkTools
                     {
                         Arc line1 = intPl1.GetObject(OpenMode.ForWrite) as Arc;
                         Line line2 = intPl2.GetObject(OpenMode.ForWrite) as Line;
-                        // The arc operand is extended here, so GetPointsOnCurve below filters
-                        // against the arc.
-                        line1.IntersectWith(line2, Intersect.ExtendThis, intersectionPoints, (IntPtr)0, (IntPtr)0);
+                        line1.IntersectWith(line2, Intersect.OnBothOperands, intersectionPoints, (IntPtr)0, (IntPtr)0);
                         if (HasPointWithinEndPointTolerance(intersectionPoints, line1, endpointTolerance) || HasPointWithinEndPointTolerance(intersectionPoints, line2, endpointTolerance))
                         { intersectionPoints.Clear(); }
                         Point3dCollection goodPtColl = GenACADFunctions.GetPointsOnCurve(intersectionPoints, line1);
@@ -258,10 +256,10 @@ namespace PipeNetworkTools
                     {
                         Arc line1 = intPl1.GetObject(OpenMode.ForWrite) as Arc;
                         Arc line2 = intPl2.GetObject(OpenMode.ForWrite) as Arc;
-                        line1.IntersectWith(line2, Intersect.ExtendBoth, intersectionPoints, (IntPtr)0, (IntPtr)0);
+                        line1.IntersectWith(line2, Intersect.OnBothOperands, intersectionPoints, (IntPtr)0, (IntPtr)0);
                         if (HasPointWithinEndPointTolerance(intersectionPoints, line1, endpointTolerance) || HasPointWithinEndPointTolerance(intersectionPoints, line2, endpointTolerance))
                         { intersectionPoints.Clear(); }
-                        // Both curves were extended, so candidates are filtered against both arcs.
+                        // Candidates are also filtered against both arcs.
                         // The same one-point, not-origin rule as the line-arc case decides whether
                         // the list is replaced.
                         Point3dCollection goodPtColl = GenACADFunctions.GetPointsOnCurves(intersectionPoints, line1, line2);
@@ -407,7 +405,7 @@ namespace PipeNetworkTools
                 {
                     Line line1 = intPl1.GetObject(OpenMode.ForWrite) as Line;
                     Arc line2 = intPl2.GetObject(OpenMode.ForWrite) as Arc;
-                    // Unlike the overload taking IPipe, every case here intersects the curves
+                    // As in the overload taking IPipe, every case here intersects the curves
                     // without extension, so no filtering of off-curve points is needed.
                     line1.IntersectWith(line2, Intersect.OnBothOperands, retPtColl, (IntPtr)0, (IntPtr)0);
                     if (HasPointWithinEndPointTolerance(retPtColl, line1, endpointTolerance) || HasPointWithinEndPointTolerance(retPtColl, line2, endpointTolerance))
@@ -1431,7 +1429,7 @@ namespace PipeNetworkTools
                         // When the pipes yield several crossing points, each pass overwrites the
                         // row values, so the last point wins. No point leaves the row with the
                         // defaults declared above, and pipeHigh and pipeLow stay null.
-                        foreach (Point3d crossingPt in GetPipeCrossingPoints(firstPipeId, secondPipeId, ref ret, ref firstPipe, ref secondPipe, 0.05))
+                        foreach (Point3d crossingPt in GetPipeCrossingPoints(firstPipeId, secondPipeId, ref ret, ref firstPipe, ref secondPipe, 0.05) ?? new Point3dCollection())
                         {
                             if (surfaceId != ObjectId.Null)
                             {
@@ -1564,11 +1562,11 @@ namespace PipeNetworkTools
                                     // appear, after a leading line break.
                                     if (settings.UsePartSizename.Value)
                                     {
-                                        theText = pipeHigh.PartSizeName;
+                                        theText = pipeHigh?.PartSizeName;
                                     }
                                     else if (settings.UseDescription.Value)
                                     {
-                                        theText = pipeHigh.Description;
+                                        theText = pipeHigh?.Description;
                                     }
 
                                     // The elevation is printed with default formatting, not the
@@ -1579,11 +1577,11 @@ namespace PipeNetworkTools
                                 {
                                     if (settings.UsePartSizename.Value)
                                     {
-                                        theText = pipeLow.PartSizeName;
+                                        theText = pipeLow?.PartSizeName;
                                     }
                                     else if (settings.UseDescription.Value)
                                     {
-                                        theText = pipeLow.Description;
+                                        theText = pipeLow?.Description;
                                     }
 
                                     theText = theText + Environment.NewLine + abbrLow + lowElev.ToString();
