@@ -1043,11 +1043,11 @@ namespace PipeNetworkTools
                 kwordOpts.Keywords.Add(Keywords.KeywordAlignment);
             try
             {
-                // The membership test uses helperData.kwordname, but the default is taken from the
-                // general settings Keyword. Otherwise the first keyword in the list becomes the
+                // The general settings Keyword becomes the default when it is in the list.
+                // Otherwise the first keyword in the list becomes the
                 // default. For example, with All and Network excluded and Multiple included, that
                 // first keyword is Multiple.
-                if (GenSelectionPrompts.CheckKeyWordListForValue(kwordOpts.Keywords, helpderData.kwordname) == true)
+                if (GenSelectionPrompts.CheckKeyWordListForValue(kwordOpts.Keywords, defaultSettingsGeneral.Keyword) == true)
                 {
                     kwordOpts.Keywords.Default = defaultSettingsGeneral.Keyword;
                 }
