@@ -152,6 +152,7 @@ public class StepOffsetFeatureLine
                     // commit.
                     Entity p2 = srcPlId.GetObject(OpenMode.ForWrite) as Entity;
                     p2.Erase();
+                    if (!offsetPlId.IsNull) (offsetPlId.GetObject(OpenMode.ForWrite) as Entity)?.Erase();
 
                     tr.Commit();
                 }
