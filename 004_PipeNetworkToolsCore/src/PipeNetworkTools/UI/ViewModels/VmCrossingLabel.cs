@@ -195,11 +195,11 @@ public class VmCrossingLabel : global::System.ComponentModel.INotifyPropertyChan
                 // alignment" text is kept.
                 if (!double.IsNaN(alignmentStation))
                 {
-                    text = Formatting.ConvertToStation(alignmentStation, crossingSettings.Precision);
+                    text = Formatting.ConvertToStation(alignmentStation, crossingSettings?.Precision ?? 2);
                 }
                 if (!double.IsNaN(alignmentOffset))
                 {
-                    text = text + " " + Formatting.CorrectPrecision(alignmentOffset, crossingSettings.Precision);
+                    text = text + " " + Formatting.CorrectPrecision(alignmentOffset, crossingSettings?.Precision ?? 2);
                     text = text + " " + alignmentSide;
                 }
             }
@@ -238,13 +238,18 @@ public class VmCrossingLabel : global::System.ComponentModel.INotifyPropertyChan
                 {
                     return "";
                 }
-                else if (double.IsNaN(surfaceElevation))
+                surfaceElevation = crossingLabel.Surface.ElevationAtLocation(crossingLabel.PipeCrossing.CrossingLocation);
+                if (double.IsNaN(surfaceElevation))
                 {
                     return MessageStrings.MessageCrossingLocationNotOnSurface;
                 }
-                // Reads the elevation again from the surface; the cached surfaceElevation field is
-                // only used for the NaN check above.
-                return Formatting.LeadingDigits(Formatting.CorrectPrecision(crossingLabel.Surface.ElevationAtLocation(crossingLabel.PipeCrossing.CrossingLocation), crossingSettings.Precision), crossingSettings.LeadingZeros);
+                // The elevation read from the surface is kept in the surfaceElevation field and
+                // formatted below.
+                if (crossingSettings == null)
+                {
+                    return Formatting.CorrectPrecision(surfaceElevation, 2);
+                }
+                return Formatting.LeadingDigits(Formatting.CorrectPrecision(surfaceElevation, crossingSettings.Precision), crossingSettings.LeadingZeros);
             }
             else
             {
@@ -309,11 +314,10 @@ public class VmCrossingLabel : global::System.ComponentModel.INotifyPropertyChan
             crossingLabel.Alignment = Civil3D.AlignmentByName(value);
 
             bool Exact = true;
-            // Station and offset are computed from the alignmentName field, not from the value
-            // just assigned.
-            if (alignmentName != "")
+            // Station and offset are computed from the value just assigned.
+            if (value != "")
             {
-                var alignObjId = GenAlignmentFunctions.GetAlignIdByName(alignmentName, ref Exact);
+                var alignObjId = GenAlignmentFunctions.GetAlignIdByName(value, ref Exact);
                 GenAlignmentFunctions.GetAlignmentStationAtPoint(alignObjId, ((PipeNetworkToolsCore.Objects.Point)crossingLabel.PipeCrossing.CrossingLocation).AsPoint3d, ref alignmentStation, ref alignmentOffset);
 
                 // A positive offset is shown as R, a negative one as L, and zero shows no side.
@@ -349,8 +353,8 @@ public class VmCrossingLabel : global::System.ComponentModel.INotifyPropertyChan
     {
         get
         {
-            // Keyed on the surfaceName field, which this class never assigns.
-            if (string.IsNullOrEmpty(surfaceName))
+            // Keyed on the name of the label's surface.
+            if (crossingLabel.Surface == null || string.IsNullOrEmpty(crossingLabel.Surface.Name))
             {
                 return UIStrings.FilterListItemNone;
             }
