@@ -874,10 +874,6 @@ public static class AutoCAD
                         tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
                 }
 
-                // Upgrades the record that was passed in; the record reopened through the
-                // transaction is already writable.
-                blockTable.UpgradeOpen();
-
                 Table table = new Table();
                 table.SetDatabaseDefaults();
                 if (tableStyleId != ObjectId.Null)
@@ -951,14 +947,16 @@ public static class AutoCAD
 
                     for (int i = 0; i < maxColumns; i++)
                     {
-                        table.Cells[row, i].TextString = item[i];
+                        string cellText = i < item.Length ? item[i] : "";
+
+                        table.Cells[row, i].TextString = cellText;
 
                         if (textHeight > 0)
                         {
                             table.Cells[row, i].TextHeight = textHeight;
                         }
 
-                        tStringHeightMText.Contents = item[i];
+                        tStringHeightMText.Contents = cellText;
 
                         // A column only grows, never shrinks, to 1.2 times the widest text in it.
                         // For example, text 10 units wide makes a 9-unit column 12 units wide.
@@ -1216,8 +1214,13 @@ public static class AutoCAD
             // CircularArc2d angles are measured from its reference vector. Adding the reference
             // vector's angle turns them into angles from the X axis, which is what Arc expects.
             // For example, a start angle of 0 with a reference vector at 90° gives an Arc start
-            // angle of 90°.
-            a = new Arc(new Point3d(center.X, center.Y, 0), g.Radius, g.StartAngle + refAngle, g.EndAngle + refAngle);
+            // angle of 90°. A clockwise arc (negative bulge) is drawn counter-clockwise from the
+            // end point to the start point.
+            a = g.IsClockWise
+                ? new Arc(new Point3d(center.X, center.Y, 0), g.Radius,
+                    (new Point2d(endPoint.X, endPoint.Y) - center).Angle,
+                    (new Point2d(startPoint.X, startPoint.Y) - center).Angle)
+                : new Arc(new Point3d(center.X, center.Y, 0), g.Radius, g.StartAngle + refAngle, g.EndAngle + refAngle);
             a.SetDatabaseDefaults();
 
             // The temporary geometry object is disposed once its center, radius and angles have
@@ -1470,9 +1473,17 @@ public static class AutoCAD
             // leading '<' removed.
             val = Autodesk.AutoCAD.Colors.Color.FromNames(split2[1], split2[0].TrimStart('<'));
         }
+        else if (string.Equals(split1[1], "BYLAYER", StringComparison.OrdinalIgnoreCase))
+        {
+            val = Autodesk.AutoCAD.Colors.Color.FromColorIndex(ColorMethod.ByLayer, 256);
+        }
+        else if (string.Equals(split1[1], "BYBLOCK", StringComparison.OrdinalIgnoreCase))
+        {
+            val = Autodesk.AutoCAD.Colors.Color.FromColorIndex(ColorMethod.ByBlock, 0);
+        }
         else
         {
-            // Any prefix other than ByAci or ByCB is read as exactly three comma-separated byte
+            // Any other text is read as exactly three comma-separated byte
             // values, r,g,b, each 0 to 255. Other text throws a FormatException or an index error.
             string[] split2 = split1[1].Split(',');
             val = Autodesk.AutoCAD.Colors.Color.FromRgb(byte.Parse(split2[0]), byte.Parse(split2[1]), byte.Parse(split2[2]));
@@ -1586,15 +1597,17 @@ public static class AutoCAD
                 DocumentCollection dm = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager;
 
                 // From application context, such as a modeless dialog, the action is queued to run
-                // in command context instead of running inline. The transaction is still the one
-                // started above.
+                // in command context instead of running inline. The queued action starts its own
+                // transaction, since the one above is disposed before it runs.
                 if (dm.IsApplicationContext)
                 {
                     dm.ExecuteInCommandContextAsync(
                         delegate
                         {
-                            action(tr);
-                            tr.Commit();
+                            using Transaction cmdTr = database.TransactionManager.StartTransaction();
+
+                            action(cmdTr);
+                            cmdTr.Commit();
 
                             return System.Threading.Tasks.Task.CompletedTask;
                         }, null);
@@ -2121,9 +2134,8 @@ public static class AutoCAD
 
             UsingTransactionCommit(db, tr =>
             {
-                // Opened through GetDBObject's own short transaction rather than tr; the return
-                // value compares the layer name after assignment.
-                Entity ent = GetDBObject(entityId, OpenMode.ForWrite) as Entity;
+                // Opened through tr; the return value compares the layer name after assignment.
+                Entity ent = tr.GetObject(entityId, OpenMode.ForWrite) as Entity;
 
                 ent.Layer = layerName;
 

@@ -65,6 +65,7 @@ namespace Autodesk.AutoCAD.Geometry
         /// counter-clockwise arc, the end point of a clockwise one); the angles are measured counter-clockwise from it.</summary>
         public Vector2d ReferenceVector { get; private set; }
         public double StartAngle => 0;
+        public bool IsClockWise => clockWise;
         public double EndAngle { get; private set; }
 
         public override Point2d StartPoint => start;
