@@ -137,7 +137,7 @@ namespace PipeNetworkToolsCore.Classes
         {
             if (db == null) db = AutoCAD.Active.Database;
             if (civilDocument == null) civilDocument = Active.CivilDocument;
-            return civilDocument.GetSurfaceIds().OfType<Autodesk.Civil.DatabaseServices.Surface>(db.TransactionManager.StartOpenCloseTransaction()).Select(s => new Surface(s)).First();
+            return civilDocument.GetSurfaceIds().OfType<Autodesk.Civil.DatabaseServices.Surface>(db.TransactionManager.StartOpenCloseTransaction()).Where(s => s.ObjectId == surfId).Select(s => new Surface(s)).First();
         }
         public static ISurface SurfaceByName(string surfaceName, bool includeXrefs, CivilDocument civilDocument = null, Database db = null)
         {
@@ -152,7 +152,7 @@ namespace PipeNetworkToolsCore.Classes
         {
             if (db == null) db = AutoCAD.Active.Database;
             if (civilDocument == null) civilDocument = Active.CivilDocument;
-            return civilDocument.GetAlignmentIds().OfType<Autodesk.Civil.DatabaseServices.Alignment>(db.TransactionManager.StartOpenCloseTransaction()).Select(s => new PipeNetworkToolsCore.Objects.Alignment(s.ObjectId)).First();
+            return civilDocument.GetAlignmentIds().OfType<Autodesk.Civil.DatabaseServices.Alignment>(db.TransactionManager.StartOpenCloseTransaction()).Where(s => s.ObjectId == surfId).Select(s => new PipeNetworkToolsCore.Objects.Alignment(s.ObjectId)).First();
         }
         public static IAlignment AlignmentByName(string surfaceName, CivilDocument civilDocument = null, Database db = null)
         {
@@ -603,19 +603,20 @@ namespace PipeNetworkToolsCore.Classes
                     var profViewObj = tr.GetObject(profileViewId, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.ProfileView;
 
                     /* Get the indices of the PVIs defining the start and end stations of the trace. */
-                    int startIndex = 0, endIndex = 0;
+                    int startIndex = 0, endIndex = profObj.PVIs.Count - 1;
+                    bool startFound = false, endFound = false;
                     // Both indices depend on the PVIs being in ascending station order. Each one
-                    // is set only while it is still 0.
+                    // is set only once, at the first PVI past its station.
                     for (int i = 0; i < profObj.PVIs.Count; i++)
                     {
                         // The first PVI past startStation ends the search, and startIndex becomes
                         // the PVI before it. For PVIs at stations 0, 100, 200 and 300 with
                         // startStation 150, i = 2 gives startIndex 1.
-                        if ((profObj.PVIs[i].Station > startStation) & (startIndex == 0)) startIndex = i - 1;
+                        if ((profObj.PVIs[i].Station > startStation) & !startFound) { startIndex = i - 1; startFound = true; }
                         // endIndex is the first PVI strictly past endStation. For the PVIs at 0,
                         // 100, 200 and 300 with endStation 250, it is 3. If no PVI lies past
-                        // endStation, endIndex stays 0.
-                        if ((profObj.PVIs[i].Station > endStation) & (endIndex == 0)) endIndex = i;
+                        // endStation, endIndex stays at the last PVI.
+                        if ((profObj.PVIs[i].Station > endStation) & !endFound) { endIndex = i; endFound = true; }
                     }
 
                     /* Get the points along the profile */
@@ -630,7 +631,7 @@ namespace PipeNetworkToolsCore.Classes
                         profViewObj.FindXYAtStationAndElevation(profObj.PVIs[startIndex + 1].Station, profObj.PVIs[startIndex + 1].Elevation, ref x2, ref y2);
                     }
                     catch (System.Exception) { }
-                    if ((x1 != double.NaN) && (y1 != double.NaN) && (x2 != double.NaN) && (y2 != double.NaN))
+                    if (!double.IsNaN(x1) && !double.IsNaN(y1) && !double.IsNaN(x2) && !double.IsNaN(y2))
                     {
                         double xx2 = double.NaN, yy2 = double.NaN;
                         // The first vertex is placed at startStation itself, using the profile's
@@ -645,12 +646,14 @@ namespace PipeNetworkToolsCore.Classes
                     // PVI at 200 is added.
                     for (int i = startIndex + 1; i < endIndex; i++)
                     {
+                        x1 = double.NaN; y1 = double.NaN;
                         try { profViewObj.FindXYAtStationAndElevation(profObj.PVIs[i].Station, profObj.PVIs[i].Elevation, ref x1, ref y1); }
                         catch (System.Exception) { }
                         /* If the data is valid, add the point to the polyline */
-                        if ((x1 != double.NaN) && (y1 != double.NaN) && (x2 != double.NaN) && (y2 != double.NaN))
+                        if (!double.IsNaN(x1) && !double.IsNaN(y1))
                         { profPolyPoints.Add(new Autodesk.AutoCAD.Geometry.Point3d(x1, y1, 0)); }
                     }
+                    x1 = double.NaN; y1 = double.NaN; x2 = double.NaN; y2 = double.NaN;
                     try
                     {
                         // These calls convert the PVIs on each side of endStation, the same way as
@@ -659,7 +662,7 @@ namespace PipeNetworkToolsCore.Classes
                         profViewObj.FindXYAtStationAndElevation(profObj.PVIs[endIndex].Station, profObj.PVIs[endIndex].Elevation, ref x2, ref y2);
                     }
                     catch (System.Exception) { }
-                    if ((x1 != double.NaN) && (y1 != double.NaN) && (x2 != double.NaN) && (y2 != double.NaN))
+                    if (!double.IsNaN(x1) && !double.IsNaN(y1) && !double.IsNaN(x2) && !double.IsNaN(y2))
                     {
                         double xx2 = double.NaN, yy2 = double.NaN;
                         // The last vertex is placed at endStation using the profile elevation
@@ -805,15 +808,16 @@ namespace PipeNetworkToolsCore.Classes
                     var sectionViewObj = tr.GetObject(sectionViewid, OpenMode.ForRead) as Autodesk.Civil.DatabaseServices.SectionView;
 
                     /* Get the indices of the section points defining the start and end offsets of the trace. */
-                    int startIndex = 0, endIndex = 0;
+                    int startIndex = 0, endIndex = sectionObj.SectionPoints.Count - 1;
+                    bool startFound = false, endFound = false;
                     for (int i = 0; i < sectionObj.SectionPoints.Count; i++)
                     {
                         // A section point's Location.X is taken as its offset and Location.Y as
                         // its elevation. The index rules are the same as in TraceProfile:
                         // startIndex is the point before the first one past startOffset, and
                         // endIndex is the first point past endOffset.
-                        if ((sectionObj.SectionPoints[i].Location.X > startOffset) & (startIndex == 0)) startIndex = i - 1;
-                        if ((sectionObj.SectionPoints[i].Location.X > endOffset) & (endIndex == 0)) endIndex = i;
+                        if ((sectionObj.SectionPoints[i].Location.X > startOffset) & !startFound) { startIndex = i - 1; startFound = true; }
+                        if ((sectionObj.SectionPoints[i].Location.X > endOffset) & !endFound) { endIndex = i; endFound = true; }
                     }
 
                     /* Get the points along the section */
