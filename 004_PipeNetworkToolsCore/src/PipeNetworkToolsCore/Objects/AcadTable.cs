@@ -362,6 +362,10 @@ namespace PipeNetworkToolsCore.Objects
                             {
                                 style = id.GetObject(OpenMode.ForRead) as TableStyle;
                             }
+                            else
+                            {
+                                style = tr.GetObject(table.TableStyle, OpenMode.ForRead) as TableStyle;
+                            }
                             // Set up Test MText to hold contents and set various properties
                             var m = new AcDb.MText();
                             m.SetDatabaseDefaults();
