@@ -143,13 +143,13 @@ public class Application : IApplication
         {
             _cachedSettingsCollection = new Settings.SettingsCollection();
 
-            // A non-empty filename is taken as given; a bare name is not joined to the app folder
-            // here, unlike in CreateNewSettingsCollection.
+            // A non-empty filename is taken as given; a bare name is joined to the app folder, as
+            // in CreateNewSettingsCollection.
             if (!string.IsNullOrEmpty(filename))
             {
                 _cachedSettingsCollection.FileName = filename;
             }
-            else if (File.Exists(filename) && Path.GetDirectoryName(filename).Length == 0)
+            if (!string.IsNullOrEmpty(filename) && Path.GetDirectoryName(filename).Length == 0)
             {
                 _cachedSettingsCollection.FileName = Path.Combine(AppData.AppPath, filename);
             }
