@@ -138,9 +138,11 @@ public class DBDictionary : DBObject, IDBDictionary
                 tr =>
                 {
                     var nod = tr.GetObject(_dictId, OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.DBDictionary;
-                    // GetAt throws when the name is missing, and the entry is wrapped as an
-                    // Xrecord without checking its type.
-                    retVal = new XRecord(nod.GetAt(name), nod.NameAt(nod.GetAt(name)), this);
+                    // A missing name, or an entry that is not an Xrecord, returns null.
+                    if (nod != null && nod.Contains(name) && tr.GetObject(nod.GetAt(name), OpenMode.ForRead) is Xrecord)
+                    {
+                        retVal = new XRecord(nod.GetAt(name), nod.NameAt(nod.GetAt(name)), this);
+                    }
                 });
         }
 
@@ -167,7 +169,10 @@ public class DBDictionary : DBObject, IDBDictionary
                         if (i == index)
                         {
                             DBDictionaryEntry x = de.Current;
-                            retVal = new XRecord(x.Value, x.Key, this);
+                            if (tr.GetObject(x.Value, OpenMode.ForRead) is Xrecord)
+                            {
+                                retVal = new XRecord(x.Value, x.Key, this);
+                            }
                         }
 
                         i++;
