@@ -19,10 +19,10 @@ public class DataShortcut : MelmevexEntity, IDataShortcut
             bool retVal = false;
             if (!ObjectId.IsNull)
             {
-                // Only these four Civil classes are checked; every other class reports false.
+                // Only these four Civil classes (surfaces by any derived class) are checked; every other class reports false.
                 if (ObjectId.ObjectClass == RXObject.GetClass(typeof(Alignment)) ||
                     ObjectId.ObjectClass == RXObject.GetClass(typeof(Profile)) ||
-                    ObjectId.ObjectClass == RXObject.GetClass(typeof(Surface)) ||
+                    ObjectId.ObjectClass.IsDerivedFrom(RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Surface))) ||
                     ObjectId.ObjectClass == RXObject.GetClass(typeof(Network)))
                 {
                     Entity ed = Classes.AutoCAD.GetDBObject(ObjectId) as Entity;
@@ -46,7 +46,7 @@ public class DataShortcut : MelmevexEntity, IDataShortcut
             {
                 if (ObjectId.ObjectClass == RXObject.GetClass(typeof(Alignment)) ||
                     ObjectId.ObjectClass == RXObject.GetClass(typeof(Profile)) ||
-                    ObjectId.ObjectClass == RXObject.GetClass(typeof(Surface)) ||
+                    ObjectId.ObjectClass.IsDerivedFrom(RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Surface))) ||
                     ObjectId.ObjectClass == RXObject.GetClass(typeof(Network)))
                 {
                     Entity ed = Classes.AutoCAD.GetDBObject(ObjectId) as Entity;

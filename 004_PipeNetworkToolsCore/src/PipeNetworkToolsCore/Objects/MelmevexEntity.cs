@@ -124,7 +124,7 @@ namespace PipeNetworkToolsCore.Objects
                 {
                     // Only alignments, profiles, surfaces and pipe networks can be data
                     // references; for others the flag is always false.
-                    if (ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Alignment)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Profile)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Surface)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Network)))
+                    if (ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Alignment)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Profile)) || ObjectId.ObjectClass.IsDerivedFrom(Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Surface))) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Network)))
                     {
                         result = (AutoCAD.GetDBObject(ObjectId, OpenMode.ForRead) as Entity).IsReferenceObject;
                     }
@@ -140,7 +140,7 @@ namespace PipeNetworkToolsCore.Objects
                 var result = "";
                 if (!ObjectId.IsNull)
                 {
-                    if (ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Alignment)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Profile)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Surface)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Network)))
+                    if (ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Alignment)) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Profile)) || ObjectId.ObjectClass.IsDerivedFrom(Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Surface))) || ObjectId.ObjectClass == Autodesk.AutoCAD.Runtime.RXObject.GetClass(typeof(Network)))
                     {
                         var e = AutoCAD.GetDBObject(ObjectId, OpenMode.ForRead) as Entity;
                         if (e.IsReferenceObject)
