@@ -151,9 +151,8 @@ namespace PipeNetworkToolsCore.Objects.Labels
 
             var sortColumnNumber = TableStyle.SortDataByColumnNumber;
 
-            // A sort column of 0 means no sorting, and a negative number sorts descending. Because
-            // the comparer indexes with the absolute value directly, column 0 can never be
-            // selected as a sort key.
+            // A sort column of 0 means no sorting, and a negative number sorts descending. Column
+            // numbers are one-based, so the comparer indexes with the absolute value minus one.
             if (sortColumnNumber != 0)
             {
                 data.Sort(new RowComparer(sortColumnNumber));
@@ -213,8 +212,8 @@ namespace PipeNetworkToolsCore.Objects.Labels
 
             public RowComparer(int columnToSortBy)
             {
-                // For example, -3 sorts by index 3 descending and 3 sorts by index 3 ascending.
-                ColumnToSort = Math.Abs(columnToSortBy);
+                // For example, -3 sorts by index 2 descending and 3 sorts by index 2 ascending.
+                ColumnToSort = Math.Abs(columnToSortBy) - 1;
                 Ascending = columnToSortBy >= 0;
             }
 
