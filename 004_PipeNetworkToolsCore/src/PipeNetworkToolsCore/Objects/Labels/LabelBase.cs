@@ -9,6 +9,7 @@ using MELMEVEX_Resources.Interfaces.Labels;
 using MELMEVEX_Resources.Interfaces.Styles;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using DataTable = System.Data.DataTable;
@@ -292,8 +293,8 @@ namespace PipeNetworkToolsCore.Objects.Labels
 
             this.ExpressionResolvers["POW10("] = (string expr, int pos) => EvaluateFunction(expr, pos, (x) =>
             {
-                // This raises x to the tenth power; it does not compute 10 to the power x.
-                return Math.Pow(x, 10);
+                // This computes 10 to the power x.
+                return Math.Pow(10, x);
             });
 
             this.ExpressionResolvers["RAD2DEG("] = (string expr, int pos) => EvaluateFunction(expr, pos, (x) =>
@@ -363,9 +364,8 @@ namespace PipeNetworkToolsCore.Objects.Labels
 
             this.ExpressionResolvers["FMOD("] = (string expr, int pos) => EvaluateFunction(expr, pos, Array.Empty<string>(), (args) =>
             {
-                // IEEERemainder rounds the quotient to the nearest integer, so FMOD(5,3) gives -1,
-                // not 2.
-                return Math.IEEERemainder(double.Parse(args[0]), double.Parse(args[1]));
+                // The % operator truncates the quotient, so FMOD(5,3) gives 2.
+                return double.Parse(args[0]) % double.Parse(args[1]);
             });
 
             this.ExpressionResolvers["MAX("] = (string expr, int pos) => EvaluateFunction(expr, pos, Array.Empty<string>(), (args) =>
@@ -397,9 +397,9 @@ namespace PipeNetworkToolsCore.Objects.Labels
             // syntax such as Not and And can evaluate it.
             this.ExpressionResolvers["pi"] = (string expr, int pos) =>
             {
-                // PI.ToString() uses the current culture, so a comma decimal separator would break
-                // the later Compute.
-                return expr.Replace("pi", Math.PI.ToString());
+                // PI is written with the invariant culture so that the later Compute reads it as
+                // one number.
+                return expr.Replace("pi", Math.PI.ToString(CultureInfo.InvariantCulture));
             };
 
             this.ExpressionResolvers["!"] = (string expr, int pos) =>
@@ -530,9 +530,8 @@ namespace PipeNetworkToolsCore.Objects.Labels
                             if (expressionString.Substring(i, 1) == "{")
                             {
                                 int endpos = expressionString.IndexOf("}", i);
-                                // As in the overload below, endpos is used as a length, so the
-                                // slice is exact only when '{' starts the string.
-                                prop = expressionString.Substring(i, endpos);
+                                // The slice runs from '{' through the matching '}'.
+                                prop = expressionString.Substring(i, endpos - i + 1);
                                 string p = prop.TrimStart('{').TrimEnd('}');
                                 IProperty tempP = null;
                                 foreach (IProperty pro in this.Properties)
@@ -559,16 +558,16 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                 if(expressionString.Substring(i).StartsWith(expressionResolver.Key))
                                 {
                                     resolved = expressionResolver.Value.Invoke(expressionString, i);
+                                    expressionString = resolved;
                                     break;
                                 }
                             }
                         }
 
                         // DataTable.Compute evaluates the substituted text as a data-column
-                        // expression. Only the last resolver output is computed; if no resolver
-                        // ran, resolved is empty.
+                        // expression.
                         DataTable dt = new DataTable();
-                        var val = dt.Compute(resolved, "");
+                        var val = dt.Compute(expressionString, "");
 
                         // This compares references to objects, not values. A computed result is
                         // never the same object as retVal, so in practice this test is always
@@ -626,10 +625,9 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                 if (expressionString.Substring(i, 1) == "{")
                                 {
                                     int endpos = expressionString.IndexOf("}", i);
-                                    // The length passed is endpos, not endpos - i. The braced
-                                    // slice is only exact when '{' is at index 0; otherwise it
-                                    // runs past the '}' and the trims no longer isolate the name.
-                                    ec = expressionString.Substring(i, endpos);
+                                    // The slice runs from '{' through the matching '}', so the
+                                    // trims isolate the name.
+                                    ec = expressionString.Substring(i, endpos - i + 1);
 
                                     string p = ec.TrimStart('{').TrimEnd('}');
                                     tempProp = null;
@@ -662,6 +660,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                     if(expressionString.Substring(i).StartsWith(expressionResolver.Key))
                                     {
                                         resolved = expressionResolver.Value(expressionString, i);
+                                        expressionString = resolved;
                                         break;
                                     }
                                 }
@@ -671,7 +670,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                             object val = null;
                             try
                             {
-                                val = dt.Compute(resolved, "");
+                                val = dt.Compute(expressionString, "");
                             }
                             catch (Exception) { }
 
@@ -747,8 +746,8 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                 if (expressionString.Substring(i, 1) == "{")
                                 {
                                     int endpos = expressionString.IndexOf("}", i);
-                                    // Same use of endpos as a length as above.
-                                    prop = expressionString.Substring(i, endpos);
+                                    // The slice runs from '{' through the matching '}'.
+                                    prop = expressionString.Substring(i, endpos - i + 1);
 
                                     string strProperty = prop.TrimStart('{').TrimEnd('}');
                                     tempProp = null;
@@ -776,13 +775,14 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                     if(expressionString.Substring(i).StartsWith(exressionResolver.Key))
                                     {
                                         resolved = exressionResolver.Value(expressionString, i);
+                                        expressionString = resolved;
                                         break;
                                     }
                                 }
                             }
 
                             DataTable dt = new DataTable();
-                            var val = dt.Compute(resolved, "");
+                            var val = dt.Compute(expressionString, "");
                             if (val != retVal as object)
                             {
                                 if (GenMath.IsNumeric(val.ToString()))
@@ -832,7 +832,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                     // The slice from the function name to ')' is swapped for the result, and
                     // Replace swaps every identical call in the string. SQRT(4) becomes "2".
                     parameter = expressionString.Substring(curExpPos, angleEnd - curExpPos + 1);
-                    expressionString = expressionString.Replace(parameter, xRes.ToString());
+                    expressionString = expressionString.Replace(parameter, xRes.ToString(CultureInfo.InvariantCulture));
                 }
             }
             catch (Exception) { }
@@ -867,7 +867,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                     double xRes = action.Invoke(res);
 
                     parameter = expressionString.Substring(curExpPos, angleEnd - curExpPos + 1);
-                     expressionString = expressionString.Replace(parameter, xRes.ToString());
+                     expressionString = expressionString.Replace(parameter, xRes.ToString(CultureInfo.InvariantCulture));
                 }
                 else if(val0 != DBNull.Value & val1 != DBNull.Value & val2 != DBNull.Value)
                 {
@@ -875,7 +875,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                     double xRes = action.Invoke(res);
 
                     parameter = expressionString.Substring(curExpPos, angleEnd - curExpPos + 1);
-                     expressionString = expressionString.Replace(parameter, xRes.ToString());
+                     expressionString = expressionString.Replace(parameter, xRes.ToString(CultureInfo.InvariantCulture));
                 }
             }
             catch (Exception) { }
