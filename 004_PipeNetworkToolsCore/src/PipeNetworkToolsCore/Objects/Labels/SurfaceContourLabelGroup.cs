@@ -7,6 +7,7 @@ using MELMEVEX_Resources.Interfaces.Labels;
 using MELMEVEX_Resources.Interfaces.Styles;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -529,21 +530,21 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                 XAttribute z = point.Attribute("Z");
                                 if (x != null)
                                 {
-                                    if (double.TryParse(x.Value, out double xPos))
+                                    if (double.TryParse(x.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double xPos) || double.TryParse(x.Value, out xPos))
                                     {
                                         newPoint.X = xPos;
                                     }
                                 }
                                 if (y != null)
                                 {
-                                    if (double.TryParse(y.Value, out double yPos))
+                                    if (double.TryParse(y.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double yPos) || double.TryParse(y.Value, out yPos))
                                     {
                                         newPoint.Y = yPos;
                                     }
                                 }
                                 if (z != null)
                                 {
-                                    if (double.TryParse(z.Value, out double zPos))
+                                    if (double.TryParse(z.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double zPos) || double.TryParse(z.Value, out zPos))
                                     {
                                         newPoint.Z = zPos;
                                     }
