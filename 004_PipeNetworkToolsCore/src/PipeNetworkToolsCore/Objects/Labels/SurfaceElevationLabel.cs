@@ -17,7 +17,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
     {
         private IPoint _location = new Point(0, 0, 0);
         private IMarkerStyle _marker;
-        private IPoint _draggedLocation = new Point(0, 0, 0);
+        private IPoint _draggedLocation;
         private double _rotation;
         private double _markerRotation;
         private IStyle _style;
@@ -130,7 +130,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                     // When the dragged position equals the insertion point, the label keeps the
                     // text position that Create gives it. Only a moved text position is applied to
                     // the new label.
-                    if (this.DraggedLocation != this.Location)
+                    if (aDragLoc.X != aLocation.X || aDragLoc.Y != aLocation.Y)
                     {
                         aNewLabel.LabelLocation = aDragLoc.AsPoint3d;
                     }
@@ -319,7 +319,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
         public void WriteXml(XmlWriter writer)
         {
             //Tekststil
-            writer.WriteAttributeString("Style", this.Name);
+            writer.WriteAttributeString("Style", this.Style?.Name);
 
             //Marker
             if (this.MarkerStyle != null)
@@ -350,7 +350,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
             writer.WriteEndElement();
 
             //DraggedLocation
-            if (this.DraggedLocation.X != this.Location.X & this.DraggedLocation.Y != this.Location.Y)
+            if (this.DraggedLocation.X != this.Location.X || this.DraggedLocation.Y != this.Location.Y)
             {
                 writer.WriteStartElement("DraggedLocation");
                 writer.WriteAttributeString("X", this.DraggedLocation.X.ToString("#.0000"));
@@ -577,7 +577,7 @@ namespace PipeNetworkToolsCore.Objects.Labels
                 }
                 else
                 {
-                    retVal = this._draggedLocation;
+                    retVal = this._draggedLocation ?? this._location;
                 }
 
                 return retVal;
