@@ -408,11 +408,11 @@ namespace PipeNetworkToolsCore.Objects.Labels
         }
 
         /// <summary>
-        /// The Style attribute is written from Name, not Style.Name.
+        /// The Style attribute is written from Style.Name.
         /// </summary>
         public void WriteXml(XmlWriter writer)
         {
-            writer.WriteAttributeString("Style", Name);
+            writer.WriteAttributeString("Style", Style?.Name);
             writer.WriteAttributeString("Type", Type.ToString());
 
             writer.WriteStartElement("Location1");
