@@ -209,13 +209,13 @@ namespace PipeNetworkToolsCore.Objects
             {
                 Classes.AutoCAD.UsingTransactionCommit(acDocMgd: Classes.AutoCAD.Active.Database, command: tr =>
                 {
-                    // The entity was opened inside a transaction that ends when this call returns,
-                    // so the object returned is past that transaction's scope; read the needed
-                    // values through the properties above instead.
+                    // The entity is opened inside a transaction that ends when this call returns,
+                    // so a copy that is not in the database is returned; changes to it do not
+                    // reach the drawing, so write through the properties above instead.
                     _Autodesk.Line entity = tr.GetObject(id, _Autodesk.OpenMode.ForRead) as _Autodesk.Line;                    
                     if (entity != null)
                     {
-                        retVal = entity;
+                        retVal = entity.Clone() as _Autodesk.Line;
                     }
                 });
             }
@@ -233,7 +233,7 @@ namespace PipeNetworkToolsCore.Objects
                     _Autodesk.DBObject entity = tr.GetObject(id, _Autodesk.OpenMode.ForRead);
                     if (entity != null)
                     {
-                        retVal = entity;
+                        retVal = entity.Clone() as _Autodesk.DBObject;
                     }
                 });
             }
