@@ -261,8 +261,11 @@ namespace PipeNetworkToolsCore.Objects
                 var item = Classes.AutoCAD.GetDBObject(id, AcDb.OpenMode.ForWrite) as AcDb.MLeader;
                 if (item != null)
                 {
-                    // A textHeight of 0 is passed straight through with no check.
-                    item.TextHeight = textHeight;
+                    // A textHeight of 0 or less keeps the height given by the style.
+                    if (textHeight > 0)
+                    {
+                        item.TextHeight = textHeight;
+                    }
                     ObjectId = item.Id;
                 }
             });
