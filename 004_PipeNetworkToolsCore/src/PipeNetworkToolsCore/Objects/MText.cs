@@ -223,12 +223,13 @@ namespace PipeNetworkToolsCore.Objects
             // the new object cannot be opened as MText, and XData then binds to a null id.
             Classes.AutoCAD.UsingTransactionCommit(Classes.AutoCAD.Active.Database, tr =>
             {
-                var item = Classes.AutoCAD.GetDBObject(id, AcDb.OpenMode.ForWrite) as AcDb.MText;
+                var item = Classes.AutoCAD.GetDBObject(tr, id, AcDb.OpenMode.ForWrite) as AcDb.MText;
                 if(item != null)
                 {
                     item.Layer = layerName;
                     item.TextStyleId = Classes.AutoCAD.Styles.TextStyleId(styleName);
-                    item.TextHeight = textHeight;
+                    if (textHeight > 0)
+                        item.TextHeight = textHeight;
                     item.Width = textWidth;
                     ObjectId = item.Id;
                 }
