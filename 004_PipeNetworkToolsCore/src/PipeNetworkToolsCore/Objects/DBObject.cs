@@ -93,7 +93,14 @@ namespace PipeNetworkToolsCore.Objects
             // With no database given, the handle is resolved against the active drawing.
             if (database == null) database = AutoCAD.Active.Database;
 
-            ObjectId = database.GetObjectId(false, handle, 0);
+            try
+            {
+                ObjectId = database.GetObjectId(false, handle, 0);
+            }
+            catch (Autodesk.AutoCAD.Runtime.Exception)
+            {
+                ObjectId = ObjectId.Null;
+            }
 
             // XData stays null when the handle does not resolve, so callers must check ObjectId
             // before using it.

@@ -180,7 +180,14 @@ namespace PipeNetworkToolsCore.Objects
             {
                 database = AutoCAD.Active.Database;
             }
-            ObjectId = database.GetObjectId(false, handle, 0);
+            try
+            {
+                ObjectId = database.GetObjectId(false, handle, 0);
+            }
+            catch (Autodesk.AutoCAD.Runtime.Exception)
+            {
+                ObjectId = ObjectId.Null;
+            }
         }
 
         protected bool _handlingEvent;
