@@ -55,11 +55,10 @@ namespace PipeNetworkToolsCore.Objects
                     if (ObjectId.ObjectClass == RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Pipe)))
                     {
                         Autodesk.Civil.DatabaseServices.Pipe pipe = AutoCAD.GetDBObject(ObjectId) as Autodesk.Civil.DatabaseServices.Pipe;
-                        // Box pipes report their rise through InnerDiameterOrWidth in this getter
-                        // instead of InnerHeight.
+                        // Box pipes report their rise through InnerHeight in this getter as well.
                         if (pipe.CrossSectionalShape == SweptShapeType.Box)
                         {
-                            retVal = pipe.InnerDiameterOrWidth;
+                            retVal = pipe.InnerHeight;
                         }
                         else
                         {
@@ -120,7 +119,7 @@ namespace PipeNetworkToolsCore.Objects
                         // with wall 0.05 gives 0.70.
                         if (pipe.CrossSectionalShape == SweptShapeType.Box)
                         {
-                            retVal = pipe.InnerDiameterOrWidth + pipe.WallThickness*2;
+                            retVal = pipe.InnerHeight + pipe.WallThickness*2;
                         }
                         else
                         {
@@ -311,9 +310,8 @@ namespace PipeNetworkToolsCore.Objects
 
                 AutoCAD.UsingTransactionAbort(ObjectId.Database, delegate (Transaction tr)
                 {
-                    // This getter compares GetRXClass() of the object class, while the other
-                    // members compare ObjectClass directly.
-                    if (ObjectId.ObjectClass.GetRXClass() == RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Pipe)))
+                    // This getter compares ObjectClass directly, like the other members.
+                    if (ObjectId.ObjectClass == RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Pipe)))
                     {
                         Autodesk.Civil.DatabaseServices.Pipe pipe = AutoCAD.GetDBObject(ObjectId) as Autodesk.Civil.DatabaseServices.Pipe;
                         // Straight gravity pipes leave the radius as NaN.
@@ -322,7 +320,7 @@ namespace PipeNetworkToolsCore.Objects
                             retVal = pipe.Radius;
                         }
                     }
-                    else if (ObjectId.ObjectClass.GetRXClass() == RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.PressurePipe)))
+                    else if (ObjectId.ObjectClass == RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.PressurePipe)))
                     {
                         Autodesk.Civil.DatabaseServices.PressurePipe pressurePipe = AutoCAD.GetDBObject(ObjectId) as Autodesk.Civil.DatabaseServices.PressurePipe;
 
@@ -483,15 +481,15 @@ namespace PipeNetworkToolsCore.Objects
                 if (ObjectId.ObjectClass == RXObject.GetClass(typeof(Autodesk.Civil.DatabaseServices.Pipe)))
                 {
                     Autodesk.Civil.DatabaseServices.Pipe pipe = AutoCAD.GetDBObject(ObjectId) as Autodesk.Civil.DatabaseServices.Pipe;
-                    // For box pipes the half-size comes from InnerDiameterOrWidth; for other
-                    // shapes it comes from InnerHeight.
+                    // For box pipes and other shapes alike the half-size comes from
+                    // InnerHeight.
                     if (pipe.CrossSectionalShape == SweptShapeType.Box)
                     {
                         if (alignMode == AlignMode.Invert) { retVal = pipe.StartPoint.Z; }
-                        if (alignMode == AlignMode.Outside) { retVal = pipe.StartPoint.Z + pipe.InnerDiameterOrWidth / 2 + pipe.WallThickness; }
-                        if (alignMode == AlignMode.Inside) { retVal = pipe.StartPoint.Z + pipe.InnerDiameterOrWidth / 2; }
-                        if (alignMode == AlignMode.Crown) { retVal = pipe.StartPoint.Z - pipe.InnerDiameterOrWidth / 2; }
-                        if (alignMode == AlignMode.TopOutside) { retVal = pipe.StartPoint.Z - pipe.InnerDiameterOrWidth / 2 - pipe.WallThickness; }
+                        if (alignMode == AlignMode.Outside) { retVal = pipe.StartPoint.Z + pipe.InnerHeight / 2 + pipe.WallThickness; }
+                        if (alignMode == AlignMode.Inside) { retVal = pipe.StartPoint.Z + pipe.InnerHeight / 2; }
+                        if (alignMode == AlignMode.Crown) { retVal = pipe.StartPoint.Z - pipe.InnerHeight / 2; }
+                        if (alignMode == AlignMode.TopOutside) { retVal = pipe.StartPoint.Z - pipe.InnerHeight / 2 - pipe.WallThickness; }
                     }
                     else
                     {
@@ -534,10 +532,10 @@ namespace PipeNetworkToolsCore.Objects
                     if (pipe.CrossSectionalShape == SweptShapeType.Box)
                     {
                         if (alignMode == AlignMode.Invert) { retVal = pipe.EndPoint.Z; }
-                        if (alignMode == AlignMode.Outside) { retVal = pipe.EndPoint.Z + pipe.InnerDiameterOrWidth / 2 + pipe.WallThickness; }
-                        if (alignMode == AlignMode.Inside) { retVal = pipe.EndPoint.Z + pipe.InnerDiameterOrWidth / 2; }
-                        if (alignMode == AlignMode.Crown) { retVal = pipe.EndPoint.Z - pipe.InnerDiameterOrWidth / 2; }
-                        if (alignMode == AlignMode.TopOutside) { retVal = pipe.EndPoint.Z - pipe.InnerDiameterOrWidth / 2 - pipe.WallThickness; }
+                        if (alignMode == AlignMode.Outside) { retVal = pipe.EndPoint.Z + pipe.InnerHeight / 2 + pipe.WallThickness; }
+                        if (alignMode == AlignMode.Inside) { retVal = pipe.EndPoint.Z + pipe.InnerHeight / 2; }
+                        if (alignMode == AlignMode.Crown) { retVal = pipe.EndPoint.Z - pipe.InnerHeight / 2; }
+                        if (alignMode == AlignMode.TopOutside) { retVal = pipe.EndPoint.Z - pipe.InnerHeight / 2 - pipe.WallThickness; }
                     }
                     else
                     {
@@ -597,10 +595,10 @@ namespace PipeNetworkToolsCore.Objects
                     if (pipe.CrossSectionalShape == SweptShapeType.Box)
                     {
                         if (alignMode == AlignMode.Invert) { retVal = oElev; }
-                        if (alignMode == AlignMode.Outside) { retVal = oElev + pipe.InnerDiameterOrWidth / 2 + pipe.WallThickness; }
-                        if (alignMode == AlignMode.Inside) { retVal = oElev + pipe.InnerDiameterOrWidth / 2; }
-                        if (alignMode == AlignMode.Crown) { retVal = oElev - pipe.InnerDiameterOrWidth / 2; }
-                        if (alignMode == AlignMode.TopOutside) { retVal = oElev - pipe.InnerDiameterOrWidth / 2 - pipe.WallThickness; }
+                        if (alignMode == AlignMode.Outside) { retVal = oElev + pipe.InnerHeight / 2 + pipe.WallThickness; }
+                        if (alignMode == AlignMode.Inside) { retVal = oElev + pipe.InnerHeight / 2; }
+                        if (alignMode == AlignMode.Crown) { retVal = oElev - pipe.InnerHeight / 2; }
+                        if (alignMode == AlignMode.TopOutside) { retVal = oElev - pipe.InnerHeight / 2 - pipe.WallThickness; }
                     }
                     else
                     {
