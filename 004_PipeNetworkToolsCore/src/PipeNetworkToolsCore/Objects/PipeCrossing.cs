@@ -941,6 +941,7 @@ namespace PipeNetworkToolsCore.Objects
                                             .FirstOrDefault(x => x.ID == confStyleId) as CrossingLabelStyle);
                                 label.ProximityStyle = (StylesCollections.CrossingLabelStylesCollection
                                             .FirstOrDefault(x => x.ID == proxStyleId) as CrossingLabelStyle);
+                                crossing.CrossingLabels.Add(label);
                             }
 
                         }
