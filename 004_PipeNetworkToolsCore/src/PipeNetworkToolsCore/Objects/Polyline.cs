@@ -39,9 +39,9 @@ public class Polyline : DBObject, IPolyline
                 AutoCAD.UsingTransactionCommit(ObjectId.Database,
                     a =>
                     {
-                        // The cast yields null for 2D and 3D polylines, so the layer is only
-                        // changed on lightweight polylines.
-                        var poly = a.GetObject(ObjectId, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Polyline;
+                        // Opened as an entity so lightweight, 2D and 3D polylines all have their
+                        // layer changed.
+                        var poly = a.GetObject(ObjectId, OpenMode.ForWrite) as Entity;
                         // The layer id is resolved in the polyline's own database, not the active
                         // one, so ids never cross databases.
                         var layerId = AutoCAD.Layers.LayerId(value, ObjectId.Database);
