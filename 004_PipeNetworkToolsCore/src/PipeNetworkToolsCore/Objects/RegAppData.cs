@@ -46,7 +46,7 @@ public class RegAppData : IRegAppData
             {
                 // Opened for read first and upgraded only just before writing.
                 var obj = tr.GetObject(_parentObjectId, OpenMode.ForRead);
-                var resBuf = obj.GetXDataForApplication(RegAppName);
+                ResultBuffer resBuf = null;
                 if (resBuf is null)
                 {
                     // A new buffer must begin with the 1001 application-name entry, or the object
@@ -55,14 +55,18 @@ public class RegAppData : IRegAppData
                     resBuf.Add(
                         new TypedValue(1001, RegAppName));
                 }
-                // New values are appended after any existing ones for this application, so setting
-                // the same list twice stores it twice.
+                // New values replace any existing ones for this application, so setting
+                // the same list twice stores it once.
                 if (value != null)
                 {
                     foreach (var tv in value)
                     {
                         // Only exact string, int, double and long types are stored; values of any
                         // other type, including null, are dropped without notice.
+                        if (tv == null)
+                        {
+                            continue;
+                        }
                         if (tv.GetType() == typeof(string))
                         {
                             resBuf.Add(new TypedValue(1000, tv));
