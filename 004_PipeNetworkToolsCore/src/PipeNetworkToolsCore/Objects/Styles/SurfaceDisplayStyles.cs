@@ -735,11 +735,11 @@ public class SurfaceDisplayStyles : ISurfaceDisplayStyle
             }
 
             // This block is outside the style-id check, so it runs even when no style is held. It
-            // only touches the display style when value is not null.
+            // only touches the display style when value and the display style are not null.
             AutoCAD.UsingTransactionCommit(AutoCAD.Active.Database, tr =>
             {
                 var displayStyle = GetDisplayStyle(SurfaceDisplayStyleType.Triangles, ObjectDisplayView.Model);
-                if (value != null)
+                if (value != null && displayStyle != null)
                 {
                     displayStyle.Layer = AutoCAD.Layers.LayerName((ObjectId)value);
                 }
