@@ -65,8 +65,9 @@ public class Surface : MelmevexCivilEntity, ISurface
                     {
                         // The value must be the concrete SurfaceStyle class. Any other
                         // ISurfaceStyle implementation throws an InvalidCastException here. The
-                        // cached _surfStyle is not updated.
+                        // cached _surfStyle is updated to match.
                         surface.StyleId = ((SurfaceStyle)value).ObjectId;
+                        _surfStyle = value;
                     }
                 });
             }
@@ -160,7 +161,7 @@ public class Surface : MelmevexCivilEntity, ISurface
 
                     SelectionFilter selFilter = new SelectionFilter(filterList);
                     SelectionSet selSet = AutoCAD.Active.Editor.SelectAll(selFilter).Value;
-                    ObjectId[] idArray = selSet.GetObjectIds();
+                    ObjectId[] idArray = selSet?.GetObjectIds() ?? new ObjectId[0];
 
                     foreach (ObjectId id in idArray)
                     {
@@ -214,7 +215,7 @@ public class Surface : MelmevexCivilEntity, ISurface
 
                 SelectionFilter selFilter = new SelectionFilter(filterList);
                 SelectionSet selSet = AutoCAD.Active.Editor.SelectAll(selFilter).Value;
-                ObjectId[] idArray = selSet.GetObjectIds();
+                ObjectId[] idArray = selSet?.GetObjectIds() ?? new ObjectId[0];
 
                 foreach (ObjectId id in idArray)
                 {
@@ -262,7 +263,7 @@ public class Surface : MelmevexCivilEntity, ISurface
 
                 SelectionFilter selFilter = new SelectionFilter(filterList);
                 SelectionSet selSet = AutoCAD.Active.Editor.SelectAll(selFilter).Value;
-                ObjectId[] idArray = selSet.GetObjectIds();
+                ObjectId[] idArray = selSet?.GetObjectIds() ?? new ObjectId[0];
 
                 foreach (ObjectId id in idArray)
                 {
