@@ -227,20 +227,32 @@ namespace PipeNetworkToolsCore.Objects
                 //Check if passed in point is on line 1
                 if (edge1 is Autodesk.AutoCAD.DatabaseServices.Curve && PipeNetworkTools.GenMath.IsPointOnCurve(edge1, ((Point)point).AsPoint3d))
                 {
-                    retVal = new SurfaceTriangle(_civilTriangle.Edge1.Triangle2);
+                    retVal = new SurfaceTriangle(OtherTriangle(_civilTriangle.Edge1));
                 }
                 //Check if passed in point is on line 2
                 else if (edge2 is Autodesk.AutoCAD.DatabaseServices.Curve && PipeNetworkTools.GenMath.IsPointOnCurve(edge2, ((Point)point).AsPoint3d))
                 {
-                    retVal = new SurfaceTriangle(_civilTriangle.Edge2.Triangle2);
+                    retVal = new SurfaceTriangle(OtherTriangle(_civilTriangle.Edge2));
                 }
                 //Check if passed in point is on line 3
                 else if (edge3 is Autodesk.AutoCAD.DatabaseServices.Curve && PipeNetworkTools.GenMath.IsPointOnCurve(edge3, ((Point)point).AsPoint3d))
                 {
-                    retVal = new SurfaceTriangle(_civilTriangle.Edge3.Triangle2);
+                    retVal = new SurfaceTriangle(OtherTriangle(_civilTriangle.Edge3));
                 }
             });
             return retVal;
+        }
+
+        private Autodesk.Civil.DatabaseServices.TinSurfaceTriangle OtherTriangle(Autodesk.Civil.DatabaseServices.TinSurfaceEdge edge)
+        {
+            var other = edge.Triangle2;
+            if (other == null)
+            {
+                return other;
+            }
+            var own = new[] { _civilTriangle.Vertex1.Location, _civilTriangle.Vertex2.Location, _civilTriangle.Vertex3.Location };
+            var candidate = new[] { other.Vertex1.Location, other.Vertex2.Location, other.Vertex3.Location };
+            return candidate.All(p => own.Contains(p)) ? edge.Triangle1 : other;
         }
     }
 }

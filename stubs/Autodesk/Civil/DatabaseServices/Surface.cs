@@ -221,6 +221,8 @@ namespace Autodesk.Civil.DatabaseServices
         public TinSurfaceVertex Vertex1 => new TinSurfaceVertex(surface.Points[a]);
         public TinSurfaceVertex Vertex2 => new TinSurfaceVertex(surface.Points[b]);
         public double Length => Vertex1.Location.DistanceTo(Vertex2.Location);
+        /// <summary>The triangle the edge was read from.</summary>
+        public TinSurfaceTriangle Triangle1 => new TinSurfaceTriangle(surface, face);
         /// <summary>The neighbouring triangle sharing the edge, null on the hull.</summary>
         public TinSurfaceTriangle Triangle2
         {
