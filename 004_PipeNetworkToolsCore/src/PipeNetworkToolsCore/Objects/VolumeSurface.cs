@@ -57,9 +57,9 @@ namespace PipeNetworkToolsCore.Objects
             {
                 if (this.ObjectId != ObjectId.Null)
                 {
-                    Classes.AutoCAD.UsingTransactionAbort(Classes.AutoCAD.Active.Database, tr =>
+                    Classes.AutoCAD.UsingTransactionCommit(this.ParentDrawing, tr =>
                     {
-                        if (tr.GetObject(this.ObjectId, OpenMode.ForRead) is AcadSurf surf)
+                        if (tr.GetObject(this.ObjectId, OpenMode.ForWrite) is AcadSurf surf)
                         {
                             surf.Name = value;
                         }
@@ -96,9 +96,9 @@ namespace PipeNetworkToolsCore.Objects
             {
                 if (this.ObjectId != ObjectId.Null)
                 {
-                    Classes.AutoCAD.UsingTransactionAbort(Classes.AutoCAD.Active.Database, tr =>
+                    Classes.AutoCAD.UsingTransactionCommit(this.ParentDrawing, tr =>
                     {
-                        if (tr.GetObject(this.ObjectId, OpenMode.ForRead) is AcadSurf surf)
+                        if (tr.GetObject(this.ObjectId, OpenMode.ForWrite) is AcadSurf surf)
                         {
                             surf.Description = value;
                         }
@@ -575,9 +575,9 @@ namespace PipeNetworkToolsCore.Objects
                 {
                     Classes.AutoCAD.UsingTransactionAbort(Classes.AutoCAD.Active.Database, tr =>
                     {
-                        // Only TinSurface instances match this pattern. Any other surface leaves
-                        // the sentinel value in place.
-                        if (tr.GetObject(this.ObjectId, OpenMode.ForRead) is TinSurface surf)
+                        // An object that does not open as a surface leaves the sentinel value in
+                        // place.
+                        if (tr.GetObject(this.ObjectId, OpenMode.ForRead) is AcadSurf surf)
                         {
                             retVal = surf.GetGeneralProperties().MinimumElevation;
                         }
