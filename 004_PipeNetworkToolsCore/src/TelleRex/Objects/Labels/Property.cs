@@ -495,13 +495,13 @@ namespace TelleRex.Objects.Labels
                 else if(item.StartsWith("DZ"))
                 {
                     int v = 0;
-                    // Substring(1) still starts with "Z", so neither Y nor N ever matches here and
-                    // the value is always 0.
-                    if (item.Substring(1).StartsWith("Y"))
+                    // The letter follows "DZ" and an optional numeric value, for example "DZ0Y".
+                    string code = item.Substring(2).TrimStart("0123456789".ToCharArray());
+                    if (code.StartsWith("Y"))
                     {
                         v = 0;
                     }
-                    else if (item.Substring(1).StartsWith("N"))
+                    else if (code.StartsWith("N"))
                     {
                         v = 1;
                     }
@@ -510,42 +510,42 @@ namespace TelleRex.Objects.Labels
                 else if (item.StartsWith("D"))
                 {
                     int v = 0;
-                    // Prefix tests run in order, so "PSn" also matches "PSns" and "PLn" matches
-                    // "PLns". Values 5 to 8 can only be reached if the shorter codes stop matching
-                    // first.
-                    if (item.Substring(1).StartsWith("PSn"))
+                    // The direction code follows an optional numeric value, for example "D0PSn",
+                    // and is compared whole so that "PSn" and "PSns" stay distinct.
+                    string code = item.Substring(1).TrimStart("0123456789".ToCharArray());
+                    if (code == "PSn")
                     {
                         v = 0;
                     }
-                    else if (item.Substring(1).StartsWith("PLn"))
+                    else if (code == "PLn")
                     {
                         v = 1;
                     }
-                    else if (item.Substring(1).StartsWith("SS"))
+                    else if (code == "SS")
                     {
                         v = 2;
                     }
-                    else if (item.Substring(1).StartsWith("SLn"))
+                    else if (code == "SLn")
                     {
                         v = 3;
                     }
-                    else if (item.Substring(1).StartsWith("Si"))
+                    else if (code == "Si")
                     {
                         v = 4;
                     }
-                    else if (item.Substring(1).StartsWith("PSns"))
+                    else if (code == "PSns")
                     {
                         v = 5;
                     }
-                    else if (item.Substring(1).StartsWith("PLns"))
+                    else if (code == "PLns")
                     {
                         v = 6;
                     }
-                    else if (item.Substring(1).StartsWith("SSns"))
+                    else if (code == "SSns")
                     {
                         v = 7;
                     }
-                    else if (item.Substring(1).StartsWith("SLns"))
+                    else if (code == "SLns")
                     {
                         v = 8;
                     }
@@ -587,11 +587,11 @@ namespace TelleRex.Objects.Labels
 
                         else if (this.Name.Contains("Latitude") || this.Name.Contains("Longitude"))
                         {
-                            // "DMSd" is tested before "DMSdSp", so a "DMSdSp" token yields 1.
-                            if (item.Substring(1).StartsWith("DMSd")) 
-                                v = 1; 
-                            else if (item.Substring(1).StartsWith("DMSdSp")) 
+                            // "DMSdSp" is tested before "DMSd" so that each token keeps its own value.
+                            if (item.Substring(1).StartsWith("DMSdSp")) 
                                 v = 2; 
+                            else if (item.Substring(1).StartsWith("DMSd")) 
+                                v = 1; 
                             else if (item.Substring(1).StartsWith("DMSDec"))
                                 v = 3; 
                             else if (item.Substring(1).StartsWith("DMSSp")) 
@@ -1330,7 +1330,7 @@ namespace TelleRex.Objects.Labels
                         if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
                             valueToFormat /= 9d;
                         else
-                            valueToFormat /= 1.196;
+                            valueToFormat *= 1.196;
                         break;
                     case 3:
                         if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
@@ -1384,7 +1384,7 @@ namespace TelleRex.Objects.Labels
                         break;
                     case 2:
                         if (PipeNetworkToolsCore.Classes.Civil3D.Settings.DrawingSettings.UnitZoneSettings.DrawingUnitIsFeet())
-                            valueToFormat *= 27d;
+                            valueToFormat /= 27d;
                         else
                             valueToFormat *= 1.308;
                         break;
@@ -1422,6 +1422,7 @@ namespace TelleRex.Objects.Labels
 
                                     switch (stationFormatModifier.Value)
                                     {
+                                        case 0: numberFormat.NumberGroupSizes = new int[] { 0 }; break; //None
                                         case 1: numberFormat.NumberGroupSizes = new int[] { 3 }; break; //S3M
                                         case 2: numberFormat.NumberGroupSizes = new int[] { 3, 2 }; break; //S2M3m
                                         case 3: numberFormat.NumberGroupSizes = new int[] { 4 }; break; //10000F
@@ -1576,6 +1577,7 @@ namespace TelleRex.Objects.Labels
                 {
                     switch (formatModifier.Value)
                     {
+                        case 0: numberFormat.NumberGroupSizes = new int[] { 0 }; break; //None
                         case 1: numberFormat.NumberGroupSizes = new int[] { 3 }; break; //S3M
                         case 2: numberFormat.NumberGroupSizes = new int[] { 3, 2 }; break; //S2M3m
                         case 3: numberFormat.NumberGroupSizes = new int[] { 4 }; break; //10000F
@@ -1594,8 +1596,8 @@ namespace TelleRex.Objects.Labels
                     // Rounds up in decimal to avoid binary drift: 2.301 at 2 decimals gives 2.31.
                     // Very large values overflow the decimal cast and throw.
                     case 1: valueToFormat = (double)(Math.Ceiling((decimal)valueToFormat * (decimal)Math.Pow(10, decimals))/(decimal)Math.Pow(10, decimals)); break; //Up
-                    // Truncation drops every decimal whatever the precision: 2.79 gives 2.
-                    case 2: valueToFormat = Math.Truncate(valueToFormat); break;//Down
+                    // Truncates at the chosen precision: 2.79 at 1 decimal gives 2.7.
+                    case 2: valueToFormat = (double)(Math.Truncate((decimal)valueToFormat * (decimal)Math.Pow(10, decimals))/(decimal)Math.Pow(10, decimals)); break;//Down
                 }
             }
 
