@@ -1212,8 +1212,8 @@ namespace PipeNetworkTools
 
             sources.Add(slopeAcrossPipesPanelSource);
 
-            // The shared add-ins tab is reused if it exists. Otherwise a new tab object is built,
-            // but nothing in this method adds it to the ribbon control.
+            // The shared add-ins tab is reused if it exists. Otherwise a new tab is built and
+            // added to the ribbon control.
             GetRibbonTab();
             if (melmevexRibbonTab != null)
             {
@@ -1249,6 +1249,7 @@ namespace PipeNetworkTools
                 melmevexRibbonTab.Id = GetRibbonTabId();
                 melmevexRibbonTab.Name = GetRibbonTabName();
                 melmevexRibbonTab.Title = GetRibbonTabTitle();
+                Autodesk.Windows.ComponentManager.Ribbon?.Tabs.Add(melmevexRibbonTab);
             }
         }
 

@@ -396,8 +396,13 @@ EndStructureId = 107
         public void ToggleUpdateIdentifier_WritesTheUpdateStateOfTheStartupSettings()
         {
             Start();
+            var ribbon = new Autodesk.Windows.RibbonControl();
+            // The host's ribbon is ready; the handlers' panels need WPF, which Mono lacks.
+            try { Autodesk.AutoCAD.Ribbon.Extensions.RibbonEventManager.RaiseInitializeRibbon(ribbon); }
+            catch (AggregateException) { }
             // the tab CreateRibbonContent gets (after the panels, whose images are WPF)
             typeof(SapnCommands).GetMethod("GetRibbonTab", Hidden).Invoke(new SapnCommands(), null);
+            Assert.Equal("SapnRibbon", ribbon.Tabs.Single().Id);
             SapnCommands.settingsRibbon.ShowCommandUpdates = false;
             SapnCommands.settingsRibbon.RibbonSavedVersion = "";
 
