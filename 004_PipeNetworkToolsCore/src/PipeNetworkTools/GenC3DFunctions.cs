@@ -1032,8 +1032,11 @@ namespace PipeNetworkTools
             {
                 try
                 {
-                    // Appended entity must be fully-defined.
-                    Autodesk.AutoCAD.DatabaseServices.Arc obj = new Autodesk.AutoCAD.DatabaseServices.Arc(centerPt, arc.Radius, arc.ReferenceVector.Angle + arc.StartAngle, arc.ReferenceVector.Angle + arc.EndAngle);
+                    // Appended entity must be fully-defined. A clockwise arc is drawn counter-clockwise
+                    // from its end point to its start point.
+                    Autodesk.AutoCAD.DatabaseServices.Arc obj = arc.IsClockWise
+                        ? new Autodesk.AutoCAD.DatabaseServices.Arc(centerPt, arc.Radius, (arc.EndPoint - arc.Center).Angle, (arc.StartPoint - arc.Center).Angle)
+                        : new Autodesk.AutoCAD.DatabaseServices.Arc(centerPt, arc.Radius, arc.ReferenceVector.Angle + arc.StartAngle, arc.ReferenceVector.Angle + arc.EndAngle);
                     // The current layer, colour and linetype are applied before the arc is
                     // appended.
                     obj.SetDatabaseDefaults();
