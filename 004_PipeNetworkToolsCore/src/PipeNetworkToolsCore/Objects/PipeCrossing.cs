@@ -241,9 +241,6 @@ namespace PipeNetworkToolsCore.Objects
             CrossingLabels = new ObservableCollection<IPipeCrossingLabel>();
             CrossingLabels.CollectionChanged +=
                 CrossingLabels_CollectionChanged;
-            // The ID comes from DateTime ticks, in 100-nanosecond units. Two crossings created
-            // within the same tick get the same ID, and Equals then treats them as equal.
-            ID         = DateTime.Now.Ticks;
             InvalidateCrossingCache();
             _isUpdating = false;
         }
@@ -259,7 +256,6 @@ namespace PipeNetworkToolsCore.Objects
             _entId1     = entity1;
             _entId2     = entity2;
             DetermineCrossingType();
-            ID       = DateTime.Now.Ticks;
             InvalidateCrossingCache();
 
             this._isUpdating = false;
@@ -275,7 +271,6 @@ namespace PipeNetworkToolsCore.Objects
             _entId1   = ((MelmevexEntity)entity1).ObjectId;
             _entId2   = ((MelmevexEntity)entity2).ObjectId;
             DetermineCrossingType();
-            ID = DateTime.Now.Ticks;
             InvalidateCrossingCache();
 
             this._isUpdating = false;
