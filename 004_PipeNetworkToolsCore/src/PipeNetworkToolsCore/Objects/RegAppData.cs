@@ -46,15 +46,11 @@ public class RegAppData : IRegAppData
             {
                 // Opened for read first and upgraded only just before writing.
                 var obj = tr.GetObject(_parentObjectId, OpenMode.ForRead);
-                ResultBuffer resBuf = null;
-                if (resBuf is null)
-                {
-                    // A new buffer must begin with the 1001 application-name entry, or the object
-                    // rejects the extended data.
-                    resBuf = new ResultBuffer();
-                    resBuf.Add(
-                        new TypedValue(1001, RegAppName));
-                }
+                // A new buffer must begin with the 1001 application-name entry, or the object
+                // rejects the extended data.
+                var resBuf = new ResultBuffer();
+                resBuf.Add(
+                    new TypedValue(1001, RegAppName));
                 // New values replace any existing ones for this application, so setting
                 // the same list twice stores it once.
                 if (value != null)
