@@ -93,14 +93,7 @@ namespace PipeNetworkToolsCore.Objects
             // With no database given, the handle is resolved against the active drawing.
             if (database == null) database = AutoCAD.Active.Database;
 
-            try
-            {
-                ObjectId = database.GetObjectId(false, handle, 0);
-            }
-            catch (Autodesk.AutoCAD.Runtime.Exception)
-            {
-                ObjectId = ObjectId.Null;
-            }
+            ObjectId = IdOfHandle(database, handle);
 
             // XData stays null when the handle does not resolve, so callers must check ObjectId
             // before using it.

@@ -154,14 +154,7 @@ namespace PipeNetworkToolsCore.Objects
             {
                 database = AutoCAD.Active.Database;
             }
-            try
-            {
-                ObjectId = database.GetObjectId(false, handle, 0);
-            }
-            catch (Autodesk.AutoCAD.Runtime.Exception)
-            {
-                ObjectId = ObjectId.Null;
-            }
+            ObjectId = IdOfHandle(database, handle);
         }
 
         protected MelmevexCivilEntity()

@@ -180,13 +180,22 @@ namespace PipeNetworkToolsCore.Objects
             {
                 database = AutoCAD.Active.Database;
             }
+            ObjectId = IdOfHandle(database, handle);
+        }
+
+        /// <summary>
+        /// The id of a handle in a database, looked up without creating one; null when the database
+        /// holds no such handle.
+        /// </summary>
+        protected static ObjectId IdOfHandle(Autodesk.AutoCAD.DatabaseServices.Database database, Handle handle)
+        {
             try
             {
-                ObjectId = database.GetObjectId(false, handle, 0);
+                return database.GetObjectId(false, handle, 0);
             }
             catch (Autodesk.AutoCAD.Runtime.Exception)
             {
-                ObjectId = ObjectId.Null;
+                return ObjectId.Null;
             }
         }
 
