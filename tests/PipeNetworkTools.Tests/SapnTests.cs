@@ -480,6 +480,17 @@ EndStructureId = 107
         }
 
         [Theory]
+        [InlineData("Slope", "*Cancel*", "-2", "0.1")]
+        [InlineData("Inverts", "97.8", "*Cancel*", "0.1")]
+        public void SlopingARun_StopsAtACancelledEndElevationInTheInvertMode(string worker, params string[] answers)
+        {
+            Document doc = Start();
+            Assert.False(SlopeRun(doc, worker, MultipleSettings(AlignMode.Invert), answers));
+            Assert.Equal(97.95, Get<Pipe>(doc, "104").StartPoint.Z, 6);
+            Assert.Equal(97.037689, Get<Pipe>(doc, "105").EndPoint.Z, 6);
+        }
+
+        [Theory]
         [InlineData(AlignMode.Centerline, 0.0)]
         [InlineData(AlignMode.Crown, 0.5)]
         [InlineData(AlignMode.Invert, -0.5)]

@@ -832,7 +832,7 @@ namespace PipeNetworkTools
                                     startStrct = id;
                                     sposcnt++;
                                 }
-                                if (sposcnt == 1)
+                                else if (sposcnt == 1)
                                 {
                                     endStrct = id;
                                     sposcnt++;
@@ -977,9 +977,7 @@ namespace PipeNetworkTools
                 SettingsPipeSlopeSingleMultiple settings = (SettingsPipeSlopeSingleMultiple)settingsCollection.GetSettingsByType(typeof(SettingsPipeSlopeSingleMultiple));
 
                 double firstPipeElev = GetFirstPipeElevation(partIDColl, settings.ElevationMode);
-                // The prompted elevation is in the display mode and is converted back to the first
-                // pipe's own input elevation before use.
-                firstPipeElev = ConvertPromptStartInvertByFirstPipe(partIDColl, PromptForInvert(doc, protstructsel, firstPipeElev, GetFirstPipeInnerDia(partIDColl), settings.ElevationMode, Keywords.KeywordStart.ToLower()), settings.ElevationMode);
+                firstPipeElev = PromptForInvert(doc, protstructsel, firstPipeElev, GetFirstPipeInnerDia(partIDColl), settings.ElevationMode, Keywords.KeywordStart.ToLower());
 
                 // -10000 means the prompt was cancelled, and -20000 means the profile view pick
                 // failed. Both stop the command.
@@ -990,6 +988,9 @@ namespace PipeNetworkTools
 
                 if (proceed)
                 {
+                    // The prompted elevation is in the display mode and is converted back to the
+                    // first pipe's own input elevation once it is known not to be a cancel.
+                    firstPipeElev = ConvertPromptStartInvertByFirstPipe(partIDColl, firstPipeElev, settings.ElevationMode);
                     string slopeStr = GenSelectionPrompts.PromptForSlope(doc, PromptStrings.PromptEnterSlope + ": ", settings.SlopeMode, false, slopeValue, false);
                     if (slopeStr == null)
                         promptCancel = true;
@@ -1185,10 +1186,10 @@ namespace PipeNetworkTools
                 double firstPipeDia = GetFirstPipeInnerDia(partIDColl);
                 double lastPipeDia = GetLastPipeInnerDia(partIDColl);
 
-                firstPipeElev = ConvertPromptStartInvertByFirstPipe(partIDColl, PromptForInvert(doc, protstructsel, firstPipeElev, firstPipeDia, settings.ElevationMode, Keywords.KeywordStart), settings.ElevationMode);
+                firstPipeElev = PromptForInvert(doc, protstructsel, firstPipeElev, firstPipeDia, settings.ElevationMode, Keywords.KeywordStart);
                 if ((firstPipeElev != -10000d) && (firstPipeElev != -20000d))
                 {
-                    lastPipeElev = ConvertPromptEndInvertByLastPipe(partIDColl, PromptForInvert(doc, protstructsel, lastPipeElev, lastPipeDia, settings.ElevationMode, Keywords.KeywordEnd), settings.ElevationMode);
+                    lastPipeElev = PromptForInvert(doc, protstructsel, lastPipeElev, lastPipeDia, settings.ElevationMode, Keywords.KeywordEnd);
                     if ((lastPipeElev != -10000d) && (lastPipeElev != -20000d))
                         proceed = true;
                     else
@@ -1201,6 +1202,10 @@ namespace PipeNetworkTools
 
                 if (proceed)
                 {
+                    // Both prompted elevations are converted to the end pipes' own input
+                    // elevations once neither is a cancel.
+                    firstPipeElev = ConvertPromptStartInvertByFirstPipe(partIDColl, firstPipeElev, settings.ElevationMode);
+                    lastPipeElev = ConvertPromptEndInvertByLastPipe(partIDColl, lastPipeElev, settings.ElevationMode);
                     // Only inner structures count, because the end structures get no drop between
                     // pipes.
                     int numOfStruct = GetNumberofStructuresMinusEndStructures(partIDColl);
