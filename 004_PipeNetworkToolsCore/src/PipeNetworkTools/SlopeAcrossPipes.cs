@@ -323,6 +323,9 @@ namespace PipeNetworkTools
                                 else
                                     enteredSlope = desiredSlope;
                             }
+                            // desiredSlope is what is written, so the entered choice sets it back.
+                            if (res.StringResult == Keywords.KeywordEntered)
+                                desiredSlope = enteredSlope;
                         }
 
                         Pipe wP = null;
