@@ -85,6 +85,7 @@ EndPoint = 26,10,99
                 Assert.Equal(z + offset, shown, 6);
                 Assert.Equal(pipe.EndPoint.Z + offset, GPN.GetPipeEndElevation(pipe, mode), 6);
                 Assert.Equal(z, GPN.CalculatePipeInputElevation(pipe, shown, mode), 6);
+                Assert.Equal(z, GPN.ConvertPipeAlignModeElevToCenterLine(pipe.CrossSectionalShape, GPN.GetPipeHeight(pipe), pipe.WallThickness, mode, shown), 6);
                 // The branching run takes its ends' elevations (both pipes fall from start to end)
                 // and converts through ConvertPipeElevationByMode, as the crossing labels do.
                 Assert.Equal(pipe.EndPoint.Z + offset, GPN.GetPipeLowElevation(pipe, mode), 6);
@@ -93,6 +94,36 @@ EndPoint = 26,10,99
                 Assert.Equal(z, GPN.ConvertPipeElevationByMode(id, shown, mode, AlignMode.Centerline), 6);
                 Assert.Equal(shown, GPN.ConvertPipeElevationByMode(id, z, AlignMode.Centerline, mode), 6);
             }
+        }
+
+        [Theory]
+        [InlineData(AlignMode.Top, 1)]
+        [InlineData(AlignMode.Bottom, -1)]
+        public void AConnectingPipeMeetsTheMainPipeOnTheOutsideOfEachOwnWall(AlignMode mode, int side)
+        {
+            var doc = Open();
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+            {
+                // Main pipe 104 (bore 0.3, wall 0.03), connecting box pipe 106 (height 0.6, wall 0.1).
+                var main = (Pipe)tr.GetObject(Id(doc, 0x104), OpenMode.ForRead);
+                var connecting = (Pipe)tr.GetObject(Id(doc, 0x106), OpenMode.ForRead);
+                double mainElev = 0;
+                double centre = GPN.CalculateConnPipeElevation(main, connecting, 98.0, mode, ref mainElev);
+                Assert.Equal(98.0 + side * 0.18, mainElev, 6);
+                Assert.Equal(mainElev, centre + side * 0.4, 6);
+            }
+        }
+
+        [Fact]
+        public void SumpDepthIsSetBelowTheLowestInvertAndStaysWhenSetAgain()
+        {
+            var doc = Open();
+            var manhole = new ObjectIdCollection(new[] { Id(doc, 0x102) });
+            GPN.ModifyStructureSumpDepths(manhole, "Depth", 0.5);
+            GPN.ModifyStructureSumpDepths(manhole, "Depth", 0.5);
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+                // P-2 leaves MH-2 with the lower invert, 97.3.
+                Assert.Equal(96.8, ((Autodesk.Civil.DatabaseServices.Structure)tr.GetObject(Id(doc, 0x102), OpenMode.ForRead)).SumpElevation, 6);
         }
 
         [Theory]

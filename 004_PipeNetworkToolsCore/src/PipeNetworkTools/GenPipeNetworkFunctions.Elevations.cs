@@ -155,11 +155,9 @@ namespace PipeNetworkTools
                         {
                             pipeStruct.ControlSumpBy = StructureControlSumpType.ByDepth;
 
-                            // In Depth mode the value is subtracted from the current sump
-                            // elevation, so it lowers the sump relative to where it is now.
-                            // Calling this twice lowers it twice. Example: a sump at 95.0 with
-                            // depthElev 0.5 becomes 94.5.
-                            pipeStruct.SumpElevation -= depthElev;
+                            // In Depth mode the value is the sump depth below the lowest
+                            // connected invert, which the resize below applies.
+                            pipeStruct.SumpDepth = depthElev;
 
                             partCount++;
                         }
@@ -289,12 +287,12 @@ namespace PipeNetworkTools
 
                 if (alignmode == AlignMode.OtsideCrownOutside)
                 {
-                    connpipeElev = mainPipeElev - connpipe.InnerDiameterOrWidth / 2 - mainPipe.WallThickness;
+                    connpipeElev = mainPipeElev - connpipe.InnerDiameterOrWidth / 2 - connpipe.WallThickness;
                 }
 
                 if (alignmode == AlignMode.OutsideInvertOutside)
                 {
-                    connpipeElev = mainPipeElev + connpipe.InnerDiameterOrWidth / 2 + mainPipe.WallThickness;
+                    connpipeElev = mainPipeElev + connpipe.InnerDiameterOrWidth / 2 + connpipe.WallThickness;
                 }
             }
             else
@@ -317,12 +315,12 @@ namespace PipeNetworkTools
 
                 if (alignmode == AlignMode.OtsideCrownOutside)
                 {
-                    connpipeElev = mainPipeElev - connpipe.InnerHeight / 2 - mainPipe.WallThickness;
+                    connpipeElev = mainPipeElev - connpipe.InnerHeight / 2 - connpipe.WallThickness;
                 }
 
                 if (alignmode == AlignMode.OutsideInvertOutside)
                 {
-                    connpipeElev = mainPipeElev + connpipe.InnerHeight / 2 + mainPipe.WallThickness;
+                    connpipeElev = mainPipeElev + connpipe.InnerHeight / 2 + connpipe.WallThickness;
                 }
             }
 
@@ -784,8 +782,8 @@ namespace PipeNetworkTools
         }
 
         /// <summary>
-        /// The body is the same as ConvertPipeCenterLineElevationToAlignMode, term for term, for
-        /// the same inputs.
+        /// The inverse of ConvertPipeCenterLineElevationToAlignMode: each offset is taken back off
+        /// the elevation of the mode (given as centerLineElev) to reach the centerline.
         /// </summary>
         public static double ConvertPipeAlignModeElevToCenterLine(SweptShapeType pipeShape, double pipeInnerDiameterHeight, double pipeWallThickness, AlignMode alignMode, double centerLineElev)
         {
@@ -800,22 +798,22 @@ namespace PipeNetworkTools
 
                 if (alignMode == AlignMode.OtsideCrownOutside)
                 {
-                    elev = centerLineElev + pipeInnerDiameterHeight / 2 + pipeWallThickness;
+                    elev = centerLineElev - pipeInnerDiameterHeight / 2 - pipeWallThickness;
                 }
 
                 if (alignMode == AlignMode.SoffitSoffit)
                 {
-                    elev = centerLineElev + pipeInnerDiameterHeight / 2;
+                    elev = centerLineElev - pipeInnerDiameterHeight / 2;
                 }
 
                 if (alignMode == AlignMode.InvertInvert)
                 {
-                    elev = centerLineElev - pipeInnerDiameterHeight / 2;
+                    elev = centerLineElev + pipeInnerDiameterHeight / 2;
                 }
 
                 if (alignMode == AlignMode.OutsideInvertOutside)
                 {
-                    elev = centerLineElev - pipeInnerDiameterHeight / 2 - pipeWallThickness;
+                    elev = centerLineElev + pipeInnerDiameterHeight / 2 + pipeWallThickness;
                 }
             }
             else
@@ -827,22 +825,22 @@ namespace PipeNetworkTools
 
                 if (alignMode == AlignMode.OtsideCrownOutside)
                 {
-                    elev = centerLineElev + pipeInnerDiameterHeight / 2 + pipeWallThickness;
+                    elev = centerLineElev - pipeInnerDiameterHeight / 2 - pipeWallThickness;
                 }
 
                 if (alignMode == AlignMode.SoffitSoffit)
                 {
-                    elev = centerLineElev + pipeInnerDiameterHeight / 2;
+                    elev = centerLineElev - pipeInnerDiameterHeight / 2;
                 }
 
                 if (alignMode == AlignMode.InvertInvert)
                 {
-                    elev = centerLineElev - pipeInnerDiameterHeight / 2;
+                    elev = centerLineElev + pipeInnerDiameterHeight / 2;
                 }
 
                 if (alignMode == AlignMode.OutsideInvertOutside)
                 {
-                    elev = centerLineElev - pipeInnerDiameterHeight / 2 - pipeWallThickness;
+                    elev = centerLineElev + pipeInnerDiameterHeight / 2 + pipeWallThickness;
                 }
             }
 
