@@ -578,8 +578,8 @@ public partial class GenPipeNetworkFunctions
 	}
 
 	/// <summary>
-	/// Profile view parts contribute both the matched plan part and their own ID, so the result
-	/// here is not limited to plan IDs.
+	/// Profile view parts contribute only their matched plan part, so the result holds plan IDs
+	/// alone.
 	/// </summary>
 	public static ObjectIdCollection GetPlanPartIDs(ObjectIdCollection objColl)
 	{
@@ -603,7 +603,6 @@ public partial class GenPipeNetworkFunctions
 				{
 					bool outHasMatch = false;
 					objectIdCollection.Add(GetPlanViewPartFromProfilePart(entity, ref outHasMatch));
-					objectIdCollection.Add(obj);
 				}
 			}
 			return objectIdCollection;
