@@ -314,13 +314,15 @@ namespace PipeNetworkTools
             var doc = Application.DocumentManager.MdiActiveDocument;
             try
             {
-                // The pipe is returned after this open/close transaction has been disposed.
-                using (Transaction Tx = doc.TransactionManager.StartOpenCloseTransaction())
+                // The transaction is committed before the return: nested in the caller's
+                // transaction, it hands the pipe on, open for read until the caller's ends.
+                using (Transaction Tx = doc.TransactionManager.StartTransaction())
                 {
                     Entities ent = Tx.GetObject(pipeId, OpenMode.ForRead) as Entities;
 
                     if (ent.GetType() == typeof(Pipe))
                     {
+                        Tx.Commit();
                         return (Pipe)ent;
 
                     }
