@@ -268,7 +268,7 @@ public class VmCrossingLabel : global::System.ComponentModel.INotifyPropertyChan
             }
             else
             {
-                return Formatting.LeadingDigits(Formatting.CorrectPrecision(crossingLabel.PipeCrossing.GetHigherPipeElevation(crossingSettings.HighPipe), 2), crossingSettings.LeadingZeros);
+                return Formatting.CorrectPrecision(crossingLabel.PipeCrossing.GetHigherPipeElevation(Settings.Enums.AlignMode.Invert), 2);
             }
         }
     }
@@ -279,11 +279,11 @@ public class VmCrossingLabel : global::System.ComponentModel.INotifyPropertyChan
         {
             if (crossingSettings != null)
             {
-                return Formatting.LeadingDigits(Formatting.CorrectPrecision(crossingLabel.PipeCrossing.GetLowerPipeElevation(crossingSettings.HighPipe), crossingSettings.Precision), crossingSettings.LeadingZeros);
+                return Formatting.LeadingDigits(Formatting.CorrectPrecision(crossingLabel.PipeCrossing.GetLowerPipeElevation(crossingSettings.LowPipe), crossingSettings.Precision), crossingSettings.LeadingZeros);
             }
             else
             {
-                return Formatting.LeadingDigits(Formatting.CorrectPrecision(crossingLabel.PipeCrossing.GetLowerPipeElevation(crossingSettings.HighPipe), 2), crossingSettings.LeadingZeros);
+                return Formatting.CorrectPrecision(crossingLabel.PipeCrossing.GetLowerPipeElevation(Settings.Enums.AlignMode.Invert), 2);
             }
         }
     }
