@@ -57,8 +57,8 @@ namespace PipeNetworkToolsCore.Objects
             _globalSettings = globalSettings;
             _lowSystemMode = lowSystemMode;
 
-            // Only the Normal mode fills _sapSettings; in any other mode it stays null, and every
-            // elevation lookup below reads _sapSettings.AlignModeUseGlobals.
+            // Every elevation lookup below reads _sapSettings.AlignModeUseGlobals and
+            // ElevationMode; in the service-connections mode they come from its own settings.
             if (_lowSystemMode == LowPartSystemMode.Normal)
             {
                 // The cast throws if the settings object passed in is not the type that matches
@@ -68,6 +68,7 @@ namespace PipeNetworkToolsCore.Objects
             else
             {
                 _serviceSettings = (SettingsServiceConnections)commandSpecificSettings;
+                _sapSettings = new SettingsPipeSlopeSingleMultiple { AlignModeUseGlobals = _serviceSettings.AlignModeUseGlobals, ElevationMode = _serviceSettings.ElevationMode };
             }
         }
 
