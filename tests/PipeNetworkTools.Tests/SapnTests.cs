@@ -339,6 +339,9 @@ EndStructureId = 107
             Assert.Equal(before + 1, handlers());
             Document other = TestDrawing.Open();
             Assert.Same(other.Database, ((Drawing)MELMEVEX_PipeNetworkResources.Modules.Globals.Drawing).Database);
+            // however many drawing objects the switches made, one of them listens to the document manager
+            var activated = (Delegate)AcAp.DocumentManager.GetType().GetField("DocumentActivated", Hidden).GetValue(AcAp.DocumentManager);
+            Assert.Single(activated.GetInvocationList(), d => d.Target is Drawing);
 
             File.Delete(startup);
             plugin.Terminate();

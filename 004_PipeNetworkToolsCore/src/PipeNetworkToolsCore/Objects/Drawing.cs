@@ -162,9 +162,7 @@ namespace PipeNetworkToolsCore.Objects
             _database = database;
             _civilDocument = CivilDocument.GetCivilDocument(database);
 
-            // Every instance adds its own document-manager handlers, and none are removed here.
-            // Each live Drawing therefore reacts to activation, and command handlers are attached
-            // once per instance.
+            // Only the first instance adds the document-manager handlers (see AddHandlers).
             AddHandlers();
         } 
         public Drawing(Document document)
@@ -185,8 +183,15 @@ namespace PipeNetworkToolsCore.Objects
             AddHandlers();
         }
 
+        private static bool _handlersAdded;
+
         private void AddHandlers()
         {
+            // Beyond raising ActiveDrawingChanged, the handlers act on the document in the event and
+            // on the global drawing, not on this instance, so one instance holds them; the others
+            // stay free to be collected.
+            if (_handlersAdded) return;
+            _handlersAdded = true;
             Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.DocumentActivated +=
                 new DocumentCollectionEventHandler(DocumentManager_DocumentActivated);
 
