@@ -678,10 +678,11 @@ namespace PipeNetworkToolsCore.Objects
                                 Point3dCollection profileLeaderLocations = GetProfileLeaderLocations();
                                 if (profileLeaderLocations.Count > 0)
                                 {
-                                    // Profile-view leaders have two lines, one per pipe. Index 1
-                                    // is removed before index 0.
-                                    mleader.RemoveLeader(1);
-                                    mleader.RemoveLeader(0);
+                                    // Profile-view leaders have two lines, one per pipe. They are
+                                    // removed by their current indexes, the second before the first,
+                                    // since re-added leaders get new indexes.
+                                    mleader.RemoveLeader((int) mleader.GetLeaderIndexes()[1]);
+                                    mleader.RemoveLeader((int) mleader.GetLeaderIndexes()[0]);
                                     mleader.AddLeaderLine(profileLeaderLocations[0]);
                                     mleader.AddLeaderLine(profileLeaderLocations[1]);
                                 }

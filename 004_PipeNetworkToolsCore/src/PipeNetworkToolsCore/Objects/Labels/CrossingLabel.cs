@@ -870,14 +870,15 @@ namespace PipeNetworkToolsCore.Objects.Labels
                             }
                             else
                             {
-                                // In a profile view, both leaders are removed and re-added. Index
-                                // 0 goes to the higher pipe point and index 1 to the lower one, in
-                                // the order GetProfileLeaderLocations returns them.
+                                // In a profile view, both leaders are removed by their current
+                                // indexes (re-added leaders get new ones) and re-added, the first to
+                                // the higher pipe point and the second to the lower one, in the
+                                // order GetProfileLeaderLocations returns them.
                                 Point3dCollection leaderLocations = GetProfileLeaderLocations();
                                 if (leaderLocations.Count > 0)
                                 {
-                                    mleader.RemoveLeader(1);
-                                    mleader.RemoveLeader(0);
+                                    mleader.RemoveLeader((int)mleader.GetLeaderIndexes()[1]);
+                                    mleader.RemoveLeader((int)mleader.GetLeaderIndexes()[0]);
                                     mleader.AddLeaderLine(leaderLocations[0]);
                                     mleader.AddLeaderLine(leaderLocations[1]);
                                 }
