@@ -201,8 +201,8 @@ namespace PipeNetworkToolsCore.Objects
             {
                 string value = tv.Value as string;
                 string[] split = value.Split('|');
-                // This overload parses the handle text with the default decimal number style.
-                long handleValue = long.Parse(split[1]);
+                // Handle text is hex, as the handle string conversion writes it.
+                long handleValue = long.Parse(split[1], NumberStyles.AllowHexSpecifier);
                 string val = split[0];
                 switch (val)
                 {
@@ -246,8 +246,13 @@ namespace PipeNetworkToolsCore.Objects
 
             if (Pipe1ID != ObjectId.Null && Pipe2ID != ObjectId.Null)
                 FindCrossingLocation();
-            Created = true;
-            AttachHandlers();
+            // As in the xdata-only constructor, handlers are attached only when the leader handle
+            // resolved, since AttachHandlers opens mLeaderId.
+            if (!mLeaderId.IsNull)
+            {
+                Created = true;
+                AttachHandlers();
+            }
         }
 
         /// <summary>
@@ -1382,7 +1387,11 @@ namespace PipeNetworkToolsCore.Objects
                     double elev1 = Pipe1CrossingCenterline.Z;
                     double elev2 = Pipe2CrossingCenterline.Z;
                     if (elev1 < elev2)
-                        return PipeElevationAtCrossing(Pipe1, elev1, CrossingPipeLabelSettings.LowPipe);
+                    {
+                        if (CrossingPipeLabelSettings != null)
+                            return PipeElevationAtCrossing(Pipe1, elev1, CrossingPipeLabelSettings.LowPipe);
+                        return PipeElevationAtCrossing(Pipe1, elev1, AlignMode.Invert);
+                    }
                     
                     if (CrossingPipeLabelSettings != null)
                         return PipeElevationAtCrossing(Pipe2, elev2, CrossingPipeLabelSettings.LowPipe);
@@ -1659,10 +1668,11 @@ namespace PipeNetworkToolsCore.Objects
                     }
 
                     // The four tests compare outside extents (centerline ± half size ± wall). They
-                    // are true when an edge of one pipe lies strictly inside the other's band.
-                    // Example: bands 99.65–100.35 and 98.26–98.74 do not overlap, so there is no
-                    // conflict. Exact touching edges do not count.
-                    if (pipe1Upper > pipe2Lower && pipe1Upper < pipe2Upper)
+                    // are true when an edge of one pipe lies inside the other's band; the first
+                    // also takes equal upper edges, so identical bands conflict. Example: bands
+                    // 99.65–100.35 and 98.26–98.74 do not overlap, so there is no conflict. Exact
+                    // touching edges do not count.
+                    if (pipe1Upper > pipe2Lower && pipe1Upper <= pipe2Upper)
                         returnVal = true;
                     if (pipe1Lower < pipe2Upper && pipe1Lower > pipe2Lower)
                         returnVal = true;
