@@ -211,7 +211,7 @@ EndPoint = 26,10,99
         [InlineData(true)]
         public void CrossingLabelIsReadBackFromItsXrecord(bool inProfile)
         {
-            var doc = TestDrawing.Open(TestDrawing.Example + Extra + "[MLeader 300]\n[ProfileView 301]\nName = PV-1\n");
+            var doc = TestDrawing.Open(TestDrawing.Example + Extra + "[MLeader 300]\n[ProfileView 301]\nName = PV-1\n[TinSurface 30A]\nName = EG\n[Alignment 30B]\nName = A-1\n");
             new SapnCommands().Initialize();
             // As the document handlers do on a drawing switch.
             CysaVia.StylesCollections.LoadCollections();
@@ -222,7 +222,7 @@ EndPoint = 26,10,99
             var crossing = new PipeNetworkToolsCore.Objects.PipeCrossing(Id(doc, 0x104), Id(doc, 0x201));
             CysaVia.CysaVia.CrossingsCollection.Add(crossing);
 
-            var label = new CrossingLabel(Id(doc, 0x300), crossing, styles[0], PVId: inProfile ? new Handle(0x301) : (Handle?)null, counter: 7)
+            var label = new CrossingLabel(Id(doc, 0x300), crossing, styles[0], new Handle(0x30A), new Handle(0x30B), inProfile ? new Handle(0x301) : (Handle?)null, 7)
             {
                 ConflictStyle = styles[1],
                 ProximityStyle = styles[2],
@@ -236,6 +236,8 @@ EndPoint = 26,10,99
             Assert.Equal(styles[1].ID, back.ConflictStyle.ID);
             Assert.Equal(styles[2].ID, back.ProximityStyle.ID);
             Assert.Equal(inProfile ? Id(doc, 0x301) : ObjectId.Null, back.ProfileViewId);
+            Assert.Equal(Id(doc, 0x30A), back.SurfaceId);
+            Assert.Equal(Id(doc, 0x30B), back.AlignmentId);
             Assert.Equal(7, back.CrossingNumber);
         }
 
