@@ -1262,14 +1262,14 @@ namespace PipeNetworkToolsCore.Objects
             Surface myBase = baseSurface as Surface;
             Surface myComparison = comparisonSurface as Surface;
 
-            // Both surfaces are unwrapped through an "as Surface" cast, so callers must pass
-            // instances of this project's Surface class with valid ids.
+            // Both surfaces are unwrapped through an "as Surface" cast. A missing surface, or one
+            // of another kind, gives a null id, with which no volume surface is created.
             CreateSurface(
                 newSurfaceName,
                 newSurfaceType,
                 database,
-                myBase.ObjectId,
-                myComparison.ObjectId,
+                myBase?.ObjectId ?? ObjectId.Null,
+                myComparison?.ObjectId ?? ObjectId.Null,
                 gridX,
                 gridY,
                 gridOrientation
