@@ -241,6 +241,15 @@ EndPoint = 26,10,99
             Assert.Equal(7, back.CrossingNumber);
         }
 
+        [Theory]
+        [InlineData("FS")]
+        [InlineData("FSI")]
+        public void AStationFormatTokenIsReadBackAsWritten(string token)
+        {
+            string code = "<[Station(" + token + ")]>";
+            Assert.Equal(code, new TelleRex.Objects.Labels.Property(1234.5, code).Code);
+        }
+
         /// <summary>What ProxyApiCaller runs: a public static method of this (another) assembly.</summary>
         public static void WriteDomainName(string path) => File.WriteAllText(path, AppDomain.CurrentDomain.FriendlyName);
 

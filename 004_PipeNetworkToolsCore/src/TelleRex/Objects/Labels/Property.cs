@@ -611,8 +611,7 @@ namespace TelleRex.Objects.Labels
                     
                     if (item.Substring(1).StartsWith("SI"))
                         v = 2;
-                    
-                    if (item.Substring(1).StartsWith("S"))
+                    else if (item.Substring(1).StartsWith("S"))
                         v = 1;
                     
 
