@@ -34,8 +34,12 @@ namespace MELMEVEX_Resources.Enums
         OmegaEnd, OmegaStart, PointCorrectedElevationBtm, PointCorrectedElevationMid,
         PointCorrectedElevationTop, PointName, Radius, ReferenceAlignmentName, ReferenceAlignmentOffset,
         ReferenceAlignmentSide, ReferenceAlignmentStation, SeparationDistance, Slope, StructureReferenceName,
-        SurfaceElevation, SurfaceName, UpperPipeCenterlineElevation, UpperPipeCrownElevation,
-        UpperPipeDescription, UpperPipeInvertElevation, UpperPipePartSizeName, UpperPipeTopElevation
+        SurfaceElevation, SurfaceName,
+
+        // The crossing's upper pipe is its higher pipe.
+        UpperPipeCenterlineElevation = HigherPipeCenterlineElevation, UpperPipeCrownElevation = HigherPipeCrownElevation,
+        UpperPipeDescription = HigherPipeDescription, UpperPipeInvertElevation = HigherPipeInvertElevation,
+        UpperPipePartSizeName = HigherPipePartSizeName, UpperPipeTopElevation = HigherPipeTopElevation
     }
 
     /// <summary>The kind of value of a property, which picks its default modifiers.</summary>

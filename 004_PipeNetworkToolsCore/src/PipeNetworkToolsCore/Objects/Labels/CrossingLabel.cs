@@ -2034,13 +2034,13 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                 surfString = line;
                             }
                             // A line is taken as a pipe line when it contains that pipe's part
-                            // size name or description, ignoring case. If both pipes share a part
-                            // size, the same line can be chosen for both.
-                            if (line.Contains(crossing.HigherPipe.PartSizeName, StringComparison.OrdinalIgnoreCase) || line.Contains(crossing.HigherPipe.Description, StringComparison.OrdinalIgnoreCase))
+                            // size name or (non-empty) description, ignoring case. If both pipes
+                            // share a part size, the same line can be chosen for both.
+                            if (line.Contains(crossing.HigherPipe.PartSizeName, StringComparison.OrdinalIgnoreCase) || (!string.IsNullOrEmpty(crossing.HigherPipe.Description) && line.Contains(crossing.HigherPipe.Description, StringComparison.OrdinalIgnoreCase)))
                             {
                                 hpElevString = line;
                             }
-                            if (line.Contains(crossing.LowerPipe.PartSizeName, StringComparison.OrdinalIgnoreCase) || line.Contains(crossing.LowerPipe.Description, StringComparison.OrdinalIgnoreCase))
+                            if (line.Contains(crossing.LowerPipe.PartSizeName, StringComparison.OrdinalIgnoreCase) || (!string.IsNullOrEmpty(crossing.LowerPipe.Description) && line.Contains(crossing.LowerPipe.Description, StringComparison.OrdinalIgnoreCase)))
                             {
                                 lpElevString = line;
                             }
@@ -2386,24 +2386,24 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                     value = value.TrimEnd(value.Substring(value.Length - 1).ToCharArray());
                                 }
                                 double hpValue = double.Parse(value);
-                                // A mode abbreviation that matches none of the settings is treated
-                                // as a top elevation.
-                                LabelStylePropertyType top = LabelStylePropertyType.UpperPipeTopElevation;
+                                // A mode abbreviation that matches none of the settings (the
+                                // invert's is not among them) is treated as an invert elevation.
+                                LabelStylePropertyType top = LabelStylePropertyType.UpperPipeInvertElevation;
                                 if (items[items.Length - 2] == GlobalSettings.AbbreviationCenterline.TrimEnd(' '))
                                 {
                                     top = LabelStylePropertyType.UpperPipeCenterlineElevation;
                                 }
                                 else if (items[items.Length - 2] == GlobalSettings.AbbreviationCrown.TrimEnd(' '))
                                 {
-                                    top = LabelStylePropertyType.UpperPipeCenterlineElevation;
+                                    top = LabelStylePropertyType.UpperPipeCrownElevation;
                                 }
                                 else if (items[items.Length - 2] == GlobalSettings.AbbreviationCrownWithWall.TrimEnd(' '))
                                 {
-                                    top = LabelStylePropertyType.UpperPipeCrownElevation;
+                                    top = LabelStylePropertyType.UpperPipeTopElevation;
                                 }
                                 else if (items[items.Length - 2] == GlobalSettings.AbbreviationInvertWithWall.TrimEnd(' '))
                                 {
-                                    top = LabelStylePropertyType.UpperPipeInvertElevation;
+                                    top = LabelStylePropertyType.HigherPipeBottomElevation;
                                 }
                                 higherPipeElevationProperty = new TelleRex.Objects.Labels.Property(top, hpValue);
                                 int precisionInt = 0; // I am assuming that the location is going to be in whatever the precision is set to.
@@ -2490,22 +2490,22 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                     value = value.TrimEnd(value.Substring(value.Length - 1).ToCharArray());
                                 }
                                 double lpValue = double.Parse(value);
-                                LabelStylePropertyType boto = LabelStylePropertyType.LowerPipeTopElevation;
+                                LabelStylePropertyType boto = LabelStylePropertyType.LowerPipeInvertElevation;
                                 if (items[items.Length - 2] == GlobalSettings.AbbreviationCenterline.TrimEnd(' '))
                                 {
                                     boto = LabelStylePropertyType.LowerPipeCenterlineElevation;
                                 }
                                 else if (items[items.Length - 2] == GlobalSettings.AbbreviationCrown.TrimEnd(' '))
                                 {
-                                    boto = LabelStylePropertyType.LowerPipeCenterlineElevation;
+                                    boto = LabelStylePropertyType.LowerPipeCrownElevation;
                                 }
                                 else if (items[items.Length - 2] == GlobalSettings.AbbreviationCrownWithWall.TrimEnd(' '))
                                 {
-                                    boto = LabelStylePropertyType.LowerPipeCrownElevation;
+                                    boto = LabelStylePropertyType.LowerPipeTopElevation;
                                 }
                                 else if (items[items.Length - 2] == GlobalSettings.AbbreviationInvertWithWall.TrimEnd(' '))
                                 {
-                                    boto = LabelStylePropertyType.LowerPipeInvertElevation;
+                                    boto = LabelStylePropertyType.LowerPipeBottomElevation;
                                 }
                                 LowerPipeElevationProperty = new TelleRex.Objects.Labels.Property(boto, lpValue);
                                 int precisionInt = 0; // I am assuming that the location is going to be in whatever the precision is set to.
@@ -2641,11 +2641,11 @@ namespace PipeNetworkToolsCore.Objects.Labels
                                     {
                                         if (i < separationItems.Length - 1)
                                         {
-                                            preString += separationItems[i];
+                                            preString += separationItems[i] + " ";
                                         }
                                     }
 
-                                    preString = preString + separationProperty.Code + GenC3DFunctions.GetDwgUnitsSuffix();
+                                    separationString = preString + separationProperty.Code + GenC3DFunctions.GetDwgUnitsSuffix();
                                 }
                             }
                             catch (Exception) 
