@@ -206,6 +206,35 @@ EndPoint = 26,10,99
             }
         }
 
+        [Fact]
+        public void CachedCrossingPointsFollowAPipeThatWasMoved()
+        {
+            var doc = Open();
+            var a = new PipeNetworkToolsCore.Objects.Pipe(Id(doc, 0x104));
+            var b = new PipeNetworkToolsCore.Objects.Pipe(Id(doc, 0x201));
+            Assert.Equal(20.0, PipeCrossingLabels.GetCachedCrossingPoints(a, b)[0].X, 6);
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+            {
+                var pipe = (Pipe)tr.GetObject(Id(doc, 0x201), OpenMode.ForWrite);
+                pipe.StartPoint = new Point3d(25, -10, 99);
+                pipe.EndPoint = new Point3d(25, 10, 99);
+                tr.Commit();
+            }
+            Assert.Equal(25.0, PipeCrossingLabels.GetCachedCrossingPoints(a, b)[0].X, 6);
+        }
+
+        [Fact]
+        public void APressurePipeIsReadAlongItsVerticalSegmentsUpToItsEnd()
+        {
+            // 40 long, falling 99 -> 98.8 over its first half and 98.8 -> 98 over its second.
+            var doc = TestDrawing.Open(TestDrawing.Example + "[PressurePipe 400]\nInnerDiameter = 0.2\nStartPoint = 0,50,99\nEndPoint = 40,50,98\n" +
+                "VerticalSegment = 0.5,99,98.8\nVerticalSegment = 1,98.8,98\n");
+            var pipe = new PipeNetworkToolsCore.Objects.Pipe(Id(doc, 0x400));
+            Assert.Equal(98.4, pipe.GetElevationAtPoint(AlignMode.Invert, new PipeNetworkToolsCore.Objects.Point(30, 50, 0)), 6);
+            // a crossing found a hair past the end, as the plan intersection can give
+            Assert.Equal(98.0, pipe.GetElevationAtPoint(AlignMode.Invert, new PipeNetworkToolsCore.Objects.Point(40.000001, 50, 0)), 6);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -239,6 +268,36 @@ EndPoint = 26,10,99
             Assert.Equal(Id(doc, 0x30A), back.SurfaceId);
             Assert.Equal(Id(doc, 0x30B), back.AlignmentId);
             Assert.Equal(7, back.CrossingNumber);
+        }
+
+        [Theory]
+        [InlineData("CR", "Crown")]
+        [InlineData("TOP", "Top")]
+        [InlineData("BOT", "Bottom")]
+        [InlineData("INV", "Invert")] // the invert's abbreviation is not among the global settings
+        public void AnOldCrossingLabelIsConvertedToAStyleOfPropertyCodes(string abbreviation, string mode)
+        {
+            // Pipe 201 (200 mm, no description) crosses over pipe 104; the label's text is the old plain form.
+            var doc = TestDrawing.Open(TestDrawing.Example + "[Network 200]\n[Pipe 201]\nNetworkId = 200\nPartSizeName = 200 mm PVC Pipe\n" +
+                "InnerDiameterOrWidth = 0.2\nStartPoint = 20,-10,99\nEndPoint = 20,10,99\n[MLeader 300]\n");
+            new SapnCommands().Initialize();
+            CysaVia.StylesCollections.LoadCollections();
+            using (Transaction tr = doc.TransactionManager.StartTransaction())
+            {
+                ((MLeader)tr.GetObject(Id(doc, 0x300), OpenMode.ForWrite)).MText = new MText { Contents = string.Join(Environment.NewLine,
+                    "200 mm PVC Pipe " + abbreviation + " 99.10", "300 mm Concrete Pipe " + abbreviation + " 97.75", "Separation: 1.10") };
+                tr.Commit();
+            }
+            // as the legacy crossing data is read (CrossingsCollection)
+            var crossing = new PipeNetworkToolsCore.Objects.PipeCrossing(Id(doc, 0x104), Id(doc, 0x201));
+            var label = new CrossingLabel(Id(doc, 0x300), crossing) { CrossingPipeLabelSettings = new Settings.SettingsCrossingPipeLabel { AttemptConvertToStyle = true } };
+            label.ConvertContentToStyle(crossing);
+
+            string[] lines = label.Style.LabelContent.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            Assert.Equal(3, lines.Length);
+            Assert.Contains(abbreviation + " <[Higher Pipe " + mode + " Elevation(", lines[0]);
+            Assert.Contains(abbreviation + " <[Lower Pipe " + mode + " Elevation(", lines[1]);
+            Assert.StartsWith("Separation: <[Separation Distance(", lines[2]);
         }
 
         [Theory]

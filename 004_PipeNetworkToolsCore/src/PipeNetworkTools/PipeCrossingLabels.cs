@@ -27,10 +27,9 @@ namespace PipeNetworkTools
         public static Point3dCollection GetCachedCrossingPoints(PipeNetworkToolsCore.Objects.Pipe pipe1, PipeNetworkToolsCore.Objects.Pipe pipe2)
         {
             // The key joins the two handles in the order given, so asking for (A, B) and then (B,
-            // A) computes and stores two separate entries. Entries are never removed or refreshed.
-            // A pipe edited after its first lookup keeps returning the points found then, for as
-            // long as the process runs.
-            string key = $"{pipe1.Handle} {pipe2.Handle}";
+            // A) computes and stores two separate entries. It holds each pipe's plan geometry too,
+            // so a pipe moved or reshaped after a lookup gets its crossing points found again.
+            string key = $"{pipe1.Handle} {pipe1.StartPoint} {pipe1.EndPoint} {pipe1.Radius} {pipe2.Handle} {pipe2.StartPoint} {pipe2.EndPoint} {pipe2.Radius}";
             if (!_crossingCache.TryGetValue(key, out var pts))
             {
                 pts = PipeCrossingLabels.GetPipeCrossingPoints(pipe1, pipe2);

@@ -626,6 +626,7 @@ namespace PipeNetworkToolsCore.Objects
                     {
                         PipeVerticalSegment[] values = pressurePipe.GetVerticalSegments();
                         double oldLength = 0;
+                        oElev = values[values.Length - 1].EndElevation;
                         foreach (PipeVerticalSegment verticalSegment in values)
                         {
                             // Each segment's EndParameter is scaled by the 2D centre-to-centre
@@ -658,8 +659,8 @@ namespace PipeNetworkToolsCore.Objects
                             }
 
                             // Advances the lower boundary for the next segment. If no segment
-                            // matches, for instance a negative distance or one past the last end,
-                            // oElev stays 0 and the returned elevation is built from 0.
+                            // matches, for instance a distance just past the last end, oElev keeps
+                            // the last segment's end elevation.
                             oldLength = len;
                         }
                     }
