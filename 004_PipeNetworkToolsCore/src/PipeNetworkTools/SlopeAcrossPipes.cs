@@ -129,6 +129,7 @@ namespace PipeNetworkTools
                             {
                                 doc.Editor.WriteMessage(Environment.NewLine + MessageStrings.MessageSelectedObjectNotPipe);
                                 selectPipe = true;
+                                StartPointMonitor(doc.Editor);
                             }
                             else if (refObj.GetType() == typeof(Pipe))
                             {
@@ -469,6 +470,7 @@ namespace PipeNetworkTools
                         {
                             doc.Editor.WriteMessage(Environment.NewLine + MessageStrings.MessageSelectedObjectNotPipe + " ");
                             selectPipe = true;
+                            StartPointMonitor(doc.Editor);
                         }
                         else if (refObj.GetType() == typeof(Pipe))
                         {
@@ -865,6 +867,7 @@ namespace PipeNetworkTools
                                     if (p.StartStructureId == endStrct && p.EndStructureId != startStrct)
                                         pickDir = FlowDirectionType.EndToStart;
                                 }
+                                pipeCnt++;
                             }
                         }
 

@@ -404,8 +404,8 @@ namespace PipeNetworkToolsCore.Objects
                 double EndElevation = 0;
                 
                 PipeRun run = PipeRuns[i];
-                // Only the first pipe's end nearest lowPoint sets the direction; every later pipe
-                // in the run is taken to face the same way.
+                // The first pipe's end nearest lowPoint is held; each later pipe holds the end
+                // that meets the far end of the pipe before it.
                 var pipe1 = run.GetPipes()[0].Id.GetObject(OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Pipe;
                 Point2d pt1 = new Point2d(pipe1.StartPoint.X, pipe1.StartPoint.Y);
                 Point2d pt2 = new Point2d(pipe1.EndPoint.X, pipe1.EndPoint.Y);
@@ -443,10 +443,13 @@ namespace PipeNetworkToolsCore.Objects
                     EndElevation = pipe1.StartPoint.Z;
                 }
 
+                Point2d joinPoint = lowPoint.GetDistanceTo(testPoint1) <= lowPoint.GetDistanceTo(testPoint2) ? testPoint2 : testPoint1;
                 for (int j = 1; j < run.GetPipes().Count; j++)
                 {
                     var pipe = run.GetPipes()[j].Id.GetObject(OpenMode.ForWrite) as Autodesk.Civil.DatabaseServices.Pipe;
-                    if (lowPoint.GetDistanceTo(testPoint1) <= lowPoint.GetDistanceTo(testPoint2))
+                    testPoint1 = new Point2d(pipe.StartPoint.X, pipe.StartPoint.Y);
+                    testPoint2 = new Point2d(pipe.EndPoint.X, pipe.EndPoint.Y);
+                    if (joinPoint.GetDistanceTo(testPoint1) <= joinPoint.GetDistanceTo(testPoint2))
                     {
                         pipe.StartPoint = new Point3d(pipe.StartPoint.X, pipe.StartPoint.Y, EndElevation);
                         if (double.IsNaN(run.GetPipes()[j].OverrideSlope))
@@ -458,6 +461,7 @@ namespace PipeNetworkToolsCore.Objects
                             pipe.SetSlopeHoldStart(run.GetPipes()[j].OverrideSlope);
                         }
                         EndElevation = pipe.EndPoint.Z;
+                        joinPoint = testPoint2;
                     }
                     else //going backwards from pipe
                     {
@@ -471,6 +475,7 @@ namespace PipeNetworkToolsCore.Objects
                             pipe.SetSlopeHoldEnd(run.GetPipes()[j].OverrideSlope);
                         }
                         EndElevation = pipe.StartPoint.Z;
+                        joinPoint = testPoint1;
                     }
                 }
             }
