@@ -14,7 +14,7 @@ namespace PipeNetworkTools
 {
     public partial class GenPipeNetworkFunctions
     {
-        public static void ModifyManning(ObjectIdCollection objIdColl, int selValue)
+        public static void ModifyManning(ObjectIdCollection objIdColl, double selValue)
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = Application.DocumentManager.MdiActiveDocument.Database;
@@ -40,8 +40,6 @@ namespace PipeNetworkTools
                             Pipe eachPipe = (Pipe)ent;
 
                             // The value is written to the part's flow-analysis data field.
-                            // selValue is an int, so fractional coefficients cannot be passed
-                            // through this method.
                             eachPipe.PartData.GetDataFieldBy(Autodesk.Civil.DatabaseServices.PartContextType.FlowAnalysisManning).Value = selValue;
 
                             partCount++;
@@ -92,7 +90,7 @@ namespace PipeNetworkTools
                 acTrans.Commit();
             }
         }
-        public static void ModifyDarcyWeisbach(ObjectIdCollection objIdColl, int selValue)
+        public static void ModifyDarcyWeisbach(ObjectIdCollection objIdColl, double selValue)
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = Application.DocumentManager.MdiActiveDocument.Database;

@@ -153,7 +153,7 @@ public class VmCrossingLabel : global::System.ComponentModel.INotifyPropertyChan
     {
         get
         {
-            return crossingLabel.Alignment.Name;
+            return crossingLabel.Alignment?.Name;
         }
         set
         {
