@@ -847,8 +847,9 @@ namespace PipeNetworkToolsCore.Objects
             else
             {
                 Point3dCollection crossingLocations = PipeCrossingLabels.GetPipeCrossingPoints(Pipe1ID, Pipe2ID, 0.05);
-                // The profile-view branch takes the first point without checking the count, so it
-                // relies on the pipes still crossing.
+                // Pipes that no longer cross leave CrossingLocation unchanged, as in plan.
+                if (crossingLocations.Count == 0)
+                    return;
                 CrossingLocation = crossingLocations[0];
             }
         }

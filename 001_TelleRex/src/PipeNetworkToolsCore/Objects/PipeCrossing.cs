@@ -8,6 +8,7 @@ using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
+using Exception = System.Exception;
 using PipeNetworkToolsCore.Classes;
 using PipeNetworkToolsCore.Utilities;
 using PipeNetworkToolsCore.Objects.Labels;
