@@ -277,13 +277,13 @@ EndPoint = 26,10,99
         [InlineData("INV", "Invert")] // the invert's abbreviation is not among the global settings
         public void AnOldCrossingLabelIsConvertedToAStyleOfPropertyCodes(string abbreviation, string mode)
         {
-            // Pipe 201 (200 mm, no description) crosses over pipe 104; the label's text is the old plain form.
-            var doc = TestDrawing.Open(TestDrawing.Example + "[Network 200]\n[Pipe 201]\nNetworkId = 200\nPartSizeName = 200 mm PVC Pipe\n" +
-                "InnerDiameterOrWidth = 0.2\nStartPoint = 20,-10,99\nEndPoint = 20,10,99\n[MLeader 300]\n");
+            // Pipe 201 (given a part size, no description) crosses over pipe 104; the label's text is the old plain form.
+            var doc = TestDrawing.Open(TestDrawing.Example + Extra + "[MLeader 300]\n");
             new SapnCommands().Initialize();
             CysaVia.StylesCollections.LoadCollections();
             using (Transaction tr = doc.TransactionManager.StartTransaction())
             {
+                ((Pipe)tr.GetObject(Id(doc, 0x201), OpenMode.ForWrite)).PartSizeName = "200 mm PVC Pipe";
                 ((MLeader)tr.GetObject(Id(doc, 0x300), OpenMode.ForWrite)).MText = new MText { Contents = string.Join(Environment.NewLine,
                     "200 mm PVC Pipe " + abbreviation + " 99.10", "300 mm Concrete Pipe " + abbreviation + " 97.75", "Separation: 1.10") };
                 tr.Commit();
